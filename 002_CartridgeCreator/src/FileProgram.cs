@@ -836,6 +836,8 @@ namespace CartridgeCreator
                 // STATUS_COULD_NOT_READ_FILE.
                 m_fileBytes = File.ReadAllBytes(m_filePath);
                 m_fileSize = (int)(new FileInfo(m_filePath).Length);
+                // A file loaded again offers its RAM sizes afresh.
+                m_RAMSizes.Clear();
             }
             catch
             {
@@ -940,6 +942,50 @@ namespace CartridgeCreator
                     m_compressedBankSize[bank] = 0;
                 }
             }
+        }
+
+        /// <summary>
+        /// Compresses one 16K RAM bank into the stream the image builder stores. The stream is a
+        /// run of blocks, each a BLOCK_HEADER_LEN header (type, Spectrum address, length, both
+        /// little-endian) followed by the bytes to copy; a type with DATA_FILL_INDICATOR set
+        /// marks a fill block, whose single byte is repeated length times, so the smallest block
+        /// is SMALLEST_BLOCK_SIZE bytes. The first block's type carries the bank number. Zero
+        /// bytes are not stored, because the loader clears RAM first, and DATA_TERMINATOR ends
+        /// the stream. bytesToTransfer is the address the bank is paged at (16K, 32K or 48K).
+        /// When the menu is used it keeps its variables in the first MENU_RAM_* bytes at
+        /// MENU_RAM_ADDRESS while it loads, so those bytes go in a last block of their own.
+        /// </summary>
+        private void CompressBank(bool menuUsed, uint bytesToTransfer, byte bank, ref byte[,] compressedBankBytes, ref uint[] compressedBankSize)
+        {
+            byte[] bankBytes = UncompressedData(bank);
+            uint menuRamLength = 0;
+            if (menuUsed && bytesToTransfer == MENU_RAM_ADDRESS)
+            {
+                bool zx8x = (m_fileType == FileType.TYPE_ZX80 || m_fileType == FileType.TYPE_ZX81);
+                menuRamLength = zx8x ? MENU_RAM_LENGTH_ZX81 : MENU_RAM_LENGTH_SPECTRUM;
+            }
+
+            byte[] menuRamBytes = new byte[menuRamLength];
+            Array.Copy(bankBytes, menuRamBytes, menuRamLength);
+            Array.Clear(bankBytes, 0, (int)menuRamLength);
+
+            List<byte> stream = ZXC1.ZX80Image.CompressProgram((int)bytesToTransfer, bank, bankBytes);
+            if (menuRamLength > 0)
+            {
+                stream.Add(0);
+                stream.Add((byte)(MENU_RAM_ADDRESS & 0xFF));
+                stream.Add((byte)(MENU_RAM_ADDRESS >> 8));
+                stream.Add((byte)menuRamLength);
+                stream.Add(0);
+                stream.AddRange(menuRamBytes);
+            }
+            stream.Add(DATA_TERMINATOR);
+
+            for (int i = 0; i < stream.Count; i++)
+            {
+                compressedBankBytes[bank, i] = stream[i];
+            }
+            compressedBankSize[bank] = (uint)stream.Count;
         }
 
         /// <summary>

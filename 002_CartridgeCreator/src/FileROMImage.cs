@@ -705,7 +705,7 @@ namespace CartridgeCreator
 
             StringBuilder sb2 = new StringBuilder();
 
-            while ((index < FileProgram.SIZE_16K) && (sb2.Length < FileProgram.MaxPublisherLength) && (m_fileBytes[index] != 0))
+            while ((index < FileProgram.SIZE_16K) && (sb2.Length < MaxPublisherLength) && (m_fileBytes[index] != 0))
             {
                 sb2.Append(Convert.ToChar(m_fileBytes[index]));
                 index++;
@@ -716,7 +716,7 @@ namespace CartridgeCreator
 
             StringBuilder sb3 = new StringBuilder();
 
-            while ((index < FileProgram.SIZE_16K) && (sb3.Length < FileProgram.MaxReferenceLength) && (m_fileBytes[index] != 0))
+            while ((index < FileProgram.SIZE_16K) && (sb3.Length < MaxReferenceLength) && (m_fileBytes[index] != 0))
             {
                 sb3.Append(Convert.ToChar(m_fileBytes[index]));
                 index++;

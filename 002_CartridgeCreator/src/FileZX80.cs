@@ -351,7 +351,7 @@ namespace CartridgeCreator
                 }
             }
 
-            if (byteIdx == programLength && m_fileBytes[byteIdx] < 40)
+            if (byteIdx == programLength && (byteIdx >= m_fileBytes.Length || m_fileBytes[byteIdx] < 40))
             {
                 return FileProgram.Status.STATUS_INVALID_FILE;
             }

@@ -199,6 +199,11 @@ namespace CartridgeCreator
             }
          } while (ok && bytePos < m_fileSize) ;
 
+         if (!ok)
+         {
+            return Status.STATUS_INVALID_FILE ;
+         }
+
          // A +3 snapshot is only accepted when port 1FFD is exactly 4; it is then handled the same
          // as a 128K machine.
          if (m_specMode == SpecMode.SPEC_PLUS3)
@@ -369,6 +374,32 @@ namespace CartridgeCreator
          }
 
          m_bankUsed[m_bankNo] = true ;
+      }
+
+      // ProcessAY
+      // Notes : Flags byte, the selected register (port FFFD) and the 16 AY registers
+
+      private bool ProcessAY(ref UInt32 bytePos, UInt32 blockLength, ref string reason)
+      {
+         if (blockLength < 2 + NUMBER_OF_SOUND_REGISTERS || (UInt64)bytePos + blockLength > (UInt64)m_fileSize)
+         {
+            reason = "AY block too short" ;
+            return false ;
+         }
+
+         UInt32 blockEnd = bytePos + blockLength ;
+
+         // The flags byte (fuller box, 128 AY on a 48K machine) is not needed.
+         bytePos++ ;
+         m_portFFFD = m_fileBytes[bytePos++] ;
+
+         for (int i = 0 ; i < NUMBER_OF_SOUND_REGISTERS ; ++i)
+         {
+            m_soundReg[i] = m_fileBytes[bytePos++] ;
+         }
+
+         bytePos = blockEnd ;
+         return true ;
       }
 
       // ProcessIF1

@@ -756,7 +756,7 @@ namespace CartridgeCreator.ZXC1
         //  RETURNS: List<Byte>: the bytes for the program that will be written into
         //                       the ROM image.
         // --------------------------------------------------------------------
-        private List<Byte> CompressProgram(int baseAddress, byte ramBankNumber, byte[] memoryBytesArray)
+        internal static List<Byte> CompressProgram(int baseAddress, byte ramBankNumber, byte[] memoryBytesArray)
         {
             // some declarations
             byte b;

@@ -1,0 +1,15 @@
+#!/bin/bash
+# Builds both programs and the stand-ins, runs every test, and ends with "N passed, N failed".
+cd "$(dirname "$0")/.." || exit 1
+export MONO_IOMAP=all
+dotnet build 001_UpdateLauncher/UpdateLauncher.csproj -nologo -v q || exit 1
+dotnet build 002_CartridgeCreator/CartridgeCreator.csproj -nologo -v q || exit 1
+log=$(mktemp)
+xvfb-run -a -s "-screen 0 1280x1024x24" dotnet test tests/CartridgeCreator.Tests/CartridgeCreator.Tests.csproj -nologo 2>&1 | tee "$log"
+summary=$(grep -E "(Passed|Failed)!  - Failed:" "$log" | tail -1)
+rm -f "$log"
+failed=$(echo "$summary" | sed -n 's/.*Failed: *\([0-9]*\),.*/\1/p')
+passed=$(echo "$summary" | sed -n 's/.*Passed: *\([0-9]*\),.*/\1/p')
+if [ -z "$passed" ]; then echo "0 passed, 1 failed"; exit 1; fi
+echo "$passed passed, $failed failed"
+[ "$failed" = "0" ]
