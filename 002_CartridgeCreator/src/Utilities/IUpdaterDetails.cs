@@ -1,4 +1,4 @@
-namespace Utilities
+namespace CartridgeCreator.Utilities
 {
     /// <summary>
     /// Exposes the last update package name for reading and writing.
