@@ -41,7 +41,11 @@ namespace CartridgeCreator
     /// IX, IY, BC', DE', HL', AF', SP (2 bytes each; SP points at the AF pushed below the return
     /// code, which starts 10 bytes below it and expects A to hold I), port 0xFFFD and the 16 AY
     /// registers. A ZX80 or ZX81 program on the Spectrum is the bank of its emulator ROM and the
-    /// mask of its banks, followed by their streams.
+    /// mask of its banks, followed by their streams. On the ZX80 and ZX81 themselves a program is
+    /// two references (bank, then address: 3 bytes each, all 0 when there is none) to its colour
+    /// data and to its character data, at its ColourJumpLocation and CharactersJumpLocation,
+    /// then the program as it loads from the system variables on, then the colour data and the
+    /// character data (at its CharacterLocation).
     /// </summary>
     internal class PROM
     {
@@ -73,6 +77,8 @@ namespace CartridgeCreator
         private byte[] m_menuCode;
         private byte[] m_flashCode;
         private byte[] m_flashMenuCode;
+        private byte[] m_menuCharsetCode;
+        private byte[] m_flashMenuCharsetCode;
 
         private readonly byte[,] m_bankData = new byte[MAX_BANKS, BANK_SIZE];
         private readonly bool[] m_reservedBanks = new bool[MAX_BANKS];
@@ -84,6 +90,7 @@ namespace CartridgeCreator
 
         private bool m_includeFlash;
         private bool m_showFlashInMenu;
+        private bool m_includeCharset;
 
         private readonly FileDisableOption m_disableOption = new FileDisableOption(MENU_TABLE_ENTRY_LENGTH);
         private readonly FileDisableOption m_programmerOption = new FileDisableOption(MENU_TABLE_ENTRY_LENGTH);
@@ -134,6 +141,8 @@ namespace CartridgeCreator
 
         public bool LoadMenuCode()
         {
+            m_menuCharsetCode = GetCode("MenuCharset");
+            m_flashMenuCharsetCode = GetCode("FlashMenuCharset");
             m_menuCode = GetCode("Menu");
             return m_menuCode != null;
         }
@@ -154,6 +163,19 @@ namespace CartridgeCreator
         public bool ShowFlashUtilityInMenu
         {
             set { m_showFlashInMenu = value; }
+        }
+
+        /// <summary>
+        /// The pair has a menu that brings its own character set.
+        /// </summary>
+        public bool CharsetAvailable
+        {
+            get { return m_menuCharsetCode != null; }
+        }
+
+        public bool IncludeCharset
+        {
+            set { m_includeCharset = value; }
         }
 
         public uint FlashSize
@@ -295,7 +317,15 @@ namespace CartridgeCreator
         {
             bool flash = m_includeFlash && m_flashCode != null;
             bool flashEntry = flash && m_showFlashInMenu && m_flashMenuCode != null && insertMenu;
-            byte[] menuCode = menuAvailable ? (flashEntry ? m_flashMenuCode : m_menuCode) : null;
+            byte[] menuCode = null;
+            if (menuAvailable && flashEntry)
+            {
+                menuCode = (m_includeCharset && m_flashMenuCharsetCode != null) ? m_flashMenuCharsetCode : m_flashMenuCode;
+            }
+            else if (menuAvailable)
+            {
+                menuCode = (m_includeCharset && m_menuCharsetCode != null) ? m_menuCharsetCode : m_menuCode;
+            }
 
             // Bank 0: the menu code, the title, the table, the texts and the Programmer utility
             List<FileProgram> entries = new List<FileProgram>();
@@ -610,11 +640,69 @@ namespace CartridgeCreator
         }
 
         /// <summary>
+        /// The place offset bytes of data on from start, past the paging areas.
+        /// </summary>
+        private Location Advance(Location start, uint offset)
+        {
+            uint bank = start.bank;
+            uint address = start.address;
+            while (offset >= PAGING_AREA_ADDRESS - address)
+            {
+                offset -= PAGING_AREA_ADDRESS - address;
+                bank++;
+                address = 0;
+            }
+            return new Location { bank = bank, address = address + offset };
+        }
+
+        /// <summary>
+        /// A ZX80 or ZX81 program on its own computer, with its colour and character data.
+        /// </summary>
+        private List<byte> BuildNativeData(FileProgram file)
+        {
+            byte[] program;
+            if (file.Type == FileProgram.FileType.TYPE_ZX81)
+            {
+                program = ((FileZX81)file).ModifiedProgramData();
+            }
+            else
+            {
+                file.FileData(out program);
+            }
+            byte[] colours = file.ColourData ?? new byte[0];
+            byte[] characters = file.CharactersData ?? new byte[0];
+
+            uint colourOffset = 6 + (uint)program.Length;
+            Location colourLocation = (colours.Length > 0) ? Advance(file.Location, colourOffset) : new Location();
+            Location characterLocation = (characters.Length > 0) ? Advance(file.Location, colourOffset + (uint)colours.Length) : new Location();
+            file.ColourJumpLocation = file.Location;
+            file.CharactersJumpLocation = Advance(file.Location, 3);
+            file.CharacterLocation = characterLocation;
+
+            List<byte> data = new List<byte>();
+            foreach (Location reference in new Location[] { colourLocation, characterLocation })
+            {
+                data.Add((byte)reference.bank);
+                data.Add((byte)(reference.address & 0xFF));
+                data.Add((byte)(reference.address >> 8));
+            }
+            data.AddRange(program);
+            data.AddRange(colours);
+            data.AddRange(characters);
+            return data;
+        }
+
+        /// <summary>
         /// The header and the compressed RAM banks of a snapshot, or of a ZX80 or ZX81 program run
         /// through its emulator ROM.
         /// </summary>
         private List<byte> BuildData(FileProgram file)
         {
+            if (m_computer != "Spectrum")
+            {
+                return BuildNativeData(file);
+            }
+
             byte[,] streams;
             uint[] sizes;
             file.CompressedData(out streams, out sizes);

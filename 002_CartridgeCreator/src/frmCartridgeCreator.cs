@@ -124,7 +124,7 @@ namespace CartridgeCreator
 		private System.Windows.Forms.ToolStripMenuItem addFileMenuItem;
 		private System.Windows.Forms.ToolStripSeparator toolStripSeparator6;
 		private System.Windows.Forms.ToolStripMenuItem tsmAnyFile;
-		private System.Windows.Forms.ContextMenuStrip contextMenuStrip;
+		public System.Windows.Forms.ContextMenuStrip contextMenuStrip;
 		private System.Windows.Forms.ToolStripMenuItem copyTextContextMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem cutTextContextMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem pasteTextContextMenuItem;
@@ -459,7 +459,7 @@ namespace CartridgeCreator
 		/// is recreated if it was deleted while the program ran. CreateDirectory also creates any
 		/// missing parent folders.
 		/// </summary>
-		private string GetUserDataPath()
+		internal static string GetUserDataPath()
 		{
 			// Get the local Application Data path
 			string userDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
@@ -612,7 +612,7 @@ namespace CartridgeCreator
 			m_FileAndDirectoriesSpectrum.m_lastAddProgramDirectory = sb.ToString();
 			GetPrivateProfileString("Spectrum Paths", "Create", appDataCC, sb, maxreturn, appDataCC + "\\" + SETTINGS_FILE_NAME);
 			m_FileAndDirectoriesSpectrum.m_lastCreateDirectory = sb.ToString();
-			GetPrivateProfileString("Spectrum Paths", "CreateType", appDataCC, sb, maxreturn, appDataCC + "\\" + SETTINGS_FILE_NAME);
+			GetPrivateProfileString("Spectrum Paths", "CreateType", ".bin", sb, maxreturn, appDataCC + "\\" + SETTINGS_FILE_NAME);
 			m_FileAndDirectoriesSpectrum.m_lastCreateType = sb.ToString();
 			GetPrivateProfileString("Spectrum Paths", "ImportCompilation", appDataCC, sb, maxreturn, appDataCC + "\\" + SETTINGS_FILE_NAME);
 			m_FileAndDirectoriesSpectrum.m_lastImportCompilationDirectory = sb.ToString();
@@ -635,7 +635,7 @@ namespace CartridgeCreator
 			m_FileAndDirectoriesZX81.m_lastAddProgramDirectory = sb.ToString();
 			GetPrivateProfileString("ZX81 Paths", "Create", appDataCC, sb, maxreturn, appDataCC + "\\" + SETTINGS_FILE_NAME);
 			m_FileAndDirectoriesZX81.m_lastCreateDirectory = sb.ToString();
-			GetPrivateProfileString("ZX81 Paths", "CreateType", appDataCC, sb, maxreturn, appDataCC + "\\" + SETTINGS_FILE_NAME);
+			GetPrivateProfileString("ZX81 Paths", "CreateType", ".bin", sb, maxreturn, appDataCC + "\\" + SETTINGS_FILE_NAME);
 			m_FileAndDirectoriesZX81.m_lastCreateType = sb.ToString();
 			GetPrivateProfileString("ZX81 Paths", "ImportCompilation", appDataCC, sb, maxreturn, appDataCC + "\\" + SETTINGS_FILE_NAME);
 			m_FileAndDirectoriesZX81.m_lastImportCompilationDirectory = sb.ToString();
@@ -658,7 +658,7 @@ namespace CartridgeCreator
 			m_FileAndDirectoriesZX80_4K.m_lastAddProgramDirectory = sb.ToString();
 			GetPrivateProfileString("ZX80 4K Paths", "Create", appDataCC, sb, maxreturn, appDataCC + "\\" + SETTINGS_FILE_NAME);
 			m_FileAndDirectoriesZX80_4K.m_lastCreateDirectory = sb.ToString();
-			GetPrivateProfileString("ZX80 4K Paths", "CreateType", appDataCC, sb, maxreturn, appDataCC + "\\" + SETTINGS_FILE_NAME);
+			GetPrivateProfileString("ZX80 4K Paths", "CreateType", ".bin", sb, maxreturn, appDataCC + "\\" + SETTINGS_FILE_NAME);
 			m_FileAndDirectoriesZX80_4K.m_lastCreateType = sb.ToString();
 			GetPrivateProfileString("ZX80 4K Paths", "ImportCompilation", appDataCC, sb, maxreturn, appDataCC + "\\" + SETTINGS_FILE_NAME);
 			m_FileAndDirectoriesZX80_4K.m_lastImportCompilationDirectory = sb.ToString();
@@ -680,7 +680,7 @@ namespace CartridgeCreator
 			m_FileAndDirectoriesZX80_8K.m_lastAddProgramDirectory = sb.ToString();
 			GetPrivateProfileString("ZX80 8K Paths", "Create", appDataCC, sb, maxreturn, appDataCC + "\\" + SETTINGS_FILE_NAME);
 			m_FileAndDirectoriesZX80_8K.m_lastCreateDirectory = sb.ToString();
-			GetPrivateProfileString("ZX80 8K Paths", "CreateType", appDataCC, sb, maxreturn, appDataCC + "\\" + SETTINGS_FILE_NAME);
+			GetPrivateProfileString("ZX80 8K Paths", "CreateType", ".bin", sb, maxreturn, appDataCC + "\\" + SETTINGS_FILE_NAME);
 			m_FileAndDirectoriesZX80_8K.m_lastCreateType = sb.ToString();
 			GetPrivateProfileString("ZX80 8K Paths", "ImportCompilation", appDataCC, sb, maxreturn, appDataCC + "\\" + SETTINGS_FILE_NAME);
 			m_FileAndDirectoriesZX80_8K.m_lastImportCompilationDirectory = sb.ToString();

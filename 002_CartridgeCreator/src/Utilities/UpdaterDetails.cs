@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -39,18 +38,11 @@ namespace CartridgeCreator.Utilities
         }
 
         /// <summary>
-        /// The main window's user data folder (LocalApplicationData\Brightforge\ZX ROM Cartridge
-        /// Creator), created if it doesn't exist.
+        /// The main window's user data folder, created if it doesn't exist.
         /// </summary>
         internal static string UserDataPath
         {
-            get
-            {
-                string userDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Brightforge\ZX ROM Cartridge Creator");
-                if (!Directory.Exists(userDataPath))
-                    Directory.CreateDirectory(userDataPath);
-                return userDataPath;
-            }
+            get { return frmCartridgeCreator.GetUserDataPath(); }
         }
     }
 }

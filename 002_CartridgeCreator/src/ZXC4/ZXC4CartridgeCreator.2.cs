@@ -319,6 +319,11 @@ namespace CartridgeCreator.ZXC4
             emulatorJustAdded = false;
             int index;
 
+            if (m_computer != "Spectrum")
+            {
+                return;
+            }
+
             if (prog.Type == FileProgram.FileType.TYPE_ZX80)
             {
                 // FindZX80Emulator is assumed to find a match here; a null result would throw on
@@ -630,9 +635,9 @@ namespace CartridgeCreator.ZXC4
                 case ".O":
                 case ".80":
                 case ".P80":
-                    // ZX80/ZX81 programs cannot run without an emulator ROM, so they are refused
-                    // outright when none is available.
-                    if (m_ZX80Emulators.Count == 0)
+                    // ZX80/ZX81 programs cannot run on the Spectrum without an emulator ROM, so
+                    // they are refused outright when none is available.
+                    if (m_computer == "Spectrum" && m_ZX80Emulators.Count == 0)
                     {
                         progErrorMsg = "No ZX80 emulator ROM available";
                         prog = null;
@@ -641,7 +646,7 @@ namespace CartridgeCreator.ZXC4
                     prog = new FileZX80(filename, 9);
                     // The first available emulator is the default; the user can change it later
                     // through setEmulator.
-                    prog.EmulatorRequired = m_ZX80Emulators[0].Description;
+                    prog.EmulatorRequired = (m_ZX80Emulators.Count > 0) ? m_ZX80Emulators[0].Description : "";
                     // These programs appear through their emulator, so their own menu visibility
                     // option is disabled.
                     prog.VisibleInMenuEnabled = false;
@@ -650,14 +655,15 @@ namespace CartridgeCreator.ZXC4
                 case ".P":
                 case ".81":
                 case ".P81":
-                    if (m_ZX81Emulators.Count == 0)
+                    if (m_computer == "Spectrum" && m_ZX81Emulators.Count == 0)
                     {
                         progErrorMsg = "No ZX81 emulator ROM available";
                         prog = null;
                         return Status.STATUS_INVALID_FILE;
                     }
                     prog = new FileZX81(filename, 9);
-                    prog.EmulatorRequired = m_ZX81Emulators[0].Description;
+                    prog.EmulatorRequired = (m_ZX81Emulators.Count > 0) ? m_ZX81Emulators[0].Description : "";
+                    ((FileZX81)prog).ZX81Emulation = (m_computer == "Spectrum");
                     prog.VisibleInMenuEnabled = false;
                     break;
    
@@ -668,6 +674,13 @@ namespace CartridgeCreator.ZXC4
                         FileProgram.Status.STATUS_UNSUPPORTED_FILE, "");
                     prog = null;
                     return Status.STATUS_INVALID_FILE;
+            }
+
+            if (!ComputerTakes(prog.Type))
+            {
+                progErrorMsg = "The following file is not supported by this computer: " + Path.GetFileName(filename);
+                prog = null;
+                return Status.STATUS_INVALID_FILE;
             }
 
             // This will load the file and perform all necessary checks
@@ -807,6 +820,11 @@ namespace CartridgeCreator.ZXC4
         private void RemoveEmulator(FileProgram prog)
         {
             FileROMImage emulator;
+
+            if (m_computer != "Spectrum")
+            {
+                return;
+            }
 
             if (prog.Type == FileProgram.FileType.TYPE_ZX80) {
                 emulator = FindZX80Emulator(prog.EmulatorRequired);

@@ -27,10 +27,10 @@ namespace CartridgeCreator.ZXC4
             byte[] dataHeaderBytes;
 
             blockLengthCounter = GenerateTAPBlockBytes(block, blocks, promData, SpectrumFilename, out bytes, out dataHeaderBytes);
-            // In menu tape output each block is preceded by ID 0x10 and a little-endian pause
-            // word, 0x07D0 = 2000 here, in TZX standard-speed layout. Plain TAP output has no such
+            // In TZX output each block is preceded by ID 0x10 and a little-endian pause word,
+            // 0x07D0 = 2000 here, in TZX standard-speed layout. Plain TAP output has no such
             // prefix.
-            if (fileType == FileT.TAPE_MENU)
+            if (fileType != FileT.TAP_FILE)
             {
                 bw.Write((byte)0x10);
                 bw.Write((byte)0xD0);
@@ -45,7 +45,7 @@ namespace CartridgeCreator.ZXC4
                 bw.Write(dataHeaderBytes[i]);
             }
 
-            if (fileType == FileT.TAPE_MENU)
+            if (fileType != FileT.TAP_FILE)
             {
                 // The data block gets a shorter pause word, 0x03E8 = 1000.
                 bw.Write((byte)0x10);
@@ -451,7 +451,7 @@ namespace CartridgeCreator.ZXC4
         {
             // The default compilation name forces the Save As dialog, so the file is not written
             // under that placeholder name.
-            if (m_mainForm.m_FileAndDirectoriesSpectrum.m_lastCompilationName == "New Compilation.zxc")
+            if (FileAndDirectories.m_lastCompilationName == "New Compilation.zxc")
             {
                 SaveFile();
             }
@@ -476,7 +476,7 @@ namespace CartridgeCreator.ZXC4
             saveFileDialog.DefaultExt = "zxc";
             saveFileDialog.DereferenceLinks = true;
             saveFileDialog.Filter = "Compilation Files (*.zxc)|*.zxc";
-            saveFileDialog.InitialDirectory = m_mainForm.m_FileAndDirectoriesSpectrum.m_lastSaveCompilationDirectory;
+            saveFileDialog.InitialDirectory = FileAndDirectories.m_lastSaveCompilationDirectory;
             saveFileDialog.OverwritePrompt = true;
             saveFileDialog.Title = "Save Compilation";
 
@@ -489,10 +489,10 @@ namespace CartridgeCreator.ZXC4
 
             // The saved path may be changed by appending computer and cartridge information, so it
             // is the returned path that gets stored, not the dialog's own file name.
-            string filePath = FileNameHelper.AppendComputerCartridgeInfo(saveFileDialog.FileName, "Spectrum", "ZXC4", m_mainForm.m_appendFilenameInfo);
+            string filePath = FileNameHelper.AppendComputerCartridgeInfo(saveFileDialog.FileName, m_computer, m_pcb, m_mainForm.m_appendFilenameInfo);
 
-            m_mainForm.m_FileAndDirectoriesSpectrum.m_lastCompilationName = filePath;
-            m_mainForm.m_FileAndDirectoriesSpectrum.m_lastSaveCompilationDirectory = Path.GetDirectoryName(filePath);
+            FileAndDirectories.m_lastCompilationName = filePath;
+            FileAndDirectories.m_lastSaveCompilationDirectory = Path.GetDirectoryName(filePath);
 
             m_blankConfig = false;
 
@@ -515,7 +515,7 @@ namespace CartridgeCreator.ZXC4
             {
                 // If the file cannot be opened, the error is shown and the dirty flag is left
                 // unchanged, so the unsaved state is kept.
-                xWriter = new System.Xml.XmlTextWriter(m_mainForm.m_FileAndDirectoriesSpectrum.m_lastCompilationName, null);
+                xWriter = new System.Xml.XmlTextWriter(FileAndDirectories.m_lastCompilationName, null);
             }
             catch (Exception e)
             {
@@ -534,7 +534,7 @@ namespace CartridgeCreator.ZXC4
             WriteElement(xWriter, "cartridgeTitle", tbxCartridgeTitle.Text);
             WriteElement(xWriter, "startup", cbxStartup.Text);
             WriteElement(xWriter, "target", m_mainForm.Target);
-            WriteElement(xWriter, "pcb", "ZXC4");
+            WriteElement(xWriter, "pcb", m_pcb);
             WriteElement(xWriter, "includeProgrammer", cbxIncludeFlash.Text);
 
             int FileCount = lstFiles.Items.Count;
@@ -574,7 +574,7 @@ namespace CartridgeCreator.ZXC4
             UpdateOptions();
             m_mainForm.UpdateConfigName();
 
-            m_mainForm.AddMostRecentCompilation(m_mainForm.m_FileAndDirectoriesSpectrum.m_lastCompilationName);
+            m_mainForm.AddMostRecentCompilation(FileAndDirectories.m_lastCompilationName);
 
             return Status.STATUS_OK;
         }
@@ -850,7 +850,7 @@ namespace CartridgeCreator.ZXC4
             openFileDialog.CheckFileExists = true;
             openFileDialog.Multiselect = false;
             openFileDialog.DereferenceLinks = true;
-            openFileDialog.InitialDirectory = m_mainForm.m_FileAndDirectoriesSpectrum.m_lastOpenCompilationDirectory;
+            openFileDialog.InitialDirectory = FileAndDirectories.m_lastOpenCompilationDirectory;
 
             if (openFileDialog.ShowDialog() != DialogResult.OK)
             {
@@ -906,7 +906,7 @@ namespace CartridgeCreator.ZXC4
             // Lets the wait cursor appear before the load, which can take some time.
             Application.DoEvents();
 
-            m_mainForm.m_FileAndDirectoriesSpectrum.m_lastOpenCompilationDirectory = Path.GetDirectoryName(filePath);
+            FileAndDirectories.m_lastOpenCompilationDirectory = Path.GetDirectoryName(filePath);
 
             ClearConfiguration();
             // While loading, ConfigurationChanged is suppressed, so filling the controls does not
@@ -939,7 +939,7 @@ namespace CartridgeCreator.ZXC4
 
                 if ((status != Status.STATUS_CANCEL) && (status != Status.STATUS_FILE_NOT_FOUND))
                 {
-                    m_mainForm.m_FileAndDirectoriesSpectrum.m_lastCompilationName = filePath;
+                    FileAndDirectories.m_lastCompilationName = filePath;
                     m_mainForm.UpdateConfigName();
                 }
 
@@ -1029,7 +1029,7 @@ namespace CartridgeCreator.ZXC4
             openFileDialog.CheckFileExists = true;
             openFileDialog.Multiselect = false;
             openFileDialog.DereferenceLinks = true;
-            openFileDialog.InitialDirectory = m_mainForm.m_FileAndDirectoriesSpectrum.m_lastImportCompilationDirectory;
+            openFileDialog.InitialDirectory = FileAndDirectories.m_lastImportCompilationDirectory;
 
             if (openFileDialog.ShowDialog() != DialogResult.OK)
             {
@@ -1046,7 +1046,7 @@ namespace CartridgeCreator.ZXC4
             Application.DoEvents();
             this.EnableControls(false);
 
-            m_mainForm.m_FileAndDirectoriesSpectrum.m_lastImportCompilationDirectory = Path.GetDirectoryName(filePath);
+            FileAndDirectories.m_lastImportCompilationDirectory = Path.GetDirectoryName(filePath);
 
             string errorDetails;
             Status status = ImportConfiguration(filePath, out errorDetails);
@@ -1168,27 +1168,21 @@ namespace CartridgeCreator.ZXC4
             }
 
             XmlNode targetNode = GetNode("target", xmlRoot);
-            if (targetNode == null)
-            {
-                m_mainForm.Target = "Spectrum";
-            }
-            else
-            {
-                innerText = targetNode.InnerText.Trim();
+            // A file without a target tag is a Spectrum compilation.
+            innerText = (targetNode == null) ? "Spectrum" : targetNode.InnerText.Trim();
 
-                if (innerText != "Spectrum")
+            if (innerText != m_computer)
+            {
+                string target = innerText;
+                // Target names that end in K get " ROM" added so the error message reads
+                // better.
+                if (target.EndsWith("K"))
                 {
-                    string target = innerText;
-                    // Target names that end in K get " ROM" added so the error message reads
-                    // better.
-                    if (target.EndsWith("K"))
-                    {
-                        target += " ROM";
-                    }
-
-                    errorDetails = "The compilation file is for the " + target + ".";
-                    return Status.STATUS_OTHER_COMPUTER;
+                    target += " ROM";
                 }
+
+                errorDetails = "The compilation file is for the " + target + ".";
+                return Status.STATUS_OTHER_COMPUTER;
             }
 
 

@@ -52,37 +52,33 @@ namespace CartridgeCreator.ZXC4 {
             }
 
             node = GetNode("target", root);
-            if(node == null){
-                // A file without a target tag is treated as a Spectrum compilation.
-                m_mainForm.Target = "Spectrum";
-            }else{
-                text = node.InnerText.Trim();
+            // A file without a target tag is treated as a Spectrum compilation.
+            text = (node == null) ? "Spectrum" : node.InnerText.Trim();
 
-                if (text != "Spectrum"){
-                    // unsupported computer
-                    String changePCB = text;
+            if (text != m_computer){
+                // unsupported computer
+                String changePCB = text;
 
-                    // Targets whose names end in "K" get " ROM" added to the name shown in the
-                    // prompt.
-                    if(changePCB.EndsWith("K")){
-                        changePCB += " ROM";
-                    }
-
-                    DialogResult result = MessageBox.Show("The compilation file is for the " + changePCB + ".\n\nDo you wish to switch to that computer type?", "Cartridge Creator", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-
-                    if(result == DialogResult.Yes){
-                        m_mainForm.Target = text;
-                        // The same file is reloaded under the newly chosen target, and this load
-                        // stops here.
-                        m_mainForm.LoadConfigFileForPCB(filePath, "ZXC4");
-                        return Status.STATUS_OTHER_COMPUTER;
-                    }else{
-                        return Status.STATUS_CANCEL;
-                    }
+                // Targets whose names end in "K" get " ROM" added to the name shown in the
+                // prompt.
+                if(changePCB.EndsWith("K")){
+                    changePCB += " ROM";
                 }
 
-                m_mainForm.Target = text;
+                DialogResult result = MessageBox.Show("The compilation file is for the " + changePCB + ".\n\nDo you wish to switch to that computer type?", "Cartridge Creator", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+
+                if(result == DialogResult.Yes){
+                    m_mainForm.Target = text;
+                    // The same file is reloaded under the newly chosen target, and this load
+                    // stops here.
+                    m_mainForm.LoadConfigFileForPCB(filePath, m_pcb);
+                    return Status.STATUS_OTHER_COMPUTER;
+                }else{
+                    return Status.STATUS_CANCEL;
+                }
             }
+
+            m_mainForm.Target = text;
 
             node = GetNode("pcb", root);
             if(node == null){
@@ -92,7 +88,7 @@ namespace CartridgeCreator.ZXC4 {
 
             text = node.InnerText.Trim();
 
-            if (text != "ZXC4"){
+            if (text != m_pcb){
                 // unsupported cartridge
                 DialogResult result = MessageBox.Show("The compilation file is for the " + text + ".\n\nDo you wish to switch to that ROM cartridge type?", "Cartridge Creator", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 
@@ -223,8 +219,8 @@ namespace CartridgeCreator.ZXC4 {
                 // The saved emulator requirement can differ from the emulator that was actually
                 // picked for the program. Such an entry is removed and inserted again, so that the
                 // requirement is re-evaluated against the full, loaded list.
-                if((file.Type == FileProgram.FileType.TYPE_ZX80 && file.EmulatorRequired != ((FileZX80)file).Emulator.Description)
-                   || (file.Type == FileProgram.FileType.TYPE_ZX81 && file.EmulatorRequired != ((FileZX81)file).Emulator.Description)){
+                if(m_computer == "Spectrum" && ((file.Type == FileProgram.FileType.TYPE_ZX80 && file.EmulatorRequired != ((FileZX80)file).Emulator.Description)
+                   || (file.Type == FileProgram.FileType.TYPE_ZX81 && file.EmulatorRequired != ((FileZX81)file).Emulator.Description))){
 
                     FileProgram newFile;
                     // refresh files with unnecessary emulator requirements
@@ -562,8 +558,8 @@ namespace CartridgeCreator.ZXC4 {
         }
 
         /// <summary>
-        /// Returns true for an unknown type name or an extension that does not fit the type.
-        /// Extensions are compared without regard to case.
+        /// Returns true for an unknown type name, an extension that does not fit the type, or a
+        /// type this computer does not take. Extensions are compared without regard to case.
         /// </summary>
         private bool TypeMismatch(String type, String filePath){
             String ext = Path.GetExtension(filePath).ToUpper();
@@ -615,7 +611,7 @@ namespace CartridgeCreator.ZXC4 {
                     return true;
             }
 
-            return false;
+            return !ComputerTakes((FileProgram.FileType)Enum.Parse(typeof(FileProgram.FileType), type));
         }
 
         private void lstFiles_KeyDown(Object sender, KeyEventArgs e){

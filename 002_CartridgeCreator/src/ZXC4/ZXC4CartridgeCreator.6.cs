@@ -171,9 +171,12 @@ namespace CartridgeCreator.ZXC4
             Refresh();
         }
 
+        /// <summary>
+        /// ZXC2 takes an EPROM, so only the flash boards can be sent to.
+        /// </summary>
         public bool FlashPROM()
         {
-            return true;
+            return m_pcb != "ZXC2";
         }
 
         /// <summary>
@@ -181,8 +184,8 @@ namespace CartridgeCreator.ZXC4
         /// </summary>
         public string GetExportDirectory
         {
-            get{ return m_mainForm.m_FileAndDirectoriesSpectrum.m_lastExportCompilationDirectory;}
-            private set{ m_mainForm.m_FileAndDirectoriesSpectrum.m_lastExportCompilationDirectory = value; }
+            get{ return FileAndDirectories.m_lastExportCompilationDirectory;}
+            private set{ FileAndDirectories.m_lastExportCompilationDirectory = value; }
         }
 
         /// <summary>
@@ -190,7 +193,7 @@ namespace CartridgeCreator.ZXC4
         /// </summary>
         public string GetCompilationName
         {
-            get { return m_mainForm.m_FileAndDirectoriesSpectrum.m_lastCompilationName; }
+            get { return FileAndDirectories.m_lastCompilationName; }
         }
 
         /// <summary>
@@ -202,7 +205,7 @@ namespace CartridgeCreator.ZXC4
             errorMessage = null;
 
             // Optionally append the cartridge type and compilation name to the zip file name.
-            zipFilePath = FileNameHelper.AppendComputerCartridgeInfo(zipFilePath, "Spectrum", "ZXC4", m_mainForm.m_appendFilenameInfo);
+            zipFilePath = FileNameHelper.AppendComputerCartridgeInfo(zipFilePath, m_computer, m_pcb, m_mainForm.m_appendFilenameInfo);
 
             // Get the path contining the files. This will be pre-pended to the new internal paths.
             string exportPath = System.IO.Path.GetDirectoryName(zipFilePath);

@@ -38,7 +38,33 @@ namespace CartridgeCreator.ZXC4
 		private const string PAGING_128 = "128 Only";
 		private const string PAGING_ZXC = "ZXC Only";
 		private const string PAGING_128_ZXC = "128 + ZXC";
-		
+
+		public enum Status { STATUS_OK, STATUS_FULL, STATUS_ABORT, STATUS_IGNORE, STATUS_INVALID_FILE, STATUS_FILE_NOT_FOUND, STATUS_CANCEL,
+							 STATUS_COULD_NOT_SAVE, STATUS_OTHER_PCB, STATUS_OTHER_COMPUTER, STATUS_UNSUPPORTED_PCB, STATUS_UNSUPPORTED_VERSION }
+
+		/// <summary>
+		/// The kinds of tape file the image can be written as.
+		/// </summary>
+		public enum FileT { TAP_FILE, TZX_FILE, TAPE_MENU }
+
+		/// <summary>
+		/// A run of populated bytes in one bank, sent or written as one programming block.
+		/// </summary>
+		public struct Block
+		{
+			public int number;
+			public int bank;
+			public int startAddress;
+			public int length;
+			public bool erase;
+		}
+
+		/// <summary>
+		/// The computer ("Spectrum", "ZX81", "ZX80 4K" or "ZX80 8K") and the board this panel serves.
+		/// </summary>
+		private readonly string m_computer;
+		private readonly string m_pcb;
+
 		private PROM m_prom;
 		private uint m_maxPrograms;
 		private bool m_menuAvailable;
@@ -141,8 +167,14 @@ namespace CartridgeCreator.ZXC4
 		private ComboBox cbxIncludeChars;
 		private OpenFileDialog browseFileDialog;
 
-		public ZXC4CartridgeCreator()
+		public ZXC4CartridgeCreator() : this("Spectrum", "ZXC4")
 		{
+		}
+
+		protected ZXC4CartridgeCreator(string computer, string pcb)
+		{
+			m_computer = computer;
+			m_pcb = pcb;
 			InitializeComponent();
 
 			// Create an instance of a ListView column sorter and assign it 
@@ -163,15 +195,19 @@ namespace CartridgeCreator.ZXC4
 		public void Initialise(frmCartridgeCreator mainForm)
 		{			
 			m_mainForm = mainForm;
-			m_prom = new PROM();
+			m_prom = new PROM(m_computer, m_pcb);
 			m_menuAvailable = m_prom.LoadMenuCode();
 			m_flashAvailable = m_prom.LoadFlashCode();
 			// Without menu code the cartridge can hold only a single program, so the limit drops
 			// from MAX_PROGRAMS to 1.
 			m_maxPrograms = (uint)(m_menuAvailable ? MAX_PROGRAMS : 1);
 								
-			LoadZX80Emulators(Application.StartupPath);
-			LoadZX81Emulators(Application.StartupPath);
+			// Only the Spectrum runs ZX80 and ZX81 programs through emulator ROMs.
+			if (m_computer == "Spectrum")
+			{
+				LoadZX80Emulators(Application.StartupPath);
+				LoadZX81Emulators(Application.StartupPath);
+			}
 
 			m_ignoreDirtyFlag = false;
 
@@ -212,6 +248,58 @@ namespace CartridgeCreator.ZXC4
 			return path;
 		}
 
+		/// <summary>
+		/// The last-used folders and recent lists of this panel's computer.
+		/// </summary>
+		private FilesAndDirectories FileAndDirectories
+		{
+			get
+			{
+				switch (m_computer)
+				{
+					case "ZX81":
+						return m_mainForm.m_FileAndDirectoriesZX81;
+					case "ZX80 4K":
+						return m_mainForm.m_FileAndDirectoriesZX80_4K;
+					case "ZX80 8K":
+						return m_mainForm.m_FileAndDirectoriesZX80_8K;
+					default:
+						return m_mainForm.m_FileAndDirectoriesSpectrum;
+				}
+			}
+		}
+
+		/// <summary>
+		/// The add dialog's filters after "All Programs", in the order of the filter indexes the
+		/// menu items choose (2 snapshots, 3 ZX80, 4 ZX81, 5 ROM images), and a type of each.
+		/// </summary>
+		private static readonly string[] ADD_FILTERS = {
+			"Snapshots (*.z80;*.sna;*.szx)|*.z80;*.sna;*.szx",
+			"ZX80 Programs (*.o;*.80;*.p80)|*.o;*.80;*.p80",
+			"ZX81 Programs (*.p;*.81;*.p81)|*.p;*.81;*.p81",
+			"ROM Images (*.rom;*.bin)|*.rom;*.bin" };
+		private static readonly FileProgram.FileType[] ADD_FILTER_TYPES = {
+			FileProgram.FileType.TYPE_SNAPSHOT_Z80, FileProgram.FileType.TYPE_ZX80, FileProgram.FileType.TYPE_ZX81, FileProgram.FileType.TYPE_ROM };
+
+		/// <summary>
+		/// The Spectrum takes every type; the ZX81 its programs and ROM images; the ZX80 with the 8K
+		/// ROM ZX81 programs; the ZX80 with the 4K ROM ZX80 programs.
+		/// </summary>
+		private bool ComputerTakes(FileProgram.FileType type)
+		{
+			switch (m_computer)
+			{
+				case "ZX81":
+					return type == FileProgram.FileType.TYPE_ZX81 || type == FileProgram.FileType.TYPE_ROM;
+				case "ZX80 8K":
+					return type == FileProgram.FileType.TYPE_ZX81;
+				case "ZX80 4K":
+					return type == FileProgram.FileType.TYPE_ZX80;
+				default:
+					return true;
+			}
+		}
+
 		private void ClearConfiguration()
 		{
 			// Suppresses dirty tracking while controls are reset, so this default state does not
@@ -223,7 +311,7 @@ namespace CartridgeCreator.ZXC4
 			m_mainForm.m_configChanged = false;
 			m_blankConfig = true;
 			cbxStartup.Text = "Auto";
-			m_mainForm.m_FileAndDirectoriesSpectrum.m_lastCompilationName = "New Compilation.zxc";
+			FileAndDirectories.m_lastCompilationName = "New Compilation.zxc";
 			
 			m_mainForm.UpdateConfigName();
 
@@ -259,8 +347,26 @@ namespace CartridgeCreator.ZXC4
 			
 			cbxStartup.Text = "Auto";
 			cbxMemoryType.Text = "FLASH";
-			cbxIncludeFlash.Text = "Hidden";
+			cbxIncludeFlash.Text = m_flashAvailable ? "Hidden" : "No";
 			cbxIncludeChars.Text = "No";
+			cbxIncludeChars.Enabled = m_prom.CharsetAvailable;
+
+			// Colour and character files are for programs on the ZX80 and ZX81 themselves.
+			bool native = (m_computer != "Spectrum");
+			lblColourFile.Visible = native;
+			tbxColourFile.Visible = native;
+			btnColourFile.Visible = native;
+			btnClearColourFile.Visible = native;
+			lblCharactersFile.Visible = native;
+			tbxCharactersFile.Visible = native;
+			btnCharactersFile.Visible = native;
+			btnClearCharactersFile.Visible = native;
+
+			// The editable boxes take the main window's Undo, Cut, Copy, Paste and Delete menu.
+			tbxCartridgeTitle.ContextMenuStrip = m_mainForm.contextMenuStrip;
+			tbxTitle.ContextMenuStrip = m_mainForm.contextMenuStrip;
+			tbxPublisher.ContextMenuStrip = m_mainForm.contextMenuStrip;
+			tbxReference.ContextMenuStrip = m_mainForm.contextMenuStrip;
 
 			tbxCartridgeTitle.BackColor = System.Drawing.SystemColors.Window;
 			tbxTitle.BackColor = System.Drawing.SystemColors.Window;
@@ -448,31 +554,31 @@ namespace CartridgeCreator.ZXC4
 		{
 			// The filter index is 1-based and follows the Filter string order: 1 all, 2 snapshots,
 			// 3 ZX80, 4 ZX81, 5 ROM images.
-			m_mainForm.m_FileAndDirectoriesSpectrum.m_lastAddProgramFilterIndex = 1;
+			FileAndDirectories.m_lastAddProgramFilterIndex = 1;
 			AddFile();
 		}
 
 		public void addSnapshotMenuItem_Click()
 		{
-			m_mainForm.m_FileAndDirectoriesSpectrum.m_lastAddProgramFilterIndex = 2;
+			FileAndDirectories.m_lastAddProgramFilterIndex = 2;
 			AddFile();
 		}
 
 		public void addROMImageMenuItem_Click()
 		{
-			m_mainForm.m_FileAndDirectoriesSpectrum.m_lastAddProgramFilterIndex = 5;
+			FileAndDirectories.m_lastAddProgramFilterIndex = 5;
 			AddFile();
 		}
 
 		public void addZX80ProgramMenuItem_Click()
 		{
-			m_mainForm.m_FileAndDirectoriesSpectrum.m_lastAddProgramFilterIndex = 3;
+			FileAndDirectories.m_lastAddProgramFilterIndex = 3;
 			AddFile();
 		}
 		
 		public void addZX81ProgramMenuItem_Click()
 		{
-			m_mainForm.m_FileAndDirectoriesSpectrum.m_lastAddProgramFilterIndex = 4;
+			FileAndDirectories.m_lastAddProgramFilterIndex = 4;
 			AddFile();
 		}
 		
@@ -485,35 +591,35 @@ namespace CartridgeCreator.ZXC4
 		public void tsmAnyFile_Click()
 		{
 			lstFiles.Focus();
-			m_mainForm.m_FileAndDirectoriesSpectrum.m_lastAddProgramFilterIndex = 1;
+			FileAndDirectories.m_lastAddProgramFilterIndex = 1;
 			AddFile();
 		}
 
 		public void tsmSnapshot_Click()
 		{
 			lstFiles.Focus();
-			m_mainForm.m_FileAndDirectoriesSpectrum.m_lastAddProgramFilterIndex = 2;
+			FileAndDirectories.m_lastAddProgramFilterIndex = 2;
 			AddFile();
 		}
 
 		public void tsmROM_Click()
 		{
 			lstFiles.Focus();
-			m_mainForm.m_FileAndDirectoriesSpectrum.m_lastAddProgramFilterIndex = 5;
+			FileAndDirectories.m_lastAddProgramFilterIndex = 5;
 			AddFile();
 		}
 
 		public void tsmZX80Program_Click()
 		{
 			lstFiles.Focus();
-			m_mainForm.m_FileAndDirectoriesSpectrum.m_lastAddProgramFilterIndex = 3;
+			FileAndDirectories.m_lastAddProgramFilterIndex = 3;
 			AddFile();
 		}
 		
 		public void tsmZX81Program_Click()
 		{
 			lstFiles.Focus();
-			m_mainForm.m_FileAndDirectoriesSpectrum.m_lastAddProgramFilterIndex = 4;
+			FileAndDirectories.m_lastAddProgramFilterIndex = 4;
 			AddFile();
 		}
 		
@@ -523,18 +629,28 @@ namespace CartridgeCreator.ZXC4
 			
 			OpenFileDialog openFileDialog = new OpenFileDialog();
 			openFileDialog.Title = "Select Program";
-			openFileDialog.Filter = 
-				"All Programs (*.z80;*.sna;*.szx;*.o;*.80;*.p80;*.p;*.81;*.p81;*.rom;*.bin)|*.z80;*.sna;*.szx;*.o;*.80;*.p80;*.p;*.81;*.p81;*.rom;*.bin" +
-				"|Snapshots (*.z80;*.sna;*.szx)|*.z80;*.sna;*.szx" + 
-				"|ZX80 Programs (*.o;*.80;*.p80)|*.o;*.80;*.p80" + 
-				"|ZX81 Programs (*.p;*.81;*.p81)|*.p;*.81;*.p81" + 
-				"|ROM Images (*.rom;*.bin)|*.rom;*.bin";
+			// Only the types this computer takes are offered; the filter indexes the menu items
+			// choose are mapped onto the entries shown.
+			System.Collections.Generic.List<int> filterIndexes = new System.Collections.Generic.List<int> { 1 };
+			string filters = "";
+			string extensions = "";
+			for (int index = 2; index <= ADD_FILTERS.Length + 1; index++)
+			{
+				if (ComputerTakes((FileProgram.FileType)ADD_FILTER_TYPES[index - 2]))
+				{
+					filterIndexes.Add(index);
+					string filter = ADD_FILTERS[index - 2];
+					filters += "|" + filter;
+					extensions += ((extensions == "") ? "" : ";") + filter.Substring(filter.IndexOf('|') + 1);
+				}
+			}
+			openFileDialog.Filter = "All Programs (" + extensions + ")|" + extensions + filters;
 			openFileDialog.DefaultExt = "z80";
-			openFileDialog.FilterIndex = m_mainForm.m_FileAndDirectoriesSpectrum.m_lastAddProgramFilterIndex;
+			openFileDialog.FilterIndex = Math.Max(1, filterIndexes.IndexOf(FileAndDirectories.m_lastAddProgramFilterIndex) + 1);
 			openFileDialog.CheckFileExists = true;
 			openFileDialog.Multiselect = true;
 			openFileDialog.DereferenceLinks = true;
-			openFileDialog.InitialDirectory = m_mainForm.m_FileAndDirectoriesSpectrum.m_lastAddProgramDirectory;
+			openFileDialog.InitialDirectory = FileAndDirectories.m_lastAddProgramDirectory;
 			
 			if (openFileDialog.ShowDialog() != DialogResult.OK)
 			{
@@ -543,8 +659,8 @@ namespace CartridgeCreator.ZXC4
 
 			// Both the filter choice and the folder are remembered so the next add dialog reopens
 			// where the user left off.
-			m_mainForm.m_FileAndDirectoriesSpectrum.m_lastAddProgramFilterIndex = openFileDialog.FilterIndex;
-			m_mainForm.m_FileAndDirectoriesSpectrum.m_lastAddProgramDirectory = System.IO.Path.GetDirectoryName(openFileDialog.FileName);
+			FileAndDirectories.m_lastAddProgramFilterIndex = filterIndexes[openFileDialog.FilterIndex - 1];
+			FileAndDirectories.m_lastAddProgramDirectory = System.IO.Path.GetDirectoryName(openFileDialog.FileName);
 			
 			string[] filenames = openFileDialog.FileNames;
 					
@@ -639,9 +755,9 @@ namespace CartridgeCreator.ZXC4
 				return Status.STATUS_FULL;
 			}
 
-			// Any PROM status other than STATUS_OK is reported to the caller as STATUS_FULL,
-			// whatever the underlying cause.
-			if (InsertFile(filename, morePrograms, out prog, true, false, oldProg, setEmulator, changingEmulator, false) != PROM.Status.STATUS_OK)
+			// Any status other than STATUS_OK is reported to the caller as STATUS_FULL, whatever the
+			// underlying cause.
+			if (InsertFile(filename, morePrograms, out prog, true, false, oldProg, setEmulator, changingEmulator, false) != Status.STATUS_OK)
 			{
 				return Status.STATUS_FULL;
 			}

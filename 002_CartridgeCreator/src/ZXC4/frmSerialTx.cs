@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using System.Threading;
 using System.Collections.Generic;
 
-namespace CartridgeCreator.ZX80_8K_ZXC4
+namespace CartridgeCreator.ZXC4
 {
     public class frmSerialTx : Form
     {
@@ -51,6 +51,15 @@ namespace CartridgeCreator.ZX80_8K_ZXC4
         private volatile uint m_bytePos;
         private volatile bool m_retryBlock;
         private bool m_forceSingleByteWrites;
+        /// <summary>
+        /// The Interface 2 port has no handshake lines, so its transfers are paced by these delays
+        /// (milliseconds) instead: after each byte, after each part of a frame's header, and after
+        /// each block.
+        /// </summary>
+        private bool m_targetIF2Port;
+        private int m_byteDelay;
+        private int m_headerDelay;
+        private int m_blockDelay;
         private StatusT m_status;
         private List<ZXC4CartridgeCreator.Block> m_blocks;
         private ZXC4CartridgeCreator.Block m_block;
@@ -311,6 +320,40 @@ namespace CartridgeCreator.ZX80_8K_ZXC4
             set { m_forceSingleByteWrites = value; }
         }
 
+        public bool TargetIF2Port
+        {
+            set
+            {
+                m_targetIF2Port = value;
+                comPort.Handshake = value ? Handshake.None : Handshake.RequestToSend;
+            }
+        }
+
+        public int ByteDelay
+        {
+            set { m_byteDelay = value; }
+        }
+
+        public int HeaderDelay
+        {
+            set { m_headerDelay = value; }
+        }
+
+        public int BlockDelay
+        {
+            set { m_blockDelay = value; }
+        }
+
+        /// <summary>
+        /// Waits for the given time, or less if the user cancels.
+        /// </summary>
+        private void Pause(int milliseconds)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (DateTime.Now < end && !m_requestTerminate)
+                Thread.Sleep(1);
+        }
+
         public StatusT Status
         {
             get { return m_status; }
@@ -349,6 +392,8 @@ namespace CartridgeCreator.ZX80_8K_ZXC4
                 // Only a cancel stops the run. Other results leave later blocks still sent.
                 if (status == StatusT.STATUS_CANCELLED)
                     break;
+                if (m_targetIF2Port)
+                    Pause(m_blockDelay);
             }
 
             comPort.Close();
@@ -474,7 +519,7 @@ namespace CartridgeCreator.ZX80_8K_ZXC4
                     // Otherwise this loops again with writeTimeout still true.
                     if (comPort.BytesToWrite == 0)
                     {
-                        if (comPort.CtsHolding)
+                        if (m_targetIF2Port || comPort.CtsHolding)
                         {
                             try
                             {
@@ -483,8 +528,13 @@ namespace CartridgeCreator.ZX80_8K_ZXC4
 
                                 // After the first byte (bytePos 1) and after byte 10, the
                                 // programmer must drop CTS and raise it again before more is sent.
-                                // This still happens when single-byte writes are forced.
-                                if (bytePos == 1 || bytePos == 10)
+                                // This still happens when single-byte writes are forced. Through
+                                // the Interface 2 port the delays stand in for the handshake.
+                                if (m_targetIF2Port)
+                                {
+                                    Pause((bytePos == 1 || bytePos == 10) ? m_headerDelay : m_byteDelay);
+                                }
+                                else if (bytePos == 1 || bytePos == 10)
                                 {
                                     BeginInvoke(new UpdateDelegate(UpdateUI));
                                     while (comPort.CtsHolding || (comPort.BytesToWrite > 0))

@@ -1,0 +1,12 @@
+namespace CartridgeCreator.ZXC2
+{
+    /// <summary>
+    /// The Spectrum ZXC2 panel: the Spectrum ZXC4 panel serving another computer and board.
+    /// </summary>
+    public class ZXC2CartridgeCreator : ZXC4.ZXC4CartridgeCreator
+    {
+        public ZXC2CartridgeCreator() : base("Spectrum", "ZXC2")
+        {
+        }
+    }
+}
