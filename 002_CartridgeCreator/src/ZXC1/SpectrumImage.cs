@@ -1070,7 +1070,7 @@ class SpectrumImage
 
    private int FindSpareRomSpace(byte[] ROMBytes, int highAddress)
    {
-      for (int i1 = highAddress; i1 <= SPEC_SPARE_ROM_START_ADDR; i1--)
+      for (int i1 = highAddress; i1 >= SPEC_SPARE_ROM_START_ADDR; i1--)
       {
          if (ROMBytes[i1 - 1] != 0xFF)
          {

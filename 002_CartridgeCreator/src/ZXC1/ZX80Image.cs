@@ -8,7 +8,8 @@ namespace CartridgeCreator.ZXC1
     // Class: ZX80Image
     // --------------------------------------------------------------------
     // This class generates a set of 16K ROM images, one for each RAM bank
-    // required for storage of the ZX80 file to be loaded.
+    // required for storage of the ZX80 file to be loaded. ZX81Image derives
+    // from it and replaces only ProgramBytes and AppendReturnToRomCode.
     // --------------------------------------------------------------------
     internal class ZX80Image
     {
@@ -180,15 +181,10 @@ namespace CartridgeCreator.ZXC1
             // Copied into a list so that GetRange can slice the kept ROM contents into each image.
             List<byte> ROMBytes = ROM.OfType<byte>().ToList();
 
-            // calculate the required size of auto run code
-            if (autoRunLineNumber > 0)
-            {
-                autorunCodeLength = 37;
-            }
-            else
-            {
-                autorunCodeLength = 24;
-            }
+            // calculate the required size of auto run code by generating it once
+            m_imageBytes.Clear();
+            AppendReturnToRomCode(0, autoRunLineNumber);
+            autorunCodeLength = m_imageBytes.Count;
 
             // if spare ROM area is used, calculate available storage in ROM
             if (useSpareRomArea)
@@ -242,8 +238,7 @@ namespace CartridgeCreator.ZXC1
             loaderSize = (SYSVARS_SIZE + 45) + 6 + autorunCodeLength + 1;
 
             // get program bytes into a usable form
-            byte[] programBytes;
-            m_zx80File.FileData(out programBytes);
+            byte[] programBytes = ProgramBytes(stackAdr);
 
             // compress the file
             List<byte> programBlocksCompressed = CompressProgram(SYSVARS_ADDR, 0, programBytes);
@@ -577,35 +572,10 @@ namespace CartridgeCreator.ZXC1
                     }
                 }
 
-                // return to the ZX80 ROM
+                // return to the ROM
                 if (cartFirst || (isFirstBank && !useSpareRomArea) || (cartLast && useSpareRomArea))
                 {
-                    AppendHexBytes(0xFD, 0x21, 0x00, 0x40);     // LD IY,&4000
-                    AppendHexBytes(0x3E, 0x0E);                 // LD A,&0E
-                    AppendHexBytes(0xED, 0x47);                 // LD I,A
-                    AppendHexBytes(0xED, 0x56);                 // IM 1
-                    AppendHexBytes(0x31);                       // LD SP,
-                    AppendInteger(stackAdr);
-                    AppendHexBytes(0x21, 0xAA, 0x3F);           // LD HL,&3FAA
-                    AppendHexBytes(0xE5);                       // PUSH HL
-                    AppendHexBytes(0xCD, 0x47, 0x07);           // CALL &0747
-                    AppendHexBytes(0xD9);                       // EXX
-                    if (autoRunLineNumber > 0)
-                    {
-                        // return into the ZX80 and run from the line
-                        AppendHexBytes(0x21, 0xFF, 0x88);       // LD HL,&88FF
-                        AppendHexBytes(0x22, 0x00, 0x40);       // LD (&4000),HL
-                        AppendHexBytes(0x21, 0x47, 0x04);       // LD HL,&0447
-                        AppendHexBytes(0xE5);                   // PUSH HL
-                        AppendHexBytes(0x01);
-                        AppendInteger(autoRunLineNumber);       // LD BC,LINE NUMBER
-                        AppendHexBytes(0xC3, 0x34, 0x09);       // JP &0934
-                    }
-                    else
-                    {
-                        // if no autorun is required; back to ZX80
-                        AppendHexBytes(0xC3, 0x83, 0x02);       // JP &0283
-                    }
+                    AppendReturnToRomCode(stackAdr, autoRunLineNumber);
                 }
 
                 // the program blocks and the block copier
@@ -711,6 +681,69 @@ namespace CartridgeCreator.ZXC1
         }
         // --------------------------------------------------------------------
         //  End: GenerateImage(int, int, bool, List<byte[]>)
+        // --------------------------------------------------------------------
+
+        //  FUNCTION: ProgramBytes(int)
+        // --------------------------------------------------------------------
+        //  PURPOSE: Gives the bytes to be loaded into RAM from 16384 on. For
+        //           the ZX80 these are the file itself. ZX81Image gives its own.
+        // --------------------------------------------------------------------
+        //  INPUT: ramTop: the top of the RAM available to the machine.
+        // --------------------------------------------------------------------
+        //  RETURNS: byte[]: the bytes of the program.
+        // --------------------------------------------------------------------
+        protected virtual byte[] ProgramBytes(int ramTop)
+        {
+            byte[] programBytes;
+            m_zx80File.FileData(out programBytes);
+            return programBytes;
+        }
+        // --------------------------------------------------------------------
+        //  End: ProgramBytes(int)
+        // --------------------------------------------------------------------
+
+        //  FUNCTION: AppendReturnToRomCode(int, int)
+        // --------------------------------------------------------------------
+        //  PURPOSE: Appends the code that returns to the ZX80 ROM once the
+        //           program is in RAM. ZX81Image appends its own.
+        // --------------------------------------------------------------------
+        //  INPUT: stackAdr: the top of the RAM available to the machine.
+        //  autoRunLineNumber: if the program should automatically run on load
+        //                      this is the line that execution will commence.
+        // --------------------------------------------------------------------
+        //  RETURNS: N/A.
+        // --------------------------------------------------------------------
+        protected virtual void AppendReturnToRomCode(int stackAdr, int autoRunLineNumber)
+        {
+            AppendHexBytes(0xFD, 0x21, 0x00, 0x40);     // LD IY,&4000
+            AppendHexBytes(0x3E, 0x0E);                 // LD A,&0E
+            AppendHexBytes(0xED, 0x47);                 // LD I,A
+            AppendHexBytes(0xED, 0x56);                 // IM 1
+            AppendHexBytes(0x31);                       // LD SP,
+            AppendInteger(stackAdr);
+            AppendHexBytes(0x21, 0xAA, 0x3F);           // LD HL,&3FAA
+            AppendHexBytes(0xE5);                       // PUSH HL
+            AppendHexBytes(0xCD, 0x47, 0x07);           // CALL &0747
+            AppendHexBytes(0xD9);                       // EXX
+            if (autoRunLineNumber > 0)
+            {
+                // return into the ZX80 and run from the line
+                AppendHexBytes(0x21, 0xFF, 0x88);       // LD HL,&88FF
+                AppendHexBytes(0x22, 0x00, 0x40);       // LD (&4000),HL
+                AppendHexBytes(0x21, 0x47, 0x04);       // LD HL,&0447
+                AppendHexBytes(0xE5);                   // PUSH HL
+                AppendHexBytes(0x01);
+                AppendInteger(autoRunLineNumber);       // LD BC,LINE NUMBER
+                AppendHexBytes(0xC3, 0x34, 0x09);       // JP &0934
+            }
+            else
+            {
+                // if no autorun is required; back to ZX80
+                AppendHexBytes(0xC3, 0x83, 0x02);       // JP &0283
+            }
+        }
+        // --------------------------------------------------------------------
+        //  End: AppendReturnToRomCode(int, int)
         // --------------------------------------------------------------------
 
         //  FUNCTION: FindSpareRomSpace(byte[])
@@ -900,20 +933,20 @@ namespace CartridgeCreator.ZXC1
         // --------------------------------------------------------------------
 
         // helper/utility methods for appending hex bytes and words to the image byte array
-        private void AppendHexBytes(byte b)
+        protected void AppendHexBytes(byte b)
         {
             // append a single byte
             m_imageBytes.Add(b);
         }
 
-        private void AppendHexBytes(byte b1, byte b2)
+        protected void AppendHexBytes(byte b1, byte b2)
         {
             // append two bytes in sequence
             AppendHexBytes(b1);
             AppendHexBytes(b2);
         }
 
-        private void AppendHexBytes(byte b1, byte b2, byte b3)
+        protected void AppendHexBytes(byte b1, byte b2, byte b3)
         {
             // appending three bytes in sequence
             AppendHexBytes(b1);
@@ -921,7 +954,7 @@ namespace CartridgeCreator.ZXC1
             AppendHexBytes(b3);
         }
 
-        private void AppendHexBytes(byte b1, byte b2, byte b3, byte b4)
+        protected void AppendHexBytes(byte b1, byte b2, byte b3, byte b4)
         {
             // appending four bytes in sequence
             AppendHexBytes(b1);
@@ -933,7 +966,7 @@ namespace CartridgeCreator.ZXC1
         /// <summary>
         /// Little-endian order, as Z80 word operands require; only the low 16 bits are kept.
         /// </summary>
-        private void AppendInteger(int w)
+        protected void AppendInteger(int w)
         {
             // appending a word value, LSB:MSB
             AppendHexBytes((byte)(w & 0x00ff));

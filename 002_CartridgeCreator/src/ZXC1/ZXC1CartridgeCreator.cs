@@ -1328,7 +1328,7 @@ namespace CartridgeCreator.ZXC1
             fileROM.Load(false);
             SpectrumImage spectrumImage = new SpectrumImage(m_prog, fileROM);
             CartridgeCreator.ZXC1.SpectrumImage.Status status = spectrumImage.GenerateImage(bytesRequired, cbxEmbedSpectrumROM.Checked, cbxUseSpareArea.Checked, pageBanks);
-            if (status != CartridgeCreator.ZXC1.SpectrumImage.Status.STATUS_OK)
+            if (status != CartridgeCreator.ZXC1.SpectrumImage.Status.GENERATE_SUCCESS)
             {
                 throw new Exception("Failed to generate Spectrum image");
             }
@@ -1362,7 +1362,7 @@ namespace CartridgeCreator.ZXC1
             fileROM.Load(false);
             ZX81Image zx81Image = new ZX81Image((FileZX81)m_prog, fileROM);
             CartridgeCreator.ZXC1.ZX81Image.Status status = zx81Image.GenerateImage(bytesRequired, autoRunLineNumber, cbxUseSpareArea.Checked, pageBanks);
-            if (status != CartridgeCreator.ZXC1.ZX81Image.Status.STATUS_OK)
+            if (status != CartridgeCreator.ZXC1.ZX81Image.Status.GENERATE_SUCCESS)
             {
                 throw new Exception("Failed to generate ZX81 image");
             }
@@ -1392,7 +1392,7 @@ namespace CartridgeCreator.ZXC1
             fileROM.Load(false);
             ZX80Image zx80Image = new ZX80Image((FileZX80)m_prog, fileROM);
             CartridgeCreator.ZXC1.ZX80Image.Status status = zx80Image.GenerateImage(bytesRequired, autoRunLineNumber, cbxUseSpareArea.Checked, pageBanks);
-            if (status != CartridgeCreator.ZXC1.ZX80Image.Status.STATUS_OK)
+            if (status != CartridgeCreator.ZXC1.ZX80Image.Status.GENERATE_SUCCESS)
             {
                 throw new Exception("Failed to generate ZX80 image");
             }
@@ -1405,8 +1405,8 @@ namespace CartridgeCreator.ZXC1
             for (int index = 0; index < ZX80Emulators.Length; index++)
             {
                 FileROMImage fileROM = new FileROMImage(path + "\\" + ZX80Emulators[index], 0);
-                CartridgeCreator.Common.FileProgram.Status status = fileROM.Load(false);
-                if (status == CartridgeCreator.Common.FileProgram.Status.STATUS_OK)
+                CartridgeCreator.FileProgram.Status status = fileROM.Load(false);
+                if (status == CartridgeCreator.FileProgram.Status.STATUS_OK)
                 {
                     m_ZX80Emulators.Add(fileROM);
                 }
@@ -1418,8 +1418,8 @@ namespace CartridgeCreator.ZXC1
             for (int index = 0; index < ZX81Emulators.Length; index++)
             {
                 FileROMImage fileROM = new FileROMImage(path + "\\" + ZX81Emulators[index], 0);
-                CartridgeCreator.Common.FileProgram.Status status = fileROM.Load(false);
-                if (status == CartridgeCreator.Common.FileProgram.Status.STATUS_OK)
+                CartridgeCreator.FileProgram.Status status = fileROM.Load(false);
+                if (status == CartridgeCreator.FileProgram.Status.STATUS_OK)
                 {
                     m_ZX81Emulators.Add(fileROM);
                 }
@@ -1431,8 +1431,8 @@ namespace CartridgeCreator.ZXC1
             for (int index = 0; index < SpectrumEmulators.Length; index++)
             {
                 FileROMImage fileROM = new FileROMImage(path + "\\" + SpectrumEmulators[index], 0);
-                CartridgeCreator.Common.FileProgram.Status status = fileROM.Load(false);
-                if (status == CartridgeCreator.Common.FileProgram.Status.STATUS_OK)
+                CartridgeCreator.FileProgram.Status status = fileROM.Load(false);
+                if (status == CartridgeCreator.FileProgram.Status.STATUS_OK)
                 {
                     m_SpectrumEmulators.Add(fileROM);
                 }
@@ -2732,9 +2732,9 @@ namespace CartridgeCreator.ZXC1
             m_prog = new FileSnapshotSZX(filename, 0);
             // Remove initial data and return code
             m_prog.InsertReturnCode = false;
-            CartridgeCreator.Common.FileProgram.Status romStatus;
+            CartridgeCreator.FileProgram.Status romStatus;
                 romStatus = m_prog.Load(false);
-            if (romStatus != CartridgeCreator.Common.FileProgram.Status.STATUS_OK)
+            if (romStatus != CartridgeCreator.FileProgram.Status.STATUS_OK)
             {
                 return Status.STATUS_LOAD_ERROR;
             }
@@ -2786,9 +2786,9 @@ namespace CartridgeCreator.ZXC1
             m_prog = new FileSnapshotSNA(filename, 0);
             // Remove initial data and return code
             m_prog.InsertReturnCode = false;
-            CartridgeCreator.Common.FileProgram.Status romStatus;
+            CartridgeCreator.FileProgram.Status romStatus;
                 romStatus = m_prog.Load(false);
-            if (romStatus != CartridgeCreator.Common.FileProgram.Status.STATUS_OK)
+            if (romStatus != CartridgeCreator.FileProgram.Status.STATUS_OK)
             {
                 return Status.STATUS_LOAD_ERROR;
             }
@@ -2835,9 +2835,9 @@ namespace CartridgeCreator.ZXC1
             m_prog = new FileSnapshotZ80(filename, 0);
             // Remove initial data and return code
             m_prog.InsertReturnCode = false;
-            CartridgeCreator.Common.FileProgram.Status romStatus;
+            CartridgeCreator.FileProgram.Status romStatus;
                 romStatus = m_prog.Load(false);
-            if (romStatus != CartridgeCreator.Common.FileProgram.Status.STATUS_OK)
+            if (romStatus != CartridgeCreator.FileProgram.Status.STATUS_OK)
             {
                 return Status.STATUS_LOAD_ERROR;
             }
@@ -2887,9 +2887,9 @@ namespace CartridgeCreator.ZXC1
         private Status LoadZX80File(string filename)
         {
             m_prog = new FileZX80(filename, 0);
-            CartridgeCreator.Common.FileProgram.Status romStatus;
+            CartridgeCreator.FileProgram.Status romStatus;
             romStatus = m_prog.Load(false);
-            if (romStatus != CartridgeCreator.Common.FileProgram.Status.STATUS_OK)
+            if (romStatus != CartridgeCreator.FileProgram.Status.STATUS_OK)
             {
                 return Status.STATUS_LOAD_ERROR;
             }
@@ -2941,9 +2941,9 @@ namespace CartridgeCreator.ZXC1
         private Status LoadZX81File(string filename)
         {
             m_prog = new FileZX81(filename, 0);
-            CartridgeCreator.Common.FileProgram.Status romStatus;
+            CartridgeCreator.FileProgram.Status romStatus;
             romStatus = m_prog.Load(false);
-            if (romStatus != CartridgeCreator.Common.FileProgram.Status.STATUS_OK)
+            if (romStatus != CartridgeCreator.FileProgram.Status.STATUS_OK)
             {
                 return Status.STATUS_LOAD_ERROR;
             }
@@ -3318,7 +3318,7 @@ namespace CartridgeCreator.ZXC1
             fileROM.Load(false);
             ZX80Image zx80Image = new ZX80Image((FileZX80)m_prog, fileROM);
             CartridgeCreator.ZXC1.ZX80Image.Status status = zx80Image.DetermineBanksRequired(ramSize, autoRunLineNumber, cbxUseSpareArea.Checked, ref numberOfBanksRequired);
-            if (status != CartridgeCreator.ZXC1.ZX80Image.Status.STATUS_OK)
+            if (status != CartridgeCreator.ZXC1.ZX80Image.Status.GENERATE_SUCCESS)
             {
                 return Status.STATUS_UPDATE_ERROR;
             }
@@ -3348,7 +3348,7 @@ namespace CartridgeCreator.ZXC1
             fileROM.Load(false);
             ZX81Image zx81Image = new ZX81Image((FileZX81)m_prog, fileROM);
             CartridgeCreator.ZXC1.ZX81Image.Status status = zx81Image.DetermineBanksRequired(ramSize, autoRunLineNumber, cbxUseSpareArea.Checked, ref numberOfBanksRequired);
-            if (status != CartridgeCreator.ZXC1.ZX81Image.Status.STATUS_OK)
+            if (status != CartridgeCreator.ZXC1.ZX81Image.Status.GENERATE_SUCCESS)
             {
                 return Status.STATUS_UPDATE_ERROR;
             }
@@ -3373,7 +3373,7 @@ namespace CartridgeCreator.ZXC1
             fileROM.Load(false);
             SpectrumImage spectrumImage = new SpectrumImage(m_prog, fileROM);
             CartridgeCreator.ZXC1.SpectrumImage.Status status = spectrumImage.DetermineBanksRequired(fileType, ramSize, cbxEmbedSpectrumROM.Checked, cbxUseSpareArea.Checked, ref numberOfBanksRequired);
-            if (status != CartridgeCreator.ZXC1.SpectrumImage.Status.STATUS_OK)
+            if (status != CartridgeCreator.ZXC1.SpectrumImage.Status.GENERATE_SUCCESS)
             {
                 return Status.STATUS_UPDATE_ERROR;
             }
@@ -3509,25 +3509,25 @@ namespace CartridgeCreator.ZXC1
                     {
                         // Get the old program file path so we can load it
                         XElement oldFilePath = progNode.Element("filePath");
-                        XElement titleNode = progNode.Element("title");
-                        XElement publisherNode = progNode.Element("publisher");
-                        XElement yearNode = progNode.Element("year");
 
                         string oldFileName = oldFilePath.Value;
                         string cleanOldFileName = Path.GetFileName(oldFileName);
                         string fullApplicationPath = FilePathHelper.GetFullFilePath(oldFileName, compFileDir);
-                        string title = titleNode.Value;
+                        // SaveConfiguration writes no title, publisher or year, so they come from
+                        // the one loaded program, which is the saved one since export needs a
+                        // saved compilation.
+                        string title = m_prog.Title;
 
-                        string publisher = FilePathHelper.MakeValidFolderName(publisherNode.Value);
+                        string publisher = FilePathHelper.MakeValidFolderName(m_prog.Publisher);
                         if (string.IsNullOrEmpty(publisher)) publisher = "UNKNOWN";
                         // Files are stored under publisher\title, with " [year]" appended when a
                         // year is given. An empty publisher becomes UNKNOWN. Example: no
                         // publisher, title Demo and file demo.p give UNKNOWN\Demo\demo.p.
                         string programPath = string.Format("{0}\\{1}", publisher, title);
 
-                        if (!string.IsNullOrEmpty(yearNode.Value))
+                        if (!string.IsNullOrEmpty(m_prog.Year))
                         {
-                            programPath += " [" + yearNode.Value + "]";
+                            programPath += " [" + m_prog.Year + "]";
                         }
 
                         // Add to zip file
