@@ -172,6 +172,8 @@ namespace CartridgeCreator.ZXC4
                 cbxPagingLocked.Text = PAGING_NONE;
 
             tbxFile.Text = definition.FilePath;
+            tbxColourFile.Text = Path.GetFileName(definition.ColourFilePath);
+            tbxCharactersFile.Text = Path.GetFileName(definition.CharactersFilePath);
             // Puts the caret at the end so the file name, not the start of a long path, is what
             // shows.
             tbxFile.SelectionStart = tbxFile.Text.Length;
@@ -316,7 +318,7 @@ namespace CartridgeCreator.ZXC4
             }
 
             // Enable options as appropriate
-            cbxIncludeFlash.Enabled = (progBusy && (m_prom.SpaceFree >= m_prom.FlashSize || cbxIncludeFlash.Text != "No"));
+            cbxIncludeFlash.Enabled = (progBusy && m_flashAvailable && (m_prom.SpaceFree >= m_prom.FlashSize || cbxIncludeFlash.Text != "No"));
         }
 
         /// <summary>
@@ -596,7 +598,7 @@ namespace CartridgeCreator.ZXC4
             m_mainForm.EnableOption(frmCartridgeCreator.Option.OPT_ADD, programsLeft);
             m_mainForm.EnableOption(frmCartridgeCreator.Option.OPT_REMOVE, (filesInList > 0 && selItem != -1));
             m_mainForm.EnableOption(frmCartridgeCreator.Option.OPT_CREATE, (filesInList > 0 || cbxIncludeFlash.Text != "No"));
-            m_mainForm.EnableOption(frmCartridgeCreator.Option.OPT_SEND, m_mainForm.tsbComPort.Text != "");
+            m_mainForm.EnableOption(frmCartridgeCreator.Option.OPT_SEND, FlashPROM() && m_mainForm.tsbComPort.Text != "");
             m_mainForm.EnableOption(frmCartridgeCreator.Option.OPT_MOVE_UP, (filesInList > 1 && selItem > 0));
             // selItem is non-negative here, so the comparison with the unsigned count is safe.
             // Moving down is not allowed from the last row.

@@ -561,6 +561,8 @@ namespace CartridgeCreator.ZXC4
                 WriteElement(xWriter, "emulatorRequired", ZXFile.EmulatorRequired);
                 WriteElement(xWriter, "visibleInMenu", ZXFile.VisibleInMenu);
                 WriteElement(xWriter, "pause", ZXFile.Pause);
+                WriteElement(xWriter, "colourFile", ZXFile.ColourFilePath);
+                WriteElement(xWriter, "charactersFile", ZXFile.CharactersFilePath);
 
                 xWriter.WriteEndElement();
             }
@@ -619,7 +621,7 @@ namespace CartridgeCreator.ZXC4
             ClearConfiguration();
 
 
-            cbxIncludeFlash.Text = "Hidden";
+            cbxIncludeFlash.Text = m_flashAvailable ? "Hidden" : "No";
 
             ClearConfiguration();
 
@@ -1258,7 +1260,7 @@ namespace CartridgeCreator.ZXC4
                     // The control is disabled while its text is set, and enabled again afterwards.
                     cbxIncludeFlash.Enabled = false;
                     cbxIncludeFlash.Text = innerText;
-                    cbxIncludeFlash.Enabled = true;
+                    cbxIncludeFlash.Enabled = m_flashAvailable;
                 }
             }
 

@@ -154,7 +154,7 @@ namespace CartridgeCreator.ZXC4 {
             cbxIncludeFlash.Text = text;
             // Re-enable so that later changes made by the user go through the confirmation prompt
             // again.
-            cbxIncludeFlash.Enabled = true;
+            cbxIncludeFlash.Enabled = m_flashAvailable;
 
             return LoadPrograms(doc, filePath, ref errorDetails);
         }
@@ -361,6 +361,16 @@ namespace CartridgeCreator.ZXC4 {
                             file.Pause = Convert.ToBoolean(value);
                         }catch{
                             errorDetails += " - Invalid pause value.";
+                            return Status.STATUS_INVALID_FILE;
+                        }
+
+                        break;
+
+                    case "colourFile":
+                    case "charactersFile":
+                        string loadError;
+                        if(value != "" && !LoadDataFile(file, tag == "colourFile", FilePathHelper.GetFullFilePath(value, compilationFilePath), out loadError)){
+                            errorDetails += " - " + loadError;
                             return Status.STATUS_INVALID_FILE;
                         }
 

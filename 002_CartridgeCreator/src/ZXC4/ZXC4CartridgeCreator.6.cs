@@ -154,7 +154,7 @@ namespace CartridgeCreator.ZXC4
         private void EnableControls(bool enableStatus)
         {
             cbxStartup.Enabled = enableStatus;
-            cbxIncludeFlash.Enabled = enableStatus;
+            cbxIncludeFlash.Enabled = enableStatus && m_flashAvailable;
             cbxAutorun.Enabled = enableStatus;
             tbxCartridgeTitle.Enabled = enableStatus;
             tbxTitle.Enabled = enableStatus;
@@ -322,5 +322,159 @@ namespace CartridgeCreator.ZXC4
             return false;
         }
 
+        /// <summary>
+        /// The menu code with its own character set, where the board has one.
+        /// </summary>
+        private void cbxIncludeChars_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            m_prom.IncludeCharset = (cbxIncludeChars.Text == "Yes");
+
+            if (UpdatePromDetails() == PROM.Status.STATUS_FULL)
+            {
+                MessageBox.Show("Not enough free space to include the character set." + FreeUpSpaceMsg(), "Cartridge Creator", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                cbxIncludeChars.Text = "No";
+                return;
+            }
+
+            ConfigurationChanged();
+            UpdateDisplay();
+        }
+
+        private void btnColourFile_Click(object sender, EventArgs e)
+        {
+            ChooseDataFile(true);
+        }
+
+        private void btnClearColourFile_Click(object sender, EventArgs e)
+        {
+            ChangeDataFile(GetCurrentProgram(), true, null);
+        }
+
+        private void btnCharactersFile_Click(object sender, EventArgs e)
+        {
+            ChooseDataFile(false);
+        }
+
+        private void btnClearCharactersFile_Click(object sender, EventArgs e)
+        {
+            ChangeDataFile(GetCurrentProgram(), false, null);
+        }
+
+        /// <summary>
+        /// Lets the user pick a colour file (or a character file) for the selected program.
+        /// </summary>
+        private void ChooseDataFile(bool colour)
+        {
+            FileProgram prog = GetCurrentProgram();
+            if (prog == null)
+            {
+                return;
+            }
+
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.Title = colour ? "Select Colour File" : "Select Characters File";
+            openFileDialog.Filter = "XML Files (*.xml)|*.xml|All Files (*.*)|*.*";
+            openFileDialog.CheckFileExists = true;
+            openFileDialog.InitialDirectory = colour ? FileAndDirectories.m_lastAddColourDirectory : FileAndDirectories.m_lastAddCharactersDirectory;
+
+            if (openFileDialog.ShowDialog() != DialogResult.OK)
+            {
+                return;
+            }
+
+            if (colour)
+            {
+                FileAndDirectories.m_lastAddColourDirectory = System.IO.Path.GetDirectoryName(openFileDialog.FileName);
+            }
+            else
+            {
+                FileAndDirectories.m_lastAddCharactersDirectory = System.IO.Path.GetDirectoryName(openFileDialog.FileName);
+            }
+
+            ChangeDataFile(prog, colour, openFileDialog.FileName);
+        }
+
+        /// <summary>
+        /// Gives a program a colour file (or a character file), or takes it away with a null path.
+        /// The old one stays when the file cannot be read or its data does not fit.
+        /// </summary>
+        private void ChangeDataFile(FileProgram prog, bool colour, string filePath)
+        {
+            string oldPath = colour ? prog.ColourFilePath : prog.CharactersFilePath;
+            byte[] oldData = colour ? prog.ColourData : prog.CharactersData;
+            string errorMessage;
+
+            if (filePath == null)
+            {
+                SetDataFile(prog, colour, "", null);
+            }
+            else if (!LoadDataFile(prog, colour, filePath, out errorMessage))
+            {
+                MessageBox.Show(errorMessage, "Cartridge Creator", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+
+            if (UpdatePromDetails() == PROM.Status.STATUS_FULL)
+            {
+                MessageBox.Show("Not enough free space for the " + (colour ? "colour" : "character") + " data." + FreeUpSpaceMsg(), "Cartridge Creator", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                SetDataFile(prog, colour, oldPath, oldData);
+                UpdatePromDetails();
+            }
+            else
+            {
+                ConfigurationChanged();
+            }
+
+            tbxColourFile.Text = System.IO.Path.GetFileName(prog.ColourFilePath);
+            tbxCharactersFile.Text = System.IO.Path.GetFileName(prog.CharactersFilePath);
+            UpdateDisplay();
+        }
+
+        private void SetDataFile(FileProgram prog, bool colour, string filePath, byte[] data)
+        {
+            if (colour)
+            {
+                prog.ColourFilePath = filePath;
+                prog.ColourData = data;
+            }
+            else
+            {
+                prog.CharactersFilePath = filePath;
+                prog.CharactersData = data;
+            }
+        }
+
+        /// <summary>
+        /// Reads a colour file (or a character file) into a program, taking the table for this
+        /// panel's computer: the ZX80 with its 4K ROM has codes of its own.
+        /// </summary>
+        private bool LoadDataFile(FileProgram prog, bool colour, string filePath, out string errorMessage)
+        {
+            bool zx80 = (m_computer == "ZX80 4K");
+            errorMessage = "";
+
+            if (colour)
+            {
+                Colourisation.ColourDataLoader loader = new Colourisation.ColourDataLoader();
+                if (loader.LoadFile(filePath) != Colourisation.ColourDataLoader.Status.STATUS_SUCCESS)
+                {
+                    errorMessage = loader.ErrorMessage;
+                    return false;
+                }
+                SetDataFile(prog, true, filePath, (zx80 ? loader.ColourDataZX80 : loader.ColourDataZX81).ToArray());
+            }
+            else
+            {
+                CharacterDefinition.CharacterDataLoader loader = new CharacterDefinition.CharacterDataLoader();
+                if (loader.LoadFile(filePath) != CharacterDefinition.CharacterDataLoader.Status.STATUS_SUCCESS)
+                {
+                    errorMessage = loader.ErrorMessage;
+                    return false;
+                }
+                SetDataFile(prog, false, filePath, (zx80 ? loader.CharacterDataZX80 : loader.CharacterDataZX81).ToArray());
+            }
+
+            return true;
+        }
     }
 }

@@ -78,6 +78,14 @@ namespace CartridgeCreator.ZXC4
             this.cbxEmulator = new System.Windows.Forms.ComboBox();
             this.lblVisibleInMenu = new System.Windows.Forms.Label();
             this.cbxVisibleInMenu = new System.Windows.Forms.ComboBox();
+            this.lblColourFile = new System.Windows.Forms.Label();
+            this.tbxColourFile = new System.Windows.Forms.TextBox();
+            this.btnColourFile = new System.Windows.Forms.Button();
+            this.btnClearColourFile = new System.Windows.Forms.Button();
+            this.lblCharactersFile = new System.Windows.Forms.Label();
+            this.tbxCharactersFile = new System.Windows.Forms.TextBox();
+            this.btnCharactersFile = new System.Windows.Forms.Button();
+            this.btnClearCharactersFile = new System.Windows.Forms.Button();
             this.lblFile = new System.Windows.Forms.Label();
             this.tbxFile = new System.Windows.Forms.TextBox();
             this.lblFileProgram = new System.Windows.Forms.Label();
@@ -232,11 +240,13 @@ namespace CartridgeCreator.ZXC4
             this.cbxIncludeChars.Enabled = false;
             this.cbxIncludeChars.FormattingEnabled = true;
             this.cbxIncludeChars.Items.AddRange(new object[] {
-            "No"});
+            "No",
+            "Yes"});
             this.cbxIncludeChars.Location = new System.Drawing.Point(920, 19);
             this.cbxIncludeChars.Name = "cbxIncludeChars";
             this.cbxIncludeChars.Size = new System.Drawing.Size(65, 21);
             this.cbxIncludeChars.TabIndex = 9;
+            this.cbxIncludeChars.SelectedIndexChanged += new System.EventHandler(this.cbxIncludeChars_SelectedIndexChanged);
             // 
             // lblNumberOfPrograms
             // 
@@ -472,6 +482,14 @@ namespace CartridgeCreator.ZXC4
             this.grpProgramDetails.Controls.Add(this.cbxEmulator);
             this.grpProgramDetails.Controls.Add(this.lblVisibleInMenu);
             this.grpProgramDetails.Controls.Add(this.cbxVisibleInMenu);
+            this.grpProgramDetails.Controls.Add(this.lblColourFile);
+            this.grpProgramDetails.Controls.Add(this.tbxColourFile);
+            this.grpProgramDetails.Controls.Add(this.btnColourFile);
+            this.grpProgramDetails.Controls.Add(this.btnClearColourFile);
+            this.grpProgramDetails.Controls.Add(this.lblCharactersFile);
+            this.grpProgramDetails.Controls.Add(this.tbxCharactersFile);
+            this.grpProgramDetails.Controls.Add(this.btnCharactersFile);
+            this.grpProgramDetails.Controls.Add(this.btnClearCharactersFile);
             this.grpProgramDetails.Controls.Add(this.lblFile);
             this.grpProgramDetails.Controls.Add(this.tbxFile);
             this.grpProgramDetails.Controls.Add(this.lblFileProgram);
@@ -720,6 +738,82 @@ namespace CartridgeCreator.ZXC4
             this.cbxVisibleInMenu.Enter += new System.EventHandler(this.cbxVisibleInMenu_Enter);
             this.cbxVisibleInMenu.Leave += new System.EventHandler(this.cbxVisibleInMenu_Leave);
             this.cbxVisibleInMenu.SelectedIndexChanged += new System.EventHandler(this.cbxVisibleInMenu_SelectedIndexChanged);
+            // 
+            // lblColourFile
+            // 
+            this.lblColourFile.AutoSize = true;
+            this.lblColourFile.Location = new System.Drawing.Point(480, 76);
+            this.lblColourFile.Name = "lblColourFile";
+            this.lblColourFile.Size = new System.Drawing.Size(58, 13);
+            this.lblColourFile.TabIndex = 60;
+            this.lblColourFile.Text = "Colour File";
+            // 
+            // tbxColourFile
+            // 
+            this.tbxColourFile.Location = new System.Drawing.Point(545, 73);
+            this.tbxColourFile.Name = "tbxColourFile";
+            this.tbxColourFile.ReadOnly = true;
+            this.tbxColourFile.Size = new System.Drawing.Size(118, 20);
+            this.tbxColourFile.TabIndex = 61;
+            this.tbxColourFile.TabStop = false;
+            // 
+            // btnColourFile
+            // 
+            this.btnColourFile.Location = new System.Drawing.Point(666, 72);
+            this.btnColourFile.Name = "btnColourFile";
+            this.btnColourFile.Size = new System.Drawing.Size(24, 22);
+            this.btnColourFile.TabIndex = 62;
+            this.btnColourFile.Text = "...";
+            this.btnColourFile.UseVisualStyleBackColor = true;
+            this.btnColourFile.Click += new System.EventHandler(this.btnColourFile_Click);
+            // 
+            // btnClearColourFile
+            // 
+            this.btnClearColourFile.Location = new System.Drawing.Point(692, 72);
+            this.btnClearColourFile.Name = "btnClearColourFile";
+            this.btnClearColourFile.Size = new System.Drawing.Size(24, 22);
+            this.btnClearColourFile.TabIndex = 63;
+            this.btnClearColourFile.Text = "X";
+            this.btnClearColourFile.UseVisualStyleBackColor = true;
+            this.btnClearColourFile.Click += new System.EventHandler(this.btnClearColourFile_Click);
+            // 
+            // lblCharactersFile
+            // 
+            this.lblCharactersFile.AutoSize = true;
+            this.lblCharactersFile.Location = new System.Drawing.Point(726, 76);
+            this.lblCharactersFile.Name = "lblCharactersFile";
+            this.lblCharactersFile.Size = new System.Drawing.Size(79, 13);
+            this.lblCharactersFile.TabIndex = 64;
+            this.lblCharactersFile.Text = "Characters File";
+            // 
+            // tbxCharactersFile
+            // 
+            this.tbxCharactersFile.Location = new System.Drawing.Point(810, 73);
+            this.tbxCharactersFile.Name = "tbxCharactersFile";
+            this.tbxCharactersFile.ReadOnly = true;
+            this.tbxCharactersFile.Size = new System.Drawing.Size(118, 20);
+            this.tbxCharactersFile.TabIndex = 65;
+            this.tbxCharactersFile.TabStop = false;
+            // 
+            // btnCharactersFile
+            // 
+            this.btnCharactersFile.Location = new System.Drawing.Point(931, 72);
+            this.btnCharactersFile.Name = "btnCharactersFile";
+            this.btnCharactersFile.Size = new System.Drawing.Size(24, 22);
+            this.btnCharactersFile.TabIndex = 66;
+            this.btnCharactersFile.Text = "...";
+            this.btnCharactersFile.UseVisualStyleBackColor = true;
+            this.btnCharactersFile.Click += new System.EventHandler(this.btnCharactersFile_Click);
+            // 
+            // btnClearCharactersFile
+            // 
+            this.btnClearCharactersFile.Location = new System.Drawing.Point(957, 72);
+            this.btnClearCharactersFile.Name = "btnClearCharactersFile";
+            this.btnClearCharactersFile.Size = new System.Drawing.Size(24, 22);
+            this.btnClearCharactersFile.TabIndex = 67;
+            this.btnClearCharactersFile.Text = "X";
+            this.btnClearCharactersFile.UseVisualStyleBackColor = true;
+            this.btnClearCharactersFile.Click += new System.EventHandler(this.btnClearCharactersFile_Click);
             // 
             // lblFile
             // 

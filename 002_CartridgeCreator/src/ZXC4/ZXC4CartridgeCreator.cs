@@ -165,6 +165,14 @@ namespace CartridgeCreator.ZXC4
 		private Label lblListTitle;
 		private Label lblIncludeChars;
 		private ComboBox cbxIncludeChars;
+		private Label lblColourFile;
+		private TextBox tbxColourFile;
+		private Button btnColourFile;
+		private Button btnClearColourFile;
+		private Label lblCharactersFile;
+		private TextBox tbxCharactersFile;
+		private Button btnCharactersFile;
+		private Button btnClearCharactersFile;
 		private OpenFileDialog browseFileDialog;
 
 		public ZXC4CartridgeCreator() : this("Spectrum", "ZXC4")
@@ -506,6 +514,11 @@ namespace CartridgeCreator.ZXC4
 				cbxPagingLocked.Enabled = enabled && prog.PagingEnabled && (cbxPagingLocked.Items.Count >= 1);
 				cbxEmulator.Enabled = enabled && prog.EmulatorRequiredEnabled && (cbxEmulator.Items.Count >= 1);
 				cbxVisibleInMenu.Enabled = enabled && prog.VisibleInMenuEnabled;
+				bool zx8x = (prog.Type == FileProgram.FileType.TYPE_ZX80 || prog.Type == FileProgram.FileType.TYPE_ZX81);
+				btnColourFile.Enabled = enabled && zx8x;
+				btnClearColourFile.Enabled = enabled && zx8x && prog.ColourFilePath != "";
+				btnCharactersFile.Enabled = enabled && zx8x;
+				btnClearCharactersFile.Enabled = enabled && zx8x && prog.CharactersFilePath != "";
 				// Pause shares PagingEnabled with the paging lock, so both are enabled or disabled
 				// together.
 				cbxPause.Enabled = enabled && prog.PagingEnabled;
@@ -540,6 +553,12 @@ namespace CartridgeCreator.ZXC4
 				cbxEmulator.Enabled = false;
 				cbxVisibleInMenu.Enabled = false;
 				cbxPause.Enabled = false;
+				tbxColourFile.Text = "";
+				tbxCharactersFile.Text = "";
+				btnColourFile.Enabled = false;
+				btnClearColourFile.Enabled = false;
+				btnCharactersFile.Enabled = false;
+				btnClearCharactersFile.Enabled = false;
 			}
 
 			DisplayProgramSpaceUsage(prog);
