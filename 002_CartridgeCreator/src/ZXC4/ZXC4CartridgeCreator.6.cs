@@ -99,9 +99,11 @@ namespace CartridgeCreator.ZXC4
 
             frmSerialTx submitForm = new frmSerialTx();
             submitForm.SerialPort = m_mainForm.tsbComPort.Text;
-            // The IF2 port settings apply only when that option is both checked and visible, and
-            // it runs at the slower 19200 baud.
-            if (m_mainForm.targetIF2PortToolStripMenuItem.Checked && m_mainForm.targetIF2PortToolStripMenuItem.Visible)
+            // The IF2 port settings apply only when that option is checked and the Build menu
+            // offers it (Spectrum ZXC3), and it runs at the slower 19200 baud. The item's Visible
+            // is false whenever its menu is closed, so it cannot tell.
+            bool targetIF2Port = m_mainForm.targetIF2PortToolStripMenuItem.Checked && m_computer == "Spectrum" && m_pcb == "ZXC3";
+            if (targetIF2Port)
             {
                 submitForm.BaudRate = 19200;
             }
@@ -110,7 +112,7 @@ namespace CartridgeCreator.ZXC4
                 submitForm.BaudRate = 57600;
             }
             submitForm.BankData = m_prom.GetAllBankData;
-            submitForm.TargetIF2Port = m_mainForm.targetIF2PortToolStripMenuItem.Checked && m_mainForm.targetIF2PortToolStripMenuItem.Visible;
+            submitForm.TargetIF2Port = targetIF2Port;
             submitForm.ForceSingleByteWrites = m_mainForm.forceSingleByteWritesToolStripMenuItem.Checked;
             submitForm.ByteDelay = m_mainForm.m_interface2ByteDelay;
             submitForm.HeaderDelay = m_mainForm.m_interface2HeaderDelay;
