@@ -99,11 +99,12 @@ namespace CartridgeCreator.ZXC4
 
             frmSerialTx submitForm = new frmSerialTx();
             submitForm.SerialPort = m_mainForm.tsbComPort.Text;
-            // The IF2 port settings apply only when that option is checked and the Build menu
-            // offers it (Spectrum ZXC3), and it runs at the slower 19200 baud. The item's Visible
-            // is false whenever its menu is closed, so it cannot tell.
-            bool targetIF2Port = m_mainForm.targetIF2PortToolStripMenuItem.Checked && m_computer == "Spectrum" && m_pcb == "ZXC3";
-            if (targetIF2Port)
+            // The IF2 port and 19200 baud settings apply only when checked and the Build menu
+            // offers them (Spectrum ZXC3); the IF2 port always runs at the slower 19200 baud. The
+            // items' Visible is false whenever their menu is closed, so it cannot tell.
+            bool spectrumZXC3 = (m_computer == "Spectrum" && m_pcb == "ZXC3");
+            bool targetIF2Port = m_mainForm.targetIF2PortToolStripMenuItem.Checked && spectrumZXC3;
+            if (targetIF2Port || (spectrumZXC3 && m_mainForm.transmit19200BaudToolStripMenuItem.Checked))
             {
                 submitForm.BaudRate = 19200;
             }
