@@ -1011,7 +1011,11 @@ namespace CartridgeCreator
 		{
 			bool pasteEnable = false;
 			if (enable == true)
-				pasteEnable = Clipboard.GetDataObject().GetDataPresent(DataFormats.Text);
+			{
+				// An empty clipboard gives no data object at all under Mono.
+				IDataObject clipboardData = Clipboard.GetDataObject();
+				pasteEnable = clipboardData != null && clipboardData.GetDataPresent(DataFormats.Text);
+			}
 			cutTextContextMenuItem.Enabled = enable;
 			cutTextToolStripMenuItem.Enabled = enable;
 			copyTextContextMenuItem.Enabled = enable;

@@ -47,7 +47,7 @@ namespace CartridgeCreator.ZXC4
                     {
                         // The clone is taken before removal because a ListViewItem cannot belong
                         // to the list twice, and the original is detached by RemoveAt.
-                        ListViewItem itemOld = (ListViewItem)lstFiles.Items[index].Clone();
+                        ListViewItem itemOld = CopyItem(lstFiles.Items[index]);
 
                         // We have to move emulators to the end of the list (which order in the menu),
                         // so here we have to remove it and re-insert it.
@@ -963,7 +963,7 @@ namespace CartridgeCreator.ZXC4
             // Focus is held in the box until the year is empty or has four digits.
             if (cbxYear.Text.Length != 0 && cbxYear.Text.Length != 4)
             {
-                cbxYear.Focus();
+                KeepFocus(cbxYear);
                 return;
             }
 
@@ -974,7 +974,7 @@ namespace CartridgeCreator.ZXC4
                 // 1981 are stored while typing but keep focus locked here.
                 if (uint.Parse(cbxYear.Text) < 1982 || uint.Parse(cbxYear.Text) > DateTime.Now.Year)
                 {
-                    cbxYear.Focus();
+                    KeepFocus(cbxYear);
                     return;
                 }
             }

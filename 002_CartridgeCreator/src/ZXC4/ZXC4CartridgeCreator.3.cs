@@ -40,6 +40,16 @@ namespace CartridgeCreator.ZXC4
         }
 
         /// <summary>
+        /// Sends focus back to a box whose Leave refuses its value. Under Mono a Focus call made
+        /// inside Leave is undone by the focus change still in progress, so it is made once that
+        /// change has finished.
+        /// </summary>
+        private void KeepFocus(Control box)
+        {
+            BeginInvoke(new MethodInvoker(delegate { box.Focus(); }));
+        }
+
+        /// <summary>
         /// Saves the text on entry so that Leave can put it back if the new title does not fit.
         /// </summary>
         private void tbxTitle_Enter(object sender, EventArgs e)
@@ -61,7 +71,7 @@ namespace CartridgeCreator.ZXC4
             {
                 // Returns before the space check, so an empty title never reaches the cartridge
                 // layout.
-                tbxTitle.Focus();
+                KeepFocus(tbxTitle);
                 return;
             }
 
@@ -444,7 +454,7 @@ namespace CartridgeCreator.ZXC4
             int movedIndex = movedFile.Index;
             lstFiles.SelectedItems.Clear();
 
-            ListViewItem dropNode = (ListViewItem)movedFile.Clone();
+            ListViewItem dropNode = CopyItem(movedFile);
             lstFiles.Items.Insert(dropIndex, dropNode);
             lstFiles.Items.Remove(movedFile);
             dropNode.Selected = true;
@@ -462,7 +472,7 @@ namespace CartridgeCreator.ZXC4
                 movedFile = lstFiles.SelectedItems[0];
                 lstFiles.SelectedItems.Clear();
 
-                dropNode = (ListViewItem)movedFile.Clone();
+                dropNode = CopyItem(movedFile);
                 lstFiles.Items.Remove(movedFile);
                 lstFiles.Items.Insert(movedIndex, dropNode);
                 dropNode.Selected = true;
@@ -475,6 +485,23 @@ namespace CartridgeCreator.ZXC4
 
             UpdateDisplay();
             UpdateOptions();
+        }
+
+        /// <summary>
+        /// Copies a list entry for the moves. Mono's ListViewItem.Clone leaves the copy's columns
+        /// belonging to the original entry, so they would be drawn on the original's row.
+        /// </summary>
+        private static ListViewItem CopyItem(ListViewItem item)
+        {
+            ListViewItem copy = new ListViewItem(item.Text);
+            for (int i = 1; i < item.SubItems.Count; i++)
+            {
+                copy.SubItems.Add(item.SubItems[i].Text);
+            }
+            copy.Tag = item.Tag;
+            copy.BackColor = item.BackColor;
+            copy.ForeColor = item.ForeColor;
+            return copy;
         }
 
         public void tsbMoveUp_Click()
@@ -505,7 +532,7 @@ namespace CartridgeCreator.ZXC4
             ListViewItem movedItem = lstFiles.SelectedItems[0];
             lstFiles.SelectedItems.Clear();
 
-            ListViewItem prevItem = (ListViewItem)movedItem.Clone();
+            ListViewItem prevItem = CopyItem(movedItem);
             int movedIndex = movedItem.Index;
             FileProgram prog = m_files[movedIndex];
             lstFiles.Items.Insert(movedItem.Index - 1, prevItem);
@@ -552,7 +579,7 @@ namespace CartridgeCreator.ZXC4
             ListViewItem movedItem = lstFiles.SelectedItems[0];
             lstFiles.SelectedItems.Clear();
 
-            ListViewItem nextItem = (ListViewItem)movedItem.Clone();
+            ListViewItem nextItem = CopyItem(movedItem);
             int movedIndex = movedItem.Index;
             FileProgram prog = m_files[movedIndex];
             // The insert goes at movedIndex + 2 because the old slot is still occupied. Example:
@@ -690,7 +717,7 @@ namespace CartridgeCreator.ZXC4
             tbxCartridgeTitle.Text = tbxCartridgeTitle.Text.Trim();
             if (tbxCartridgeTitle.Text.Length == 0)
             {
-                tbxCartridgeTitle.Focus();
+                KeepFocus(tbxCartridgeTitle);
                 return;
             }
 

@@ -375,6 +375,11 @@ namespace CartridgeCreator.ZXC4
 			tbxTitle.ContextMenuStrip = m_mainForm.contextMenuStrip;
 			tbxPublisher.ContextMenuStrip = m_mainForm.contextMenuStrip;
 			tbxReference.ContextMenuStrip = m_mainForm.contextMenuStrip;
+			// Mono gives each text box a context menu of its own, which would be shown instead.
+			tbxCartridgeTitle.ContextMenu = null;
+			tbxTitle.ContextMenu = null;
+			tbxPublisher.ContextMenu = null;
+			tbxReference.ContextMenu = null;
 
 			tbxCartridgeTitle.BackColor = System.Drawing.SystemColors.Window;
 			tbxTitle.BackColor = System.Drawing.SystemColors.Window;
