@@ -188,7 +188,7 @@ namespace CartridgeCreator
         /// </summary>
         public uint SpaceFree
         {
-            get { return m_maxBanks * BANK_SIZE - m_used; }
+            get { return (m_used < m_maxBanks * BANK_SIZE) ? m_maxBanks * BANK_SIZE - m_used : 0; }
         }
 
         public double SpaceProgramsKB
