@@ -26,7 +26,7 @@ namespace CartridgeCreator
 	public class frmCartridgeCreator : System.Windows.Forms.Form
 	{
 		#region CONSTANTS
-		private const string SETTINGS_FILE_NAME = "ZX ROM Cartridge Creator.ini";
+		internal const string SETTINGS_FILE_NAME = "ZX ROM Cartridge Creator.ini";
 		/// <summary>
 		/// Built-in Interface 2 timing values. LoadIniFile falls back to them when a key is
 		/// missing. The settings dialog also receives them so it can offer a reset.

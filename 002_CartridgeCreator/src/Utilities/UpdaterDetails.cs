@@ -10,7 +10,6 @@ namespace CartridgeCreator.Utilities
     /// </summary>
     public class UpdaterDetails : IUpdaterDetails
     {
-        private const string SETTINGS_FILE_NAME = "ZX ROM Cartridge Creator.ini";
         private const string SECTION = "Updates";
 
         [DllImport("kernel32.dll")]
@@ -22,7 +21,7 @@ namespace CartridgeCreator.Utilities
         public string LastUpdatePackage
         {
             get { return GetSetting("LastUpdatePackage", ""); }
-            set { WritePrivateProfileString(SECTION, "LastUpdatePackage", value, UserDataPath + "\\" + SETTINGS_FILE_NAME); }
+            set { WritePrivateProfileString(SECTION, "LastUpdatePackage", value, UserDataPath + "\\" + frmCartridgeCreator.SETTINGS_FILE_NAME); }
         }
 
         /// <summary>
@@ -33,7 +32,7 @@ namespace CartridgeCreator.Utilities
         {
             const int maxreturn = 1024;
             StringBuilder sb = new StringBuilder(maxreturn);
-            GetPrivateProfileString(SECTION, key, defaultValue, sb, maxreturn, UserDataPath + "\\" + SETTINGS_FILE_NAME);
+            GetPrivateProfileString(SECTION, key, defaultValue, sb, maxreturn, UserDataPath + "\\" + frmCartridgeCreator.SETTINGS_FILE_NAME);
             return sb.ToString();
         }
 
