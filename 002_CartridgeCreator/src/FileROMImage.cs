@@ -614,9 +614,9 @@ namespace CartridgeCreator
             {
                 const uint titleIndex2 = FileProgram.SIZE_16K - 64; // 16K - 64 bytes
 
-                // BanksRequired rounds up, so every 16K bank of the image is checked, including a
-                // partial last one.
-                for (uint bankIndex = 0, banksRequired = BanksRequired; bankIndex < banksRequired; bankIndex++)
+                // Every whole 16K bank of the image is checked; a partial last one has no last 64
+                // bytes to check.
+                for (uint bankIndex = 0, banksRequired = (uint)m_fileBytes.GetLength(0) / FileProgram.SIZE_16K; bankIndex < banksRequired; bankIndex++)
                 {
                     uint bankBase = bankIndex * FileProgram.SIZE_16K;
 

@@ -228,7 +228,7 @@ namespace CartridgeCreator
                 return FileProgram.Status.STATUS_INVALID_FILE;
             }
             int programLength = GetProgramLength();
-            if (m_fileSize < programLength)
+            if (programLength < SYSVARS_SIZE || m_fileSize < programLength)
             {
                 return FileProgram.Status.STATUS_INVALID_FILE;
             }
@@ -297,7 +297,7 @@ namespace CartridgeCreator
             bool autoRun;
             // Checks the first program line: a high line-number byte of 0x3F or less, 0x65 at
             // offset 2 and a newline at offset 3. If it matches, only "Auto" is offered.
-            if (programLength >= SYSVARS_SIZE + 3)
+            if (programLength >= SYSVARS_SIZE + 4)
             {
                 autoRun = (m_fileBytes[SYSVARS_SIZE] <= 0x3f)
                     && (m_fileBytes[SYSVARS_SIZE + 2] == 0x65)

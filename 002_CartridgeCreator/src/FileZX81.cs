@@ -143,7 +143,7 @@ namespace CartridgeCreator
 
       // The default uses the size without the stack bytes, so it can be larger than any offered
       // option; without the ZX81 emulator the choice is always 16K.
-      if ( sizeRequired <= SIZE_1K )
+      if ( ( sizeRequired <= SIZE_1K ) && m_zx81Emulator )
       {
         m_RAMSize = "1K";
       }
@@ -319,7 +319,7 @@ namespace CartridgeCreator
 
       int newFileSize;
       newFileSize = fileSize - progStart;
-      if ( newFileSize < 1 )
+      if ( newFileSize < MIN_PROGRAM_LENGTH )
       {
         return Status.STATUS_INVALID_FILE;
       }

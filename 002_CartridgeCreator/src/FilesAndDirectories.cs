@@ -61,6 +61,9 @@ namespace CartridgeCreator
             m_lastAddProgramDirectory = dataPath;
             m_lastCreateDirectory = dataPath;
             m_lastExportCompilationDirectory = dataPath;
+            m_lastImportCompilationDirectory = dataPath;
+            m_lastAddColourDirectory = dataPath;
+            m_lastAddCharactersDirectory = dataPath;
             m_lastCreateType = ".bin";
             // FileDialog.FilterIndex is 1-based, so 1 selects the first filter entry.
             m_lastAddProgramFilterIndex = 1;                           // 'tap' type program file

@@ -291,11 +291,42 @@ namespace CartridgeCreator.Tests
         [InlineData("index=\"0\"", "index=\"x\"", "Entry - Invalid line index attribute.")]
         [InlineData("index=\"0\"", "index=\"8\"", "Line index value out of range.")]
         [InlineData("index=\"0\"", "index=\"1\"", "Duplicate line colour tags.")]
+        [InlineData("<paper><colour>7</colour><bright>0</bright></paper>", "", "Entry - Incorrect number of ink and paper tags.")]
         public void ColourFileErrors(string from, string to, string message)
         {
             var loader = new Colourisation.ColourDataLoader();
             Assert.NotEqual(Colourisation.ColourDataLoader.Status.STATUS_SUCCESS, loader.LoadFile(from == null ? Path.Combine(TestFiles.Dir, "none.xml") : ColourFile(from, to)));
             Assert.Contains(message, loader.ErrorMessage);
+        }
+
+        [Fact]
+        public void LoadingAgainReplacesTheTables()
+        {
+            var colours = new Colourisation.ColourDataLoader();
+            var characters = new CharacterDefinition.CharacterDataLoader();
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.Equal(Colourisation.ColourDataLoader.Status.STATUS_SUCCESS, colours.LoadFile(ColourFile()));
+                Assert.Equal(CharacterDefinition.CharacterDataLoader.Status.STATUS_SUCCESS, characters.LoadFile(CharacterFile()));
+            }
+            Assert.Equal(Colours(11), colours.ColourDataZX81);
+            Assert.Equal(Characters(11), characters.CharacterDataZX81);
+        }
+
+        [Fact]
+        public void LinesGoWhereTheirIndexSaysNotInFileOrder()
+        {
+            // Line 1, in a colour or pattern of its own, comes before line 0.
+            string ink = "<ink><colour>2</colour><bright>0</bright></ink><paper><colour>7</colour><bright>0</bright></paper>";
+            var colours = new Colourisation.ColourDataLoader();
+            colours.LoadFile(ColourFile("<line index=\"0\">" + ink + "</line><line index=\"1\">",
+                "<line index=\"1\">" + ink.Replace(">2<", ">3<") + "</line><line index=\"0\">"));
+            var characters = new CharacterDefinition.CharacterDataLoader();
+            characters.LoadFile(CharacterFile("<line index=\"0\">10000001</line><line index=\"1\">",
+                "<line index=\"1\">11111111</line><line index=\"0\">"));
+
+            Assert.Equal(new byte[] { 0x72, 0x73, 0x72, 0x72, 0x72, 0x72, 0x72, 0x72 }, colours.ColourDataZX81.GetRange(12, 8));
+            Assert.Equal(new byte[] { 0x81, 0xFF, 0x81, 0x81, 0x81, 0x81, 0x81, 0x81 }, characters.CharacterDataZX81.GetRange(1, 8));
         }
 
         [Theory]

@@ -145,6 +145,15 @@ namespace CartridgeCreator.Tests
         }
 
         [Fact]
+        public void P81WhoseNameEndsNearTheFileEndIsInvalid()
+        {
+            // The name MAZE, then only the first ten bytes of the program
+            byte[] p81 = new byte[] { 0x32, 0x26, 0x3F, 0xAA }.Concat(TestFiles.ZX81Program().Take(10)).ToArray();
+            string reason = "";
+            Assert.Equal(FileProgram.Status.STATUS_INVALID_FILE, new FileZX81(TestFiles.Write("maze.p81", p81), 9).Load(false, ref reason));
+        }
+
+        [Fact]
         public void ZX80ProgramOffersItsLines()
         {
             var zx80 = Loaded(new FileZX80(TestFiles.Write("life.o", TestFiles.ZX80Program(0x00, 0x0A, 0xEA, 0x76, 0x80)), 9));
@@ -160,6 +169,17 @@ namespace CartridgeCreator.Tests
             string reason = "";
             var zx80 = new FileZX80(TestFiles.Write("cut.o", TestFiles.ZX80Program(0x00, 0x0A, 0xEA, 0x76, 0x00, 0x14)), 9);
             Assert.Equal(FileProgram.Status.STATUS_INVALID_FILE, zx80.Load(false, ref reason));
+        }
+
+        [Theory]
+        [InlineData(0x4020)]
+        [InlineData(0x3F00)]
+        public void ZX80ProgramWhoseEndIsBeforeItsStartIsInvalid(int eLine)
+        {
+            byte[] o = TestFiles.ZX80Program(0x00, 0x0A, 0xEA, 0x76, 0x80);
+            Word(o, 10, eLine);
+            string reason = "";
+            Assert.Equal(FileProgram.Status.STATUS_INVALID_FILE, new FileZX80(TestFiles.Write("end" + eLine + ".o", o), 9).Load(false, ref reason));
         }
 
         [Fact]
@@ -180,6 +200,15 @@ namespace CartridgeCreator.Tests
             Assert.True(image.CartridgePagingLocked);
             Assert.Equal(new List<string> { "48K", "128K" }, image.GetRAMSizes());
             Assert.True(image.IgnorePagingAreaData);
+        }
+
+        [Fact]
+        public void RomImageKnownByNameWithAPartLastBankIsScanned()
+        {
+            byte[] rom = new byte[16384 + 100];
+            System.Text.Encoding.ASCII.GetBytes("Paul Dorredex ZXC Port").CopyTo(rom, 16384 - 64);
+
+            Assert.True(Loaded(new FileROMImage(TestFiles.Write("PROTOTYPE_POPEYE_ROM.BIN", rom), 9)).IgnorePagingAreaData);
         }
 
         [Fact]

@@ -208,6 +208,8 @@ namespace CharacterDefinition
 
 
 			int entryCounter = 1;
+			characterDataZX80_.Clear();
+			characterDataZX81_.Clear();
 
 			// get the entries from the XML
 			XmlNodeList entryList = xmlDocument_.GetElementsByTagName("entry");
@@ -226,7 +228,7 @@ namespace CharacterDefinition
 				if (status != Status.STATUS_SUCCESS) return status;
 
 				// parse the 8 bit pattern lines
-				List<byte> bytes = new List<byte>();		// list of line bit patterns
+				List<byte> bytes = new List<byte>(new byte[8]);		// list of line bit patterns
 				status = ParseCharacterData(entry, ref bytes);
 				if (status != Status.STATUS_SUCCESS) return status;
 
@@ -345,9 +347,8 @@ namespace CharacterDefinition
 		}
 
 		/// <summary>
-		/// Lines are appended in document order, not index order, so the index attribute only
-		/// checks that each of 0-7 appears once. With exactly eight lines, any index that is
-		/// missing means another was repeated.
+		/// Each line's pattern goes in at its index attribute, whatever the document order. With
+		/// exactly eight lines, any index that is missing means another was repeated.
 		/// </summary>
 		private Status ParseCharacterData(XmlNode entry, ref List<byte> characterValues)
 		{
@@ -387,7 +388,7 @@ namespace CharacterDefinition
 			// Get definitions on the line
 			XmlAttributeCollection attributes = lineItem.Attributes;
 			// Fails without appending a reason, so the message shows only the entry number.
-			if (attributes.Count != 1)
+			if (attributes == null || attributes.Count != 1)
 			{
 				return Status.STATUS_INVALID_FILE;
 			}
@@ -413,8 +414,8 @@ namespace CharacterDefinition
 			result = GetLineDefinition(lineItem.InnerText, out line);
 			if (result != Status.STATUS_SUCCESS) return result;
 
-			// Add the bytes to the list
-			characterValues.Add(line);
+			// Put the byte in the list at its line
+			characterValues[index] = line;
 
 			lineFound[index] = true;
 

@@ -311,6 +311,8 @@ namespace Colourisation
                     ColourEntriesZX81[i].AttributeBytes[j] = DEFAULT_ATTRIBUTE;
                 }
             }
+            colourDataZX80_.Clear();
+            colourDataZX81_.Clear();
 
             XmlNodeList entries = xmlDocument_.GetElementsByTagName("entry");
 
@@ -329,7 +331,7 @@ namespace Colourisation
                     return status;
                 }
 
-                List<byte> colourValues = new List<byte>();
+                List<byte> colourValues = new List<byte>(new byte[NUMBER_OF_LINES]);
 
                 status = ParseColourData(entry, ref colourValues);
                 if (status != Status.STATUS_SUCCESS)
@@ -672,7 +674,7 @@ namespace Colourisation
             XmlAttributeCollection attributes = lineItem.Attributes;
 
             // A line element must carry only the index attribute.
-            if (attributes.Count != 1)
+            if (attributes == null || attributes.Count != 1)
             {
                 return Status.STATUS_INVALID_FILE;
             }
@@ -707,8 +709,8 @@ namespace Colourisation
                 return status;
             }
 
-            // Values are added in the order the line elements appear in the document.
-            colourValues.Add(attributeByte);
+            // Values are stored by line index, whatever order the line elements appear in.
+            colourValues[lineIndex] = attributeByte;
             lineFound[lineIndex] = true;
 
             return Status.STATUS_SUCCESS;
@@ -814,6 +816,12 @@ namespace Colourisation
             colourValue = 0;
             int inkElementIndex = 0;
             int paperElementIndex = 1;
+
+            if (elements.Count != 2)
+            {
+                AppendErrorMessage("Incorrect number of ink and paper tags.");
+                return Status.STATUS_INVALID_FILE;
+            }
 
             // If the first element is not "paper", it is taken to be ink.
             if (elements[0].Name.ToLower().Equals("paper"))
