@@ -73,7 +73,12 @@ namespace CartridgeCreator
 
 			// Must run before compression, since it writes return code and PC/SP changes into the
 			// snapshot data that gets compressed.
-			ModifyReturnMechanism();
+			ret = ModifyReturnMechanism();
+
+			if ( ret != Status.STATUS_OK )
+			{
+				return ret;
+			}
 
 			CompressFile( menuUsed );
 

@@ -199,7 +199,7 @@ namespace CartridgeCreator
             // The stored R byte holds bits 0 to 6. Bit 7 comes from bit 0 of byte 12, added below.
             m_regR = m_fileBytes[11] & 0x7f;
 
-            if ((m_fileBytes[12] & 0x10) == 0x10)
+            if ((m_fileBytes[12] & 0x10) == 0x10 && m_fileBytes[12] != 255)
             {
                 reason = "SAM ROM not supported";
                 return FileProgram.Status.STATUS_INVALID_FILE;
@@ -384,7 +384,7 @@ namespace CartridgeCreator
             // After decoding, idxIn must point at the four-byte end marker, and the marker must
             // still lie within the file.
             if (idxIn + 4 > m_fileSize ||
-                (m_fileBytes[idxIn] != 0x00 && m_fileBytes[idxIn + 1] != 0xed && m_fileBytes[idxIn + 2] != 0xed && m_fileBytes[idxIn + 3] != 0x00))
+                (m_fileBytes[idxIn] != 0x00 || m_fileBytes[idxIn + 1] != 0xed || m_fileBytes[idxIn + 2] != 0xed || m_fileBytes[idxIn + 3] != 0x00))
             {
                 reason = "End of block marker not found";
                 return FileProgram.Status.STATUS_INVALID_FILE;
@@ -436,7 +436,8 @@ namespace CartridgeCreator
 
             int headerSizeOfRemainder = m_fileBytes[SNAPSHOT_HEADER_SIZE] + ((int)m_fileBytes[SNAPSHOT_HEADER_SIZE + 1] << 8);
             // The extended header is accepted only at lengths 23, 54, 55 or 58. Length 23 is the
-            // shortest, and the model codes and the 0x1FFD byte are read according to it.
+            // shortest, and the model codes are read according to it; the 0x1FFD byte is there
+            // only from length 55.
             if (headerSizeOfRemainder != 23 && headerSizeOfRemainder != 54 && headerSizeOfRemainder != 55 && headerSizeOfRemainder != 58)
             {
                 reason = "Unsuppported header length";
@@ -530,7 +531,7 @@ namespace CartridgeCreator
                 m_soundReg[i] = m_fileBytes[SNAPSHOT_HEADER_SIZE + 9 + i];
             }
 
-            if (headerSizeOfRemainder != 23)
+            if (headerSizeOfRemainder >= 55)
             {
                 if (SNAPSHOT_HEADER_SIZE + 56 >= m_fileSize)
                 {
@@ -743,6 +744,11 @@ namespace CartridgeCreator
                             }
                             m_bankUsed[destBank] = bankUsed;
                         }
+                        break;
+
+                    // Any other page, such as a ROM page, is not needed, so its data is stepped over.
+                    default:
+                        srcIdx += (compressionFlag == 0xffff) ? (int)SIZE_16K : compressionFlag;
                         break;
                 }
             }

@@ -406,25 +406,25 @@ namespace CartridgeCreator
 
       private bool ProcessIF1(ref UInt32 bytePos, UInt32 blockLength, ref string reason)
       {
-         if ((UInt64)bytePos + 2 > (UInt64)m_fileSize)
+         if (blockLength < 2 || (UInt64)bytePos + blockLength > (UInt64)m_fileSize)
          {
             reason = "IF1 block too short" ;
             return false ;
          }
 
+         UInt32 blockEnd = bytePos + blockLength ;
          ushort flags = (ushort)(m_fileBytes[bytePos++] + (m_fileBytes[bytePos++] << 8)) ;
 
-         // Both flag bits 0 and 2 must be set, or the snapshot is rejected as having the Interface
-         // 1 ROM paged in.
-         if ((flags & 5) != 5)
+         // Flag bits 0 and 2 both set mean the Interface 1 is present with its ROM paged in, which
+         // rejects the snapshot.
+         if ((flags & 5) == 5)
          {
             reason = "Interface 1 ROM paged in" ;
             return false ;
          }
 
-         // Skips a fixed 9 bytes after the flags, whatever blockLength says; only the 2 flag bytes
-         // were bounds-checked.
-         bytePos += 9 ;
+         // The rest of the block (drive count, reserved bytes and any custom ROM) is not needed.
+         bytePos = blockEnd ;
          return true ;
       }
 

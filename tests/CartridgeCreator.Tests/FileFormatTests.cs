@@ -132,6 +132,23 @@ namespace CartridgeCreator.Tests
         }
 
         [Fact]
+        public void SzxInterface1BlockIsSteppedOverUnlessItsRomIsPagedIn()
+        {
+            byte[] if1 = new byte[40];
+            if1[0] = 1; if1[2] = 1;   // present with one drive, ROM paged out
+            byte[] ay = new byte[18];
+            ay[1] = 7;
+            var szx = Loaded(new FileSnapshotSZX(TestFiles.Write("if1.szx", Szx(Block("IF1", if1), Block("AY", ay))), 9));
+            Assert.Equal(7, szx.m_portFFFD);
+
+            if1[0] = 5;   // ROM paged in
+            string reason = "";
+            var paged = new FileSnapshotSZX(TestFiles.Write("if1 paged.szx", Szx(Block("IF1", if1))), 9);
+            Assert.Equal(FileProgram.Status.STATUS_INVALID_FILE, paged.Load(false, ref reason));
+            Assert.Equal("Interface 1 ROM paged in", reason);
+        }
+
+        [Fact]
         public void ZX81ProgramOffersItsLinesAndTheRamSizesItFits()
         {
             byte[] p = TestFiles.ZX81Program();
