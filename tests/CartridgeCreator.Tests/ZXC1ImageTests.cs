@@ -140,5 +140,109 @@ namespace CartridgeCreator.Tests
             Assert.Single(banks);
             Assert.Equal(new byte[] { 0xC3, 15001 & 0xFF, 15001 >> 8 }, banks[0].Take(3));
         }
+
+        // Literal bytes 1 to 64 over and over: no runs, no NEWLINE, no 0x55.
+        static byte[] Pattern(int length)
+        {
+            return Enumerable.Range(0, length).Select(i => (byte)(1 + i % 64)).ToArray();
+        }
+
+        static FileROMImage RomFile()
+        {
+            var file = new FileROMImage(Write("rom.bin", Enumerable.Repeat((byte)0xF3, 16384).ToArray()), 0);
+            Assert.Equal(FileProgram.Status.STATUS_OK, file.Load(false));
+            return file;
+        }
+
+        static FileSnapshotSNA LoadSna(byte[] sna)
+        {
+            var snapshot = new FileSnapshotSNA(Write("prog.sna", sna), 0);
+            snapshot.InsertReturnCode = false;
+            Assert.Equal(FileProgram.Status.STATUS_OK, snapshot.Load(false));
+            return snapshot;
+        }
+
+        // Runs the records of every bank but the last (the ROM) into the 128K RAM banks, starting
+        // from the decompressor's LD HL,data: 0x4000 is bank 5, 0x8000 bank 2 and 0xC000 the bank
+        // that the last record naming one paged in.
+        static byte[][] SpectrumRam(List<byte[]> banks, int decompressor)
+        {
+            byte[][] ram = Enumerable.Range(0, 8).Select(n => new byte[16384]).ToArray();
+            int paged = 0;
+            foreach (byte[] bank in banks.Take(banks.Count - 1))
+            {
+                Assert.Equal(0x21, bank[decompressor]);
+                for (int i = bank[decompressor + 1] + (bank[decompressor + 2] << 8); bank[i] < 0x80; )
+                {
+                    bool fill = (bank[i] & 8) != 0;
+                    if ((bank[i] & 7) != 0) paged = bank[i] & 7;
+                    int addr = bank[i + 1] + (bank[i + 2] << 8), len = bank[i + 3] + (bank[i + 4] << 8);
+                    for (int j = 0, a = addr; j < len; j++, a++)
+                        ram[a < 0x8000 ? 5 : a < 0xC000 ? 2 : paged][a & 0x3FFF] = bank[i + 5 + (fill ? 0 : j)];
+                    i += 5 + (fill ? 1 : len);
+                }
+            }
+            return ram;
+        }
+
+        [Fact]
+        public void SpectrumImageKeepsAFillRunWholeWhenItMeetsAFullBank()
+        {
+            // 48K: a literal run that leaves the first bank 3 bytes short of the fill record after it
+            byte[] sna = new byte[27 + 49152];
+            Pattern(16075).CopyTo(sna, 27);
+            for (int i = 16075; i < 16175; i++) sna[27 + i] = 0x55;
+            FileSnapshotSNA snapshot = LoadSna(sna);
+            var banks = new List<byte[]>();
+
+            var status = new SpectrumImage(snapshot, RomFile()).GenerateImage(49152, true, false, banks);
+
+            Assert.Equal(SpectrumImage.Status.GENERATE_SUCCESS, status);
+            Assert.Equal(3, banks.Count);
+            byte[][] ram = SpectrumRam(banks, 16384 - 38);
+            foreach (int n in new[] { 5, 2, 0 }) Assert.Equal(snapshot.GetBankBytes(n), ram[n]);
+        }
+
+        [Fact]
+        public void SpectrumImageWritesARecordSplitAcrossBanksToItsOwnRamBank()
+        {
+            // 128K with bank 0 paged: three bytes at 0x4000, and RAM bank 1 too full for one
+            // cartridge bank
+            byte[] sna = new byte[27 + 49152 + 4 + 5 * 16384];
+            new byte[] { 1, 2, 3 }.CopyTo(sna, 27);
+            Pattern(16384).CopyTo(sna, 27 + 49152 + 4);
+            FileSnapshotSNA snapshot = LoadSna(sna);
+            var banks = new List<byte[]>();
+
+            var status = new SpectrumImage(snapshot, RomFile()).GenerateImage(131072, true, false, banks);
+
+            Assert.Equal(SpectrumImage.Status.GENERATE_SUCCESS, status);
+            byte[][] ram = SpectrumRam(banks, 16384 - 50);
+            for (int n = 0; n < 8; n++) Assert.Equal(snapshot.GetBankBytes(n), ram[n]);
+        }
+
+        [Theory]
+        [InlineData(16195)]     // the first bank has 20 bytes left for the repeated byte block
+        [InlineData(16212)]     // it has 3 bytes left, less than a header
+        public void ZX80ImageKeepsARepeatedByteBlockWholeAtABankBoundary(int literalLength)
+        {
+            // 10 REM, literal bytes, 40 bytes of 0x55 that meet the end of the first bank, 20
+            // literal bytes
+            byte[] program = TestFiles.ZX80Program(new byte[] { 0x00, 0x0A, 0xEA }.Concat(Pattern(literalLength))
+                .Concat(Enumerable.Repeat((byte)0x55, 40)).Concat(Pattern(20)).Concat(new byte[] { 0x76, 0x80 }).ToArray());
+            var zx80 = new FileZX80(Write("prog.o", program), 0);
+            string reason = "";
+            Assert.Equal(FileProgram.Status.STATUS_OK, zx80.Load(false, ref reason));
+            var banks = new List<byte[]>();
+
+            var status = new ZX80Image(zx80, RomFile()).GenerateImage(16384, -1, false, banks);
+
+            // the block copier at 16346 starts with LD HL,blocks in each bank but the last (the ROM)
+            Assert.Equal(ZX80Image.Status.GENERATE_SUCCESS, status);
+            Assert.Equal(3, banks.Count);
+            var memory = new byte[0x10000];
+            foreach (byte[] bank in banks.Take(2)) TestFiles.Decompress(bank, bank[16347] + (bank[16348] << 8), memory);
+            Assert.Equal(program, memory.Skip(0x4000).Take(program.Length));
+        }
     }
 }

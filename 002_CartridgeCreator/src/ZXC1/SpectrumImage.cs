@@ -168,7 +168,7 @@ class SpectrumImage
          // generation stops before any data is placed.
          spareRomStartAddress = FindSpareRomSpace(rom, spareRomEndAddress);
          spareSpaceAvailable = spareRomEndAddress - spareRomStartAddress + 1;
-         if (spareSpaceAvailable < (totalLength - decompressRomPointer - 4 - 1))
+         if (spareSpaceAvailable < (totalLength + decompressRomPointer + 4 + 1))
          {
             return Status.GENERATE_NO_FREE_ROM;
          }
@@ -377,11 +377,13 @@ class SpectrumImage
                }
 
                highAddress = temporaryStartAddress + indexOfLastByte;
-               int temporaryDataSize = lowAddress - indexOfLastByte;
+               // The remainder keeps the record's own length, which for a fill record is its run
+               // length and not the one stored byte.
+               int temporaryDataSize = compressedProgram[3] + (compressedProgram[4] << 8) - indexOfLastByte;
 
                if (indexOfLastByte > 0)
                {
-                  compressedImageByteArray[bankCounter].Add((byte)0x00);
+                  compressedImageByteArray[bankCounter].Add((byte)bytesToCopy);
                   compressedImageByteArray[bankCounter].Add((byte)(temporaryStartAddress & 0xFF));
                   compressedImageByteArray[bankCounter].Add((byte)(temporaryStartAddress >> 8));
                   compressedImageByteArray[bankCounter].Add((byte)(indexOfLastByte & 0xFF));
@@ -403,9 +405,9 @@ class SpectrumImage
 
                List<byte> temporaryByteArray = compressedProgram;
                compressedProgram = new List<byte>();
-               // The remainder gets a fresh literal header with bank byte 0, so it goes on writing
-               // to the RAM bank already selected.
-               compressedProgram.Add((byte)0x00);
+               // The remainder gets a fresh header with the record's own type byte, so it keeps
+               // its RAM bank and stays a fill record if it was one.
+               compressedProgram.Add((byte)bytesToCopy);
                compressedProgram.Add((byte)(highAddress & 0xFF));
                compressedProgram.Add((byte)(highAddress >> 8));
                compressedProgram.Add((byte)(temporaryDataSize & 0xFF));
@@ -803,7 +805,7 @@ class SpectrumImage
             // put back unchanged.
             byte r1 = (byte)(m_spectrumFile.m_regR & 0x80);
             byte r2 = (byte)(m_spectrumFile.m_regR & 0x7F);
-            r2 = (byte)(r2 - 4);
+            r2 = (byte)((r2 - 4) & 0x7F);
             if (r2 < 0)
             {
                r2 |= 0x80;

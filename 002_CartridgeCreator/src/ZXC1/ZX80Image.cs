@@ -131,6 +131,8 @@ namespace CartridgeCreator.ZXC1
             int memBlockLength = 0;                         // free space left in the current bank
             int startAddress;                               // start address of the block being split
             int blockLength;                                // length of the block being split
+            int blockDataLength;                            // bytes stored after the header of that block
+            byte blockType;                                 // header byte of that block
             int tempBlockLength;                            // length of the part kept in the current bank
             int startAddressInc;                            // start address of the split-off part
             int remainingLength;                            // length of the split-off part
@@ -192,9 +194,9 @@ namespace CartridgeCreator.ZXC1
                 // determine first address of spare ROM area
                 swapIn = FindSpareRomSpace(ROM);
                 swapInASide = BANK_SIZE_16K - swapIn;
-                // Rejects a spare area too small for the fixed loader code; with auto-run this
-                // limit goes below zero, so only a negative size fails.
-                if (swapInASide < 38 - autorunCodeLength - 1)
+                // Rejects a spare area too small for the block copier, the return-to-ROM code
+                // and the terminator.
+                if (swapInASide < 38 + autorunCodeLength + 1)
                 {
                     return Status.GENERATE_NO_FREE_ROM;
                 }
@@ -322,13 +324,16 @@ namespace CartridgeCreator.ZXC1
                     // the blocks don't fit into the remaining space; take the next block
                     startAddress = programBlocksCompressed[1] + (programBlocksCompressed[2] << 8);
                     blockLength = programBlocksCompressed[3] + (programBlocksCompressed[4] << 8);
+                    // a repeated byte block stores its one byte only, whatever its length
+                    blockType = programBlocksCompressed[0];
+                    blockDataLength = ((blockType & 0x08) == 0x08) ? 1 : blockLength;
 
                     // The whole block, header included, still fits in this bank.
-                    if (5 + blockLength <= memBlockLength)
+                    if (5 + blockDataLength <= memBlockLength)
                     {
                         // the whole block fits into this bank
-                        programBlocksPerBank[thisPages].AddRange(programBlocksCompressed.GetRange(0, 5 + blockLength));
-                        programBlocksCompressed.RemoveRange(0, 5 + blockLength);
+                        programBlocksPerBank[thisPages].AddRange(programBlocksCompressed.GetRange(0, 5 + blockDataLength));
+                        programBlocksCompressed.RemoveRange(0, 5 + blockDataLength);
                     }
                     else
                     {
@@ -376,11 +381,11 @@ namespace CartridgeCreator.ZXC1
                         programBlocksPerBank[thisPages].Add((byte)thisPages);
                         RAMBankNumber[thisPages] = (byte)thisPages;
 
-                        // replace the block by its remainder
+                        // replace the block by its remainder, of the same type
                         programBlocksCompressed.RemoveRange(0, 5 + tempBlockLength);
                         byteBlock = new List<byte>(programBlocksCompressed);
                         programBlocksCompressed.Clear();
-                        programBlocksCompressed.Add(0);
+                        programBlocksCompressed.Add(blockType);
                         programBlocksCompressed.Add((byte)(startAddressInc & 0x00ff));
                         programBlocksCompressed.Add((byte)(startAddressInc >> 8));
                         programBlocksCompressed.Add((byte)(remainingLength & 0x00ff));
