@@ -295,6 +295,40 @@ namespace CartridgeCreator.Tests
         }
 
         [Fact]
+        public void ZXC1ExportsItsSavedProgramUnderUnknownAndItsTitle()
+        {
+            string dir = NewDir();
+            using (var window = new MainWindow())
+            {
+                window.Choose("Spectrum", "ZXC1");
+                ((ZXC1.ZXC1CartridgeCreator)window.Panel).LoadSpectrumEmulators(Path.GetDirectoryName(typeof(MainWindow).Assembly.Location));
+                window.Panel.LoadProgramFile(Sna);
+                Click(window, "saveToolStripMenuItem", Path.Combine(dir, "games.zxc"));
+                Click(window, "exportToolStripMenuItem", Path.Combine(dir, "export.zip"));
+
+                using (ZipFile zip = ZipFile.Read(Path.Combine(dir, "export (Spectrum-ZXC1).zip")))
+                    Assert.Equal(new[] { "UNKNOWN/Jet Race/jet race.sna", "export (Spectrum-ZXC1).zxc" }, zip.Entries.Select(e => e.FileName).OrderBy(n => n, StringComparer.Ordinal));
+            }
+        }
+
+        [Fact]
+        public void AZXC1CompilationWhoseProgramWillNotLoadSaysSoAndLoadsNothing()
+        {
+            string dir = NewDir(), bad = TestFiles.Write("broken.sna", new byte[100]), file = Path.Combine(dir, "broken.zxc");
+            File.WriteAllText(file, "<cartridge><version>1</version><pcb>ZXC1</pcb><embedSpectrumRom>false</embedSpectrumRom><useSpareRomArea>false</useSpareRomArea>"
+                + "<configuration>16KPageOut</configuration><program id=\"1\"><filePath>" + bad + "</filePath><type>TYPE_SNAPSHOT_SNA</type></program></cartridge>");
+            using (var window = new MainWindow())
+            {
+                window.Choose("Spectrum", "ZXC1");
+                Click(window, "openToolStripMenuItem", file);
+
+                Assert.Equal(new[] { "Open Compilation", "Failed to load file:" + Environment.NewLine + bad }, window.Answers.Texts);
+                Assert.Empty(Field<ListView>(window, "lstFiles").Items);
+                Assert.Equal("New Compilation.zxc", window.Form.m_FileAndDirectoriesSpectrum.m_lastCompilationName);
+            }
+        }
+
+        [Fact]
         public void AboutShowsTheProgramsBox()
         {
             using (var window = new MainWindow())

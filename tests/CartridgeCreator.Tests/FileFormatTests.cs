@@ -90,7 +90,7 @@ namespace CartridgeCreator.Tests
             return b;
         }
 
-        static byte[] Szx(params byte[][] blocks)
+        internal static byte[] Szx(params byte[][] blocks)
         {
             var file = new List<byte> { (byte)'Z', (byte)'X', (byte)'S', (byte)'T', 1, 4, 2, 0 };
             byte[] z80r = new byte[37];

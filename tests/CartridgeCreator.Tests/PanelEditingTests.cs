@@ -416,6 +416,42 @@ namespace CartridgeCreator.Tests
             }
         }
 
+        [Theory]
+        [InlineData("szx")]
+        [InlineData("sna")]
+        [InlineData("p")]
+        [InlineData("o")]
+        public void ZXC1TakesAProgramWithNoEmulatorRomBesideTheProgramButOffersNoLayout(string kind)
+        {
+            // The test host's folder holds none of the emulator ROMs the panel looks for there.
+            using (var window = new MainWindow())
+            {
+                window.Choose("Spectrum", "ZXC1");
+                string file = kind == "szx" ? TestFiles.Write("demo.szx", FileFormatTests.Szx()) : kind == "sna" ? Sna : kind == "p" ? P : O;
+
+                window.Panel.LoadProgramFile(file);
+
+                Assert.Equal(file, Selected(window).FilePath);
+                Assert.Equal("None", Box<ComboBox>(window, "cbxEmulator").Text);
+                Assert.False(window.Get<ToolStripItem>("tsbCreate").Enabled);
+            }
+        }
+
+        [Fact]
+        public void ZXC1OffersToSaveBeforeADroppedProgramReplacesItsOwn()
+        {
+            using (var window = Open("Spectrum", "ZXC1"))
+            {
+                window.Panel.LoadProgramFile(Sna);
+                window.Answers.Then(DialogResult.Cancel);
+                var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { P }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy);
+                window.Panel.GetType().GetMethod("lstFiles_DragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window.Panel, new object[] { List(window), drop });
+
+                Assert.Equal(new[] { "Save current compilation?" }, window.Answers.Texts);
+                Assert.Equal(Sna, Selected(window).FilePath);
+            }
+        }
+
         [Fact]
         public void ZXC1PutsOneProgramOfEachKindItTakesIntoItsImage()
         {

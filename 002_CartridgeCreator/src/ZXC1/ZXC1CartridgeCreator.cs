@@ -1572,7 +1572,8 @@ namespace CartridgeCreator.ZXC1
         /// Reads a .zxc file into the controls. The format is fixed: a cartridge root holding
         /// version 1, pcb ZXC1, embedSpectrumRom, useSpareRomArea, configuration and exactly one
         /// program element. That program's first child must be filePath and its second must be
-        /// type. STATUS_ABORT means the user cancelled, so the caller shows no error box.
+        /// type. STATUS_ABORT means the user cancelled or has already been told why, so the caller
+        /// shows no error box.
         /// </summary>
         private Status LoadConfiguration(string filePath, string compilationFilePath, out string errorDetails)
         {
@@ -1719,6 +1720,11 @@ namespace CartridgeCreator.ZXC1
             lstFiles.SelectedItems.Clear();
             // Load the program first
             LoadProgramFile(filePath);
+            if (lstFiles.Items.Count == 0)
+            {
+                // LoadProgramFile has already said the program failed to load
+                return Status.STATUS_ABORT;
+            }
             // Now other configuration
             string tag;
             string value;
@@ -1995,6 +2001,10 @@ namespace CartridgeCreator.ZXC1
             }
 
             // Any other file replaces the current program, since the board holds only one.
+            if (!PromptSaveConfig())
+            {
+                return;
+            }
             ClearConfiguration();
             LoadProgramFile(filePaths[0]);
         }
@@ -2059,7 +2069,8 @@ namespace CartridgeCreator.ZXC1
         public bool PromptSaveConfig()
         {
             // The changed flag is cleared before any save, so answering No discards the changes.
-            // False comes back only from Cancel here or Cancel in the save dialog.
+            // False comes back only from Cancel here, or from Cancel in the save dialog or a
+            // failed save, which set the flag again.
             if (m_mainForm.m_configChanged)
             {
                 // See if they want to save it first
@@ -2075,6 +2086,7 @@ namespace CartridgeCreator.ZXC1
                     result = SaveFile();
                     if (result == DialogResult.Cancel)
                     {
+                        m_mainForm.m_configChanged = true;
                         return false;
                     }
                 }
@@ -2110,7 +2122,10 @@ namespace CartridgeCreator.ZXC1
             filePath = saveFile;
             m_mainForm.m_FileAndDirectoriesSpectrum.m_lastCompilationName = filePath;
             m_mainForm.m_FileAndDirectoriesSpectrum.m_lastSaveCompilationDirectory = Path.GetDirectoryName(saveFile);
-            SaveConfiguration();
+            if (SaveConfiguration() != Status.STATUS_OK)
+            {
+                return DialogResult.Cancel;
+            }
             return result;
         }
 
@@ -2757,6 +2772,10 @@ namespace CartridgeCreator.ZXC1
             {
                 cbxEmulator.Items.Add(fileROM.Description);
             }
+            if (cbxEmulator.Items.Count == 0)
+            {
+                cbxEmulator.Items.Add("None");
+            }
             cbxEmulator.SelectedIndex = 0;
             // The emulator list is enabled only when there is a choice to make.
             cbxEmulator.Enabled = cbxEmulator.Items.Count > 1;
@@ -2808,6 +2827,10 @@ namespace CartridgeCreator.ZXC1
             foreach (FileROMImage fileROM in m_SpectrumEmulators)
             {
                 cbxEmulator.Items.Add(fileROM.Description);
+            }
+            if (cbxEmulator.Items.Count == 0)
+            {
+                cbxEmulator.Items.Add("None");
             }
             cbxEmulator.SelectedIndex = 0;
             cbxEmulator.Enabled = cbxEmulator.Items.Count > 1;
@@ -2915,6 +2938,10 @@ namespace CartridgeCreator.ZXC1
             {
                 cbxEmulator.Items.Add(fileROM.Description);
             }
+            if (cbxEmulator.Items.Count == 0)
+            {
+                cbxEmulator.Items.Add("None");
+            }
             cbxEmulator.SelectedIndex = 0;
             cbxEmulator.Enabled = cbxEmulator.Items.Count > 1;
             int index = cbxEmulator.FindStringExact(m_currentEmulator);
@@ -2979,6 +3006,10 @@ namespace CartridgeCreator.ZXC1
             }
             else
             {
+                if (cbxEmulator.Items.Count == 0)
+                {
+                    cbxEmulator.Items.Add("None");
+                }
                 cbxEmulator.SelectedIndex = 0;
             }
             cbxEmbedSpectrumROM.Checked = false;
