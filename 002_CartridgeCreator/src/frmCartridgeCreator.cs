@@ -1155,7 +1155,7 @@ namespace CartridgeCreator
 		{
 			// The constructor receives the built-in defaults. The current values are assigned
 			// separately, and whatever the dialog holds when it closes is copied back.
-			frmInterface2Settings dlg = new frmInterface2Settings(IF2_DELAY_BYTE, IF2_DELAY_HEADER, IF2_DELAY_BLOCK);
+			using frmInterface2Settings dlg = new frmInterface2Settings(IF2_DELAY_BYTE, IF2_DELAY_HEADER, IF2_DELAY_BLOCK);
 			dlg.ByteDelay = m_interface2ByteDelay;
 			dlg.HeaderDelay = m_interface2HeaderDelay;
 			dlg.BlockDelay = m_interface2BlockDelay;
@@ -1638,7 +1638,8 @@ namespace CartridgeCreator
 
 		/// <summary>
 		/// Sends the embedded ZXC3 programmer image through the port chosen in the toolbar. The
-		/// toolbar's Create, Send and port controls are disabled while the dialog is open.
+		/// toolbar's Create, Send and port controls are disabled while the dialog is open, then
+		/// set from the current board's options again.
 		/// </summary>
 		private void zxc3ToolStripMenuItem_Click(object sender, System.EventArgs e)
 		{
@@ -1647,15 +1648,13 @@ namespace CartridgeCreator
 			tsbSend.Enabled = false;
 			tsbComPort.Enabled = false;
 
-			frmRestoreProgrammer dlg = new frmRestoreProgrammer();
+			using frmRestoreProgrammer dlg = new frmRestoreProgrammer();
 			dlg.SerialPort = tsbComPort.Text;
 			dlg.SetCartridgeType("ZXC3");
 			dlg.ProgrammerData = CartridgeCreator.Properties.Resources.ZXC3FlashProgrammer;
 			dlg.ShowDialog();
 
-			tsbCreate.Enabled = true;
-			tsbSend.Enabled = true;
-			tsbComPort.Enabled = true;
+			m_targetPCB.UpdateOptions();
 		}
 
 		/// <summary>
@@ -1668,15 +1667,13 @@ namespace CartridgeCreator
 			tsbSend.Enabled = false;
 			tsbComPort.Enabled = false;
 
-			frmRestoreProgrammer dlg = new frmRestoreProgrammer();
+			using frmRestoreProgrammer dlg = new frmRestoreProgrammer();
 			dlg.SerialPort = tsbComPort.Text;
 			dlg.SetCartridgeType("ZXC4");
 			dlg.ProgrammerData = CartridgeCreator.Properties.Resources.ZXC4FlashProgrammer;
 			dlg.ShowDialog();
             
-			tsbCreate.Enabled = true;
-			tsbSend.Enabled = true;
-			tsbComPort.Enabled = true;
+			m_targetPCB.UpdateOptions();
         }
 
 		private void tsbComPort_Enter(object sender, System.EventArgs e)
@@ -1714,18 +1711,20 @@ namespace CartridgeCreator
 
 		private void exportToolStripMenuItem_Click(object sender, System.EventArgs e)
 		{
-			// Export only works on a saved compilation. OK runs the normal save path; Cancel
-			// abandons the export.
+			// Export only works on a saved compilation. OK runs the normal save path; Cancel, or
+			// a save that is cancelled or fails, abandons the export.
 			if (m_configChanged)
 			{
 				DialogResult result = MessageBox.Show("A compilation with modifications can not be exported.\n\nSave the current compilation?", "Cartridge Creator", MessageBoxButtons.OKCancel, MessageBoxIcon.Question);
 				if (result == DialogResult.Cancel)
 					return;
 
-				m_targetPCB.saveToolStripMenuItem_Click();			
+				m_targetPCB.saveToolStripMenuItem_Click();
+				if (m_configChanged)
+					return;
 			}
 
-			SaveFileDialog saveFileDialog = new SaveFileDialog();
+			using SaveFileDialog saveFileDialog = new SaveFileDialog();
 			saveFileDialog.AddExtension = true;
 			saveFileDialog.CheckPathExists = true;
 			// The default name is the compilation's base name with the extension removed. For
@@ -1754,7 +1753,7 @@ namespace CartridgeCreator
 		}
 		private void preferencesToolStripMenuItem_Click(object sender, System.EventArgs e)
 		{
-			frmPreferences prefs = new frmPreferences();
+			using frmPreferences prefs = new frmPreferences();
 			// The setting is copied back whatever way the dialog closes. It is persisted only by
 			// SaveIniFile when the form closes.
 			prefs.AppendSetting = m_appendFilenameInfo;

@@ -295,6 +295,60 @@ namespace CartridgeCreator.Tests
         }
 
         [Fact]
+        public void AYesToSaveThenACancelledOrFailedSaveKeepsTheCompilationAndItsChanges()
+        {
+            string dir = NewDir();
+            // the name the save would write is taken by a folder
+            Directory.CreateDirectory(Path.Combine(dir, "taken (Spectrum-ZXC4).zxc"));
+            using (var window = new MainWindow())
+            {
+                window.Panel.LoadProgramFile(Sna);
+                window.Answers.Then(DialogResult.Yes).Then(DialogResult.Cancel);
+                window.Click("newToolStripMenuItem");
+                window.Answers.Then(DialogResult.Yes).Then(DialogResult.OK, Path.Combine(dir, "taken"));
+                window.Click("newToolStripMenuItem");
+
+                Assert.Equal(new[] { "Save current compilation?", "Save Compilation", "Save current compilation?", "Save Compilation" }, window.Answers.Texts.Take(4));
+                Assert.Single(Programs(window));
+                Assert.True(window.Form.m_configChanged);
+            }
+        }
+
+        [Fact]
+        public void ACompilationListingAZX81ProgramTwiceReplacesItAndTheProgramCanBeRemoved()
+        {
+            string file = Path.Combine(NewDir(), "twice.zxc"), program = TestFiles.Write("twice.p", TestFiles.ZX81Program());
+            File.WriteAllText(file, Compilation("Spectrum", "ZXC4", program, program));
+            using (var window = new MainWindow())
+            {
+                ((ZXC4.ZXC4CartridgeCreator)window.Panel).LoadZX81Emulators(Path.GetDirectoryName(typeof(CompilationFileTests).Assembly.Location));
+                window.Answers.Then(DialogResult.OK, file).Then(DialogResult.Yes);
+                window.Click("openToolStripMenuItem");
+                Assert.Equal(new[] { "Twice", "ZX81 Ed2 Emulator" }, Programs(window).Select(p => p.Title));
+
+                window.Click("tsbRemove");
+                Assert.Empty(Programs(window));
+                Assert.Equal("The compilation already contains file TWICE.P\n\nDo you want to replace it?", window.Answers.Texts[1]);
+            }
+        }
+
+        [Fact]
+        public void AfterACompilationForABoardThisProgramDoesNotKnowEditsMarkTheCompilationChanged()
+        {
+            string file = Path.Combine(NewDir(), "zxc5.zxc");
+            File.WriteAllText(file, Compilation("Spectrum", "ZXC5", Sna));
+            using (var window = new MainWindow())
+            {
+                window.Answers.Then(DialogResult.OK, file).Then(DialogResult.Yes);
+                window.Click("openToolStripMenuItem");
+                window.Panel.LoadProgramFile(Sna);
+
+                Assert.Equal("The compilation file is for the ZXC5.\n\nDo you wish to switch to that ROM cartridge type?", window.Answers.Texts[1]);
+                Assert.True(window.Form.m_configChanged);
+            }
+        }
+
+        [Fact]
         public void AboutShowsTheProgramsBox()
         {
             using (var window = new MainWindow())

@@ -211,7 +211,8 @@ namespace CartridgeCreator.Tests
                 Assert.Equal("Jet", Selected(window).Title);
                 Edit(window, "tbxTitle", "Jet Set");
 
-                foreach (string year in new[] { "2999", "198", "1979" })
+                // four characters that are not a number, as a paste brings in
+                foreach (string year in new[] { "2999", "198", "1979", "abcd" })
                 {
                     Edit(window, "cbxYear", year);
                     Assert.True(Box<ComboBox>(window, "cbxYear").Focused, year);
@@ -375,6 +376,50 @@ namespace CartridgeCreator.Tests
                 // each row's other columns are drawn on that row
                 Assert.All(list.Items.Cast<ListViewItem>(), item => Assert.Equal(item.Bounds.Y, item.SubItems[1].Bounds.Y));
                 Assert.Equal("Jet", Selected(window).Title);
+            }
+        }
+
+        [Fact]
+        public void ADragToAnArrangementThatDoesNotFitLeavesTheListAndTheImageAsTheyWere()
+        {
+            using (var window = Open("Spectrum", "ZXC2"))
+            {
+                // the snapshot shares bank 0 with the menu; moved below the three ROM images it
+                // would need a fifth bank
+                window.Panel.LoadProgramFile(Sna);
+                foreach (string name in new[] { "pool1.rom", "pool2.rom", "pool3.rom" }) window.Panel.LoadProgramFile(TestFiles.Write(name, PoolRom()));
+                string free = Box<TextBox>(window, "tbxFree").Text;
+                Select(window, 0);
+                ListView list = List(window);
+                var screen = list.PointToScreen(new System.Drawing.Point(10, list.ClientSize.Height - 5));
+                var drop = new DragEventArgs(new DataObject(list.SelectedItems[0]), 0, screen.X, screen.Y, DragDropEffects.Move, DragDropEffects.Move);
+                typeof(ZXC4.ZXC4CartridgeCreator).GetMethod("lstFiles_DragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window.Panel, new object[] { list, drop });
+
+                Assert.StartsWith("Not enough free space for the files in this arrangement.", window.Answers.Texts.Single());
+                Assert.Equal(new[] { "Jet", "POOL", "POOL", "POOL" }, Column(window, 0));
+                Assert.Equal(list.Items.Cast<ListViewItem>().Select(i => i.Tag), Files(window));
+                Assert.Equal(free, Box<TextBox>(window, "tbxFree").Text);
+            }
+        }
+
+        [Fact]
+        public void AnEmulatorChangeThatDoesNotFitPutsTheProgramBackWithItsOldEmulator()
+        {
+            using (var window = Open("Spectrum", "ZXC2"))
+            {
+                window.Panel.LoadProgramFile(P);
+                window.Panel.LoadProgramFile(TestFiles.Write("mole.p", TestFiles.ZX81Program()));
+                Edit(window, "cbxEmulator", "ZX81 Edition 1");
+                window.Panel.LoadProgramFile(Rom);
+                Assert.Equal(new[] { "Maze", "Mole", "POOL", "ZX81 Ed2 Emulator", "ZX81 Ed1 Emulator" }, Column(window, 0));
+
+                // a 32K emulator does not fit beside the others
+                Select(window, 1);
+                Edit(window, "cbxEmulator", "ZX81 Ed2 + dk'tronics ROM");
+
+                Assert.StartsWith("Not enough free space to add MOLE.P.", window.Answers.Texts.Single());
+                Assert.Equal(new[] { "Maze", "Mole", "POOL", "ZX81 Ed2 Emulator", "ZX81 Ed1 Emulator" }, Column(window, 0));
+                Assert.Equal("ZX81 Edition 1", Selected(window).EmulatorRequired);
             }
         }
 

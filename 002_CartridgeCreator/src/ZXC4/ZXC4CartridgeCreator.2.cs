@@ -401,7 +401,7 @@ namespace CartridgeCreator.ZXC4
             {
                 MessageBox.Show("Not enough free space to make the emulator visible." + FreeUpSpaceMsg(),
                     "Cartridge Creator", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                // Only VisibleInMenu is reverted; InsertMenu keeps the value computed above.
+                // UpdatePromDetails recomputes InsertMenu from the reverted visibility.
                 existingProg.VisibleInMenu = "No";
                 UpdatePromDetails();
             }
@@ -468,11 +468,12 @@ namespace CartridgeCreator.ZXC4
             }
 
             string progErrorMsg;
-            // If loading fails, nothing has been changed yet and the load status is returned
-            // unchanged.
+            // If loading fails, the reason is shown, nothing has been changed yet and the load
+            // status is returned unchanged.
             Status ret = LoadFile(filePath, out prog, out progErrorMsg);
             if (ret != Status.STATUS_OK)
             {
+                MessageBox.Show(progErrorMsg + ".", "Cartridge Creator", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return ret;
             }
 
@@ -480,6 +481,12 @@ namespace CartridgeCreator.ZXC4
 
             // Replace the file in the files list
             m_files[replacableIndex] = prog;
+            // A ZX80/ZX81 copy keeps the emulator of the entry it replaces, which is already in
+            // the list, and is linked to it.
+            prog.EmulatorRequired = replacable.EmulatorRequired;
+            FileROMImage emulator = null;
+            bool emulatorJustAdded;
+            CheckInsertEmulator(prog, ref emulator, out emulatorJustAdded);
             // Assigning to the local has no effect on m_files; only the indexed write and the Tag
             // update change state.
             replacable = prog;
@@ -751,7 +758,7 @@ namespace CartridgeCreator.ZXC4
                     string message = "A number of programs rely on emulator '" + ((FileROMImage)prog).Title +
                         "' and will also be removed.";
 
-                    RemoveEmulatorDialog dlg = new RemoveEmulatorDialog();
+                    using RemoveEmulatorDialog dlg = new RemoveEmulatorDialog();
                     dlg.Question = message;
                     dlg.Filenames = dependencyList;
                     DialogResult result = dlg.ShowDialog();
@@ -970,9 +977,8 @@ namespace CartridgeCreator.ZXC4
             // Check valid year
             if (cbxYear.Text.Length != 0)
             {
-                // The lower limit of 1982 differs from the 1980 used in TextChanged, so 1980 and
-                // 1981 are stored while typing but keep focus locked here.
-                if (uint.Parse(cbxYear.Text) < 1982 || uint.Parse(cbxYear.Text) > DateTime.Now.Year)
+                // The same limits as TextChanged, from 1980 to the current year.
+                if (!uint.TryParse(cbxYear.Text, out uint year) || year < 1980 || year > DateTime.Now.Year)
                 {
                     KeepFocus(cbxYear);
                     return;
@@ -1019,7 +1025,7 @@ namespace CartridgeCreator.ZXC4
             // Check valid year
             if (cbxYear.Text.Length != 0)
             {
-                if (uint.Parse(cbxYear.Text) < 1980 || uint.Parse(cbxYear.Text) > DateTime.Now.Year)
+                if (!uint.TryParse(cbxYear.Text, out uint year) || year < 1980 || year > DateTime.Now.Year)
                 {
                     return;
                 }

@@ -404,7 +404,7 @@ namespace CartridgeCreator.ZXC4
         {
             if (e.Data.GetDataPresent(DataFormats.FileDrop, false))
                 External_DragDrop(sender, e);
-            else
+            else if (e.Data.GetDataPresent(typeof(ListViewItem)))
                 ListFiles_DragDrop(sender, e);
         }
 
@@ -467,8 +467,9 @@ namespace CartridgeCreator.ZXC4
             if (promStatus == PROM.Status.STATUS_FULL)
             {
                 MessageBox.Show("Not enough free space for the files in this arrangement. Try re-ordering the files." + FreeUpSpaceMsg(), "Cartridge Creator", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                // If the new order does not fit, the moved entry goes back to its old index and
-                // the configuration is not marked as changed.
+                // If the new order does not fit, the moved entry goes back to its old index, the
+                // files and the space figures follow it, and the configuration is not marked as
+                // changed.
                 movedFile = lstFiles.SelectedItems[0];
                 lstFiles.SelectedItems.Clear();
 
@@ -477,6 +478,8 @@ namespace CartridgeCreator.ZXC4
                 lstFiles.Items.Insert(movedIndex, dropNode);
                 dropNode.Selected = true;
                 dropNode.Focused = true;
+                ReOrderFilesList();
+                UpdatePromDetails();
             }
             else
             {

@@ -679,7 +679,7 @@ namespace CartridgeCreator.ZXC4
 
             if (status != Status.STATUS_OK)
             {
-                InsertFileIntoMenu(zxFile.FilePath, false, out zxFile2, zxFile, cbxEmulator.Text, true);
+                InsertFileIntoMenu(zxFile.FilePath, false, out zxFile2, zxFile, zxFile.EmulatorRequired, true);
             }
         }
 
@@ -865,8 +865,8 @@ namespace CartridgeCreator.ZXC4
         public bool PromptSaveConfig()
         {
             if (m_mainForm.m_configChanged) {
-                // Yes saves, No discards, and Cancel stops the caller. Cancelling the save dialog
-                // also returns false.
+                // Yes saves, No discards, and Cancel stops the caller. Cancelling the save dialog,
+                // or a save that fails, also returns false.
                 DialogResult response = MessageBox.Show("Save current compilation?", "Cartridge Creator", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
 
                 if (response == DialogResult.Cancel)
@@ -874,15 +874,15 @@ namespace CartridgeCreator.ZXC4
                     return false;
                 }
 
-                // The dirty flag is cleared here so that the dialog is not asked again during this
-                // same action.
-                m_mainForm.m_configChanged = false;
+                // No clears the dirty flag so that the dialog is not asked again during this same
+                // action; after Yes only a save that writes the compilation clears it.
+                m_mainForm.m_configChanged = (response == DialogResult.Yes);
 
                 if (response == DialogResult.Yes)
                 {
                     response = SaveFile();
 
-                    if (response == DialogResult.Cancel)
+                    if (response == DialogResult.Cancel || m_mainForm.m_configChanged)
                     {
                         return false;
                     }
@@ -1011,6 +1011,8 @@ namespace CartridgeCreator.ZXC4
                 }
             }
 
+            // Also after a file handed on to another board or computer
+            m_ignoreDirtyFlag = false;
             this.Cursor = Cursors.Default;
             this.EnableControls(true);
 

@@ -494,7 +494,7 @@ namespace CartridgeCreator.ZXC4 {
         /// caller show this dialog again.
         /// </summary>
         private Status PromptUser(ref string filePath){
-            FileNotFoundDialog dialog = new FileNotFoundDialog();
+            using FileNotFoundDialog dialog = new FileNotFoundDialog();
             dialog.Filename = filePath;
             dialog.SkipEnabled = true;
             dialog.SearchSelectedFolderForOtherMissingFiles = m_searchSelectedFolderForOtherMissingFiles;
@@ -635,7 +635,7 @@ namespace CartridgeCreator.ZXC4 {
             // move focus to prevent text from being highlighted when hovering over text boxes
             lstFiles.Select();
 
-            CartridgeCreator.Resources.AboutBox box = new CartridgeCreator.Resources.AboutBox();
+            using CartridgeCreator.Resources.AboutBox box = new CartridgeCreator.Resources.AboutBox();
             box.ShowDialog();
         }
 

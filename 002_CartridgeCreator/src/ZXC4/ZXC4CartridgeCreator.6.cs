@@ -34,7 +34,7 @@ namespace CartridgeCreator.ZXC4
             // Does nothing when no item is selected.
             if (lstFiles.SelectedIndices.Count > 0)
                 if (lstFiles.SelectedIndices[0] != -1)
-                    lstFiles.Items[lstFiles.SelectedIndices[0]].Selected = true;
+                    lstFiles.Items[lstFiles.SelectedIndices[0]].EnsureVisible();
         }
 
         public void toolStripWebsiteLink_Click()
@@ -97,7 +97,7 @@ namespace CartridgeCreator.ZXC4
             m_mainForm.tsbSend.Enabled = false;
             m_mainForm.tsbComPort.Enabled = false;
 
-            frmSerialTx submitForm = new frmSerialTx();
+            using frmSerialTx submitForm = new frmSerialTx();
             submitForm.SerialPort = m_mainForm.tsbComPort.Text;
             // The IF2 port and 19200 baud settings apply only when checked and the Build menu
             // offers them (Spectrum ZXC3); the IF2 port always runs at the slower 19200 baud. The
@@ -122,10 +122,8 @@ namespace CartridgeCreator.ZXC4
             // Show form.
             submitForm.ShowDialog();
 
-            // Enable controls after uploading finished.
-            m_mainForm.tsbCreate.Enabled = true;
-            m_mainForm.tsbSend.Enabled = true;
-            m_mainForm.tsbComPort.Enabled = true;
+            // Give the controls back the compilation's options after uploading finished.
+            UpdateOptions();
         }
 
         /// <summary>

@@ -744,12 +744,13 @@ namespace CartridgeCreator.ZXC4
 			this.Refresh();
 
 			FileProgram prog;
-			// The insert result is ignored here, so the file is recorded as recent and the
-			// configuration marked changed even when insertion fails.
-			InsertFileIntoMenu(filePath, false, out prog, null, "", false);
-
-			ConfigurationChanged();
-			m_mainForm.AddMostRecentFile(filePath);
+			// As in AddNewFiles, only a file that went in is recorded as recent and marks the
+			// configuration as changed.
+			if (InsertFileIntoMenu(filePath, false, out prog, null, "", false) == Status.STATUS_OK)
+			{
+				ConfigurationChanged();
+				m_mainForm.AddMostRecentFile(filePath);
+			}
 			
 			this.Cursor = Cursors.Default;
 			UpdateOptions();
