@@ -113,17 +113,50 @@ namespace CartridgeCreator.Tests
             using (var device = new SerialDevice())
             using (var window = Open(device, "ZXC4"))
             {
+                frmSerialTx.StatusT status = frmSerialTx.StatusT.STATUS_OK;
                 window.Answers.Leave.Clear();
                 window.Answers.Then(form =>
                 {
                     SpinWait.SpinUntil(() => device.Log.Contains("frame ok"), 10000);
                     MainWindow.Get<Button>(form, "btnCancel").PerformClick();
+                    status = ((frmSerialTx)form).Status;
                 });
                 window.Click("tsbSend");
 
                 Thread.Sleep(500);
                 Assert.Single(Frames(device), line => line.StartsWith("frame ok"));
                 Assert.DoesNotContain("summary", device.Log);
+                Assert.Equal(frmSerialTx.StatusT.STATUS_CANCELLED, status);
+            }
+        }
+
+        /// <summary>
+        /// The link fails part way (the far end of the pty pair goes while CTS stays high): the
+        /// send ends with the port's message instead of taking the program down.
+        /// </summary>
+        [Fact]
+        public void PortFailingDuringTheSendGivesItsMessage()
+        {
+            using (var device = new SerialDevice())
+            using (var window = Open(device, "ZXC4"))
+            {
+                bool closed = false;
+                var cut = new Thread(() =>
+                {
+                    SpinWait.SpinUntil(() => device.Log.Contains("frame ok"), 10000);
+                    Process.Start("kill", File.ReadAllText(Path.Combine(device.Dir, "socat.pid"))).WaitForExit();
+                    Thread.Sleep(200);
+                    File.WriteAllText(Path.Combine(device.Dir, "cts"), "1");
+                    // A send dialog that never closes itself is closed for it, as a failure.
+                    if (!SpinWait.SpinUntil(() => closed, 10000))
+                        window.Form.BeginInvoke(new Action(() => window.Answers.Leave.Clear()));
+                });
+                cut.Start();
+                window.Click("tsbSend");
+                closed = true;
+                cut.Join();
+
+                Assert.Equal(new[] { "Input/output error" }, window.Answers.Texts);
             }
         }
 

@@ -327,11 +327,24 @@ namespace CartridgeCreator.ZX81_ZXC4
             comPort.DiscardOutBuffer();
             ZXC4CartridgeCreator.DeterminePopulatedBlocks(m_promData, ref m_blocks);
 
-            foreach (var block in m_blocks)
+            try
             {
-                StatusT status = UploadBlock(block);
-                if (status == StatusT.STATUS_CANCELLED)
-                    break;
+                foreach (var block in m_blocks)
+                {
+                    StatusT status = UploadBlock(block);
+                    if (status == StatusT.STATUS_CANCELLED)
+                    {
+                        m_status = status;
+                        break;
+                    }
+                }
+            }
+            catch (System.IO.IOException error)
+            {
+                // The port failed part way (the adapter unplugged, say): the send ends with the
+                // port's message, as a port that cannot be opened does.
+                m_status = StatusT.STATUS_PORT_OPEN_ERROR;
+                BeginInvoke(new Action(() => MessageBox.Show(error.Message, "Send Error", MessageBoxButtons.OK, MessageBoxIcon.Hand)));
             }
 
             comPort.Close();

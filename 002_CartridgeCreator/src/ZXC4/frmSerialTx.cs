@@ -386,14 +386,28 @@ namespace CartridgeCreator.ZXC4
             ZXC4CartridgeCreator.DeterminePopulatedBlocks(m_promData, ref m_blocks);
 
             StatusT status;
-            foreach (ZXC4CartridgeCreator.Block block in m_blocks)
+            try
             {
-                status = UploadBlock(block);
-                // Only a cancel stops the run. Other results leave later blocks still sent.
-                if (status == StatusT.STATUS_CANCELLED)
-                    break;
-                if (m_targetIF2Port)
-                    Pause(m_blockDelay);
+                foreach (ZXC4CartridgeCreator.Block block in m_blocks)
+                {
+                    status = UploadBlock(block);
+                    // Only a cancel stops the run. Other results leave later blocks still sent.
+                    if (status == StatusT.STATUS_CANCELLED)
+                    {
+                        m_status = status;
+                        break;
+                    }
+                    if (m_targetIF2Port)
+                        Pause(m_blockDelay);
+                }
+            }
+            catch (System.IO.IOException error)
+            {
+                // The port failed part way (the adapter unplugged, say): the send ends with the
+                // port's message, as a port that cannot be opened does.
+                m_status = StatusT.STATUS_PORT_OPEN_ERROR;
+                BeginInvoke(new Action(() => MessageBox.Show(error.Message, "Send Error",
+                    MessageBoxButtons.OK, MessageBoxIcon.Error)));
             }
 
             comPort.Close();
