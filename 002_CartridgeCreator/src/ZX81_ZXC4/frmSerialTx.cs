@@ -342,9 +342,14 @@ namespace CartridgeCreator.ZX81_ZXC4
             catch (System.IO.IOException error)
             {
                 // The port failed part way (the adapter unplugged, say): the send ends with the
-                // port's message, as a port that cannot be opened does.
+                // port's message, as a port that cannot be opened does, and the form closes once
+                // the message is answered.
                 m_status = StatusT.STATUS_PORT_OPEN_ERROR;
-                BeginInvoke(new Action(() => MessageBox.Show(error.Message, "Send Error", MessageBoxButtons.OK, MessageBoxIcon.Hand)));
+                BeginInvoke(new Action(() =>
+                {
+                    MessageBox.Show(error.Message, "Send Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    Close();
+                }));
             }
 
             comPort.Close();

@@ -404,10 +404,15 @@ namespace CartridgeCreator.ZXC4
             catch (System.IO.IOException error)
             {
                 // The port failed part way (the adapter unplugged, say): the send ends with the
-                // port's message, as a port that cannot be opened does.
+                // port's message, as a port that cannot be opened does, and the form closes once
+                // the message is answered.
                 m_status = StatusT.STATUS_PORT_OPEN_ERROR;
-                BeginInvoke(new Action(() => MessageBox.Show(error.Message, "Send Error",
-                    MessageBoxButtons.OK, MessageBoxIcon.Error)));
+                BeginInvoke(new Action(() =>
+                {
+                    MessageBox.Show(error.Message, "Send Error",
+                        MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    Close();
+                }));
             }
 
             comPort.Close();
