@@ -2,8 +2,8 @@
 # Builds both programs and the stand-ins, runs every test, and ends with "N passed, N failed".
 cd "$(dirname "$0")/.." || exit 1
 export MONO_IOMAP=all
-dotnet build 001_UpdateLauncher/UpdateLauncher.csproj -nologo -v q || exit 1
-dotnet build 002_CartridgeCreator/CartridgeCreator.csproj -nologo -v q || exit 1
+dotnet build UpdateLauncher/UpdateLauncher.csproj -nologo -v q || exit 1
+dotnet build CartridgeCreator/CartridgeCreator.csproj -nologo -v q || exit 1
 # The send tests open one end of a pty pair as a serial port: modemlines.so answers its modem lines.
 gcc -shared -fPIC -O2 -o stubs/serial/modemlines.so stubs/serial/modemlines.c -ldl || exit 1
 log=$(mktemp)
