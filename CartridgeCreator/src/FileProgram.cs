@@ -74,10 +74,10 @@ namespace CartridgeCreator
         protected byte[,] m_compressedBankBytes;
         protected uint[] m_compressedBankSize;
 
-        protected Prom.Location m_currentLocation;
-        protected Prom.Location m_colourJumpLocation;
-        protected Prom.Location m_characterLocation;
-        protected Prom.Location m_characterJumpLocation;
+        protected PROM.Location m_currentLocation;
+        protected PROM.Location m_colourJumpLocation;
+        protected PROM.Location m_characterLocation;
+        protected PROM.Location m_characterJumpLocation;
 
         protected uint m_menuTextAddress;
 
@@ -186,19 +186,19 @@ namespace CartridgeCreator
 
             m_RAMSizes = new Dictionary<string, uint>();
             m_lineNumbers = new Dictionary<string, uint>();
-            m_currentLocation = new Prom.Location();
+            m_currentLocation = new PROM.Location();
             m_currentLocation.bank = 0;
             m_currentLocation.address = 0;
 
-            m_colourJumpLocation = new Prom.Location();
+            m_colourJumpLocation = new PROM.Location();
             m_colourJumpLocation.bank = 0;
             m_colourJumpLocation.address = 0;
 
-            m_characterJumpLocation = new Prom.Location();
+            m_characterJumpLocation = new PROM.Location();
             m_characterJumpLocation.bank = 0;
             m_characterJumpLocation.address = 0;
 
-            m_characterLocation = new Prom.Location();
+            m_characterLocation = new PROM.Location();
             m_characterLocation.bank = 0;
             m_characterLocation.address = 0;
 
@@ -754,7 +754,7 @@ namespace CartridgeCreator
             }
         }
 
-        public Prom.Location Location
+        public PROM.Location Location
         {
             get
             {
@@ -770,7 +770,7 @@ namespace CartridgeCreator
             }
         }
 
-        public Prom.Location CharacterLocation
+        public PROM.Location CharacterLocation
         {
             get
             {
@@ -784,7 +784,7 @@ namespace CartridgeCreator
             }
         }
 
-        public Prom.Location ColourJumpLocation
+        public PROM.Location ColourJumpLocation
         {
             get
             {
@@ -798,7 +798,7 @@ namespace CartridgeCreator
             }
         }
 
-        public Prom.Location CharactersJumpLocation
+        public PROM.Location CharactersJumpLocation
         {
             get
             {

@@ -24,7 +24,7 @@ namespace CartridgeCreator
         /// <summary>
         /// Left at its default until assigned through EmulatorReference.
         /// </summary>
-        private Prom.Location m_emulatorReferenceLocation;          // all Emulators map the reference to one of these locations
+        private PROM.Location m_emulatorReferenceLocation;          // all Emulators map the reference to one of these locations
         private FileROMImage m_emulator;                            // location of associated emulator ROM image
         // end of private data members
 
@@ -46,7 +46,7 @@ namespace CartridgeCreator
             // data member initialisation
             Type = FileProgram.FileType.TYPE_ZX80;
             m_ramTop = SIZE_32K;
-            m_emulatorReferenceLocation = default(Prom.Location);
+            m_emulatorReferenceLocation = default(PROM.Location);
             m_emulator = null;
         }
         // --------------------------------------------------------------------
@@ -67,7 +67,7 @@ namespace CartridgeCreator
             get { return m_emulator; }
         }
 
-        public Prom.Location EmulatorReference
+        public PROM.Location EmulatorReference
         {
             // read-write access
             set { m_emulatorReferenceLocation = value; }

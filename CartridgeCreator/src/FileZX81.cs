@@ -31,7 +31,7 @@ namespace CartridgeCreator
     const int NEWLINE = 0x76;
 
     uint                           m_ramTop;
-    Prom.Location                  m_emulatorReferenceLocation;
+    PROM.Location                  m_emulatorReferenceLocation;
     FileROMImage                   m_emulator;
     bool                           m_zx81Emulator;
     
@@ -39,7 +39,7 @@ namespace CartridgeCreator
     {
       Type = FileType.TYPE_ZX81;
       m_ramTop = SIZE_32K;
-      m_emulatorReferenceLocation = new Prom.Location( );
+      m_emulatorReferenceLocation = new PROM.Location( );
       m_emulator = null;
       m_zx81Emulator = true;
     }
@@ -62,7 +62,7 @@ namespace CartridgeCreator
       }
     }
 
-    public Prom.Location EmulatorReference
+    public PROM.Location EmulatorReference
     {
       set
       {

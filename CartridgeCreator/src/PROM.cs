@@ -1,6 +1,3 @@
-// FileProgram, FileZX80 and FileZX81 name this class Prom.
-global using Prom = CartridgeCreator.PROM;
-
 using System.Collections.Generic;
 
 namespace CartridgeCreator
