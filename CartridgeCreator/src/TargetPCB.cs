@@ -3,7 +3,7 @@ namespace CartridgeCreator
 	/// <summary>
 	/// Delegate taking the path of a file to load.
 	/// </summary>
-	public delegate void FileToLoad(string fil);
+	public delegate void FileToLoad(string filePath);
 
 	/// <summary>
 	/// Per-board operations behind the editing window. Most members mirror a menu or toolbar
