@@ -2147,7 +2147,7 @@ namespace CartridgeCreator
 			this.addZX80ProgramMenuItem.Image = global::CartridgeCreator.Properties.Resources.ZX80Program;
 			this.addZX80ProgramMenuItem.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
 			this.addZX80ProgramMenuItem.Name = "addZX80ProgramMenuItem";
-			this.addZX80ProgramMenuItem.ShortcutKeys = System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Space | System.Windows.Forms.Keys.ShiftKey;
+			this.addZX80ProgramMenuItem.ShortcutKeys = System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.D0;
 			this.addZX80ProgramMenuItem.Size = new System.Drawing.Size(245, 22);
 			this.addZX80ProgramMenuItem.Text = "Add ZX8&0 Program";
 			this.addZX80ProgramMenuItem.Click += new System.EventHandler(this.addZX80ProgramMenuItem_Click);
@@ -2157,7 +2157,7 @@ namespace CartridgeCreator
 			this.addZX81ProgramMenuItem.Image = global::CartridgeCreator.Properties.Resources.ZX81Program;
 			this.addZX81ProgramMenuItem.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
 			this.addZX81ProgramMenuItem.Name = "addZX81ProgramMenuItem";
-			this.addZX81ProgramMenuItem.ShortcutKeys = System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Space | System.Windows.Forms.Keys.LButton | System.Windows.Forms.Keys.ShiftKey;
+			this.addZX81ProgramMenuItem.ShortcutKeys = System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.D1;
 			this.addZX81ProgramMenuItem.Size = new System.Drawing.Size(245, 22);
 			this.addZX81ProgramMenuItem.Text = "Add ZX8&1 Program";
 			this.addZX81ProgramMenuItem.Click += new System.EventHandler(this.addZX81ProgramMenuItem_Click);
@@ -2199,10 +2199,7 @@ namespace CartridgeCreator
 			// removeAllFilesToolStripMenuItem
 			// 
 			this.removeAllFilesToolStripMenuItem.Name = "removeAllFilesToolStripMenuItem";
-			this.removeAllFilesToolStripMenuItem.ShortcutKeys = ((System.Windows.Forms.Keys)(((((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Space) 
-            | System.Windows.Forms.Keys.Back) 
-            | System.Windows.Forms.Keys.MButton) 
-            | System.Windows.Forms.Keys.RButton)));
+			this.removeAllFilesToolStripMenuItem.ShortcutKeys = System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Delete;
 			this.removeAllFilesToolStripMenuItem.Size = new System.Drawing.Size(220, 22);
 			this.removeAllFilesToolStripMenuItem.Text = "Remove All &Files...";
 			this.removeAllFilesToolStripMenuItem.Click += new System.EventHandler(this.removeAllFilesToolStripMenuItem_Click);
