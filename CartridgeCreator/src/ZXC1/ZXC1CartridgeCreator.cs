@@ -1134,7 +1134,7 @@ namespace CartridgeCreator.ZXC1
             // e013 21
             AppendHexBytes(waitingBank, 0x21);
             // e014 3e 00
-            AppendInteger(waitingBank, (uint)(MENU_TABLE_ENTRY_LENGTH + 62));
+            AppendInteger(waitingBank, MENU_TABLE_ENTRY_LENGTH + 62);
             // e016 16 49                
             AppendHexBytes(waitingBank, 0x16, 0x49);
             // e018 01 07 00 
