@@ -1587,7 +1587,7 @@ namespace CartridgeCreator.ZXC1
             XmlNodeList tags;
             XmlAttributeCollection attributes;
             XmlNode node;
-            string type;
+            string tagName;
             XmlDocument xmlDoc = new XmlDocument();
             // With no resolver, the document cannot pull in external entities or DTDs while
             // loading.
@@ -1689,8 +1689,8 @@ namespace CartridgeCreator.ZXC1
                 return Status.STATUS_NOT_LOADED;
             }
             // Check first tag is file path
-            type = tags[0].Name;
-            if (type != "filePath")
+            tagName = tags[0].Name;
+            if (tagName != "filePath")
             {
                 errorDetails += " - <filePath> tag not found.";
                 return Status.STATUS_NOT_LOADED;
@@ -1702,8 +1702,8 @@ namespace CartridgeCreator.ZXC1
                 return sts;
             }
             // Check 2nd tag is type
-            type = tags[1].Name;
-            if (type != "type")
+            tagName = tags[1].Name;
+            if (tagName != "type")
             {
                 errorDetails += " - <type> tag not found.";
                 return Status.STATUS_NOT_LOADED;
@@ -1773,10 +1773,10 @@ namespace CartridgeCreator.ZXC1
                 errorDetails += " - <configuration> tag not found.";
                 return Status.STATUS_NOT_LOADED;
             }
-            string value2 = node.InnerText.Trim();
+            string config = node.InnerText.Trim();
             // An unknown value leaves whichever button is already checked. UpdateConfigOptions
             // below may then move the selection to a layout the program fits.
-            switch (value2)
+            switch (config)
             {
                 case "16KPageOut":
                     rbn16KPageOut.Checked = true;
@@ -2747,9 +2747,9 @@ namespace CartridgeCreator.ZXC1
             m_prog = new FileSnapshotSZX(filename, 0);
             // Remove initial data and return code
             m_prog.InsertReturnCode = false;
-            CartridgeCreator.FileProgram.Status romStatus;
-                romStatus = m_prog.Load(false);
-            if (romStatus != CartridgeCreator.FileProgram.Status.STATUS_OK)
+            CartridgeCreator.FileProgram.Status loadStatus;
+                loadStatus = m_prog.Load(false);
+            if (loadStatus != CartridgeCreator.FileProgram.Status.STATUS_OK)
             {
                 return Status.STATUS_LOAD_ERROR;
             }
@@ -2805,9 +2805,9 @@ namespace CartridgeCreator.ZXC1
             m_prog = new FileSnapshotSNA(filename, 0);
             // Remove initial data and return code
             m_prog.InsertReturnCode = false;
-            CartridgeCreator.FileProgram.Status romStatus;
-                romStatus = m_prog.Load(false);
-            if (romStatus != CartridgeCreator.FileProgram.Status.STATUS_OK)
+            CartridgeCreator.FileProgram.Status loadStatus;
+                loadStatus = m_prog.Load(false);
+            if (loadStatus != CartridgeCreator.FileProgram.Status.STATUS_OK)
             {
                 return Status.STATUS_LOAD_ERROR;
             }
@@ -2858,9 +2858,9 @@ namespace CartridgeCreator.ZXC1
             m_prog = new FileSnapshotZ80(filename, 0);
             // Remove initial data and return code
             m_prog.InsertReturnCode = false;
-            CartridgeCreator.FileProgram.Status romStatus;
-                romStatus = m_prog.Load(false);
-            if (romStatus != CartridgeCreator.FileProgram.Status.STATUS_OK)
+            CartridgeCreator.FileProgram.Status loadStatus;
+                loadStatus = m_prog.Load(false);
+            if (loadStatus != CartridgeCreator.FileProgram.Status.STATUS_OK)
             {
                 return Status.STATUS_LOAD_ERROR;
             }
@@ -2910,9 +2910,9 @@ namespace CartridgeCreator.ZXC1
         private Status LoadZX80File(string filename)
         {
             m_prog = new FileZX80(filename, 0);
-            CartridgeCreator.FileProgram.Status romStatus;
-            romStatus = m_prog.Load(false);
-            if (romStatus != CartridgeCreator.FileProgram.Status.STATUS_OK)
+            CartridgeCreator.FileProgram.Status loadStatus;
+            loadStatus = m_prog.Load(false);
+            if (loadStatus != CartridgeCreator.FileProgram.Status.STATUS_OK)
             {
                 return Status.STATUS_LOAD_ERROR;
             }
@@ -2968,9 +2968,9 @@ namespace CartridgeCreator.ZXC1
         private Status LoadZX81File(string filename)
         {
             m_prog = new FileZX81(filename, 0);
-            CartridgeCreator.FileProgram.Status romStatus;
-            romStatus = m_prog.Load(false);
-            if (romStatus != CartridgeCreator.FileProgram.Status.STATUS_OK)
+            CartridgeCreator.FileProgram.Status loadStatus;
+            loadStatus = m_prog.Load(false);
+            if (loadStatus != CartridgeCreator.FileProgram.Status.STATUS_OK)
             {
                 return Status.STATUS_LOAD_ERROR;
             }
@@ -3568,25 +3568,25 @@ namespace CartridgeCreator.ZXC1
                         oldFilePath.Value = programPath + "\\" + cleanOldFileName;
 
                         // Add the colour file if present
-                        XElement originFilePath = progNode.Element("colourFile");
-                        if (originFilePath != null && !string.IsNullOrWhiteSpace(originFilePath.Value))
+                        XElement colourFilePath = progNode.Element("colourFile");
+                        if (colourFilePath != null && !string.IsNullOrWhiteSpace(colourFilePath.Value))
                         {
-                            string oldOriginFileName = originFilePath.Value;
-                            string cleanOldOriginFileName = Path.GetFileName(oldOriginFileName);
-                            string fullOriginPath = FilePathHelper.GetFullFilePath(oldOriginFileName, compFileDir);
-                            zip.AddFile(fullOriginPath, programPath);
-                            originFilePath.Value = programPath + "\\" + cleanOldOriginFileName;
+                            string oldColourFileName = colourFilePath.Value;
+                            string cleanOldColourFileName = Path.GetFileName(oldColourFileName);
+                            string fullColourPath = FilePathHelper.GetFullFilePath(oldColourFileName, compFileDir);
+                            zip.AddFile(fullColourPath, programPath);
+                            colourFilePath.Value = programPath + "\\" + cleanOldColourFileName;
                         }
 
                         // Add the characters file if present
-                        XElement messageFilePath = progNode.Element("charactersFile");
-                        if (messageFilePath != null && !string.IsNullOrWhiteSpace(messageFilePath.Value))
+                        XElement charactersFilePath = progNode.Element("charactersFile");
+                        if (charactersFilePath != null && !string.IsNullOrWhiteSpace(charactersFilePath.Value))
                         {
-                            string oldMessageFileName = messageFilePath.Value;
-                            string cleanOldMessageFileName = Path.GetFileName(oldMessageFileName);
-                            string fullMessagePath = FilePathHelper.GetFullFilePath(oldMessageFileName, compFileDir);
-                            zip.AddFile(fullMessagePath, programPath);
-                            messageFilePath.Value = programPath + "\\" + cleanOldMessageFileName;
+                            string oldCharactersFileName = charactersFilePath.Value;
+                            string cleanOldCharactersFileName = Path.GetFileName(oldCharactersFileName);
+                            string fullCharactersPath = FilePathHelper.GetFullFilePath(oldCharactersFileName, compFileDir);
+                            zip.AddFile(fullCharactersPath, programPath);
+                            charactersFilePath.Value = programPath + "\\" + cleanOldCharactersFileName;
                         }
                     }
 
