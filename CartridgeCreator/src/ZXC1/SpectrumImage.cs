@@ -119,7 +119,7 @@ class SpectrumImage
       List<byte> spectrumRomBytes;
       if (includeSpectrumRom == true)
       {
-         spectrumRomBytes = rom.Cast<byte>().ToList();
+         spectrumRomBytes = rom.ToList();
       }
       else
       {
@@ -194,9 +194,9 @@ class SpectrumImage
          m_spectrumFile.ClearBankBytes(0);
       }
 
-      List<byte> bank2Bytes = m_spectrumFile.GetBankBytes(2).Cast<byte>().ToList();
-      List<byte> bank5Bytes = m_spectrumFile.GetBankBytes(5).Cast<byte>().ToList();
-      List<byte> bank0Bytes = m_spectrumFile.GetBankBytes(0).Cast<byte>().ToList();
+      List<byte> bank2Bytes = m_spectrumFile.GetBankBytes(2).ToList();
+      List<byte> bank5Bytes = m_spectrumFile.GetBankBytes(5).ToList();
+      List<byte> bank0Bytes = m_spectrumFile.GetBankBytes(0).ToList();
 
       // The order 5, 2, 0 lays the banks out as 0x4000, 0x8000 and 0xC000. Index n in this list is
       // then address n + 16384, which FindFreeSpace and CompressProgram rely on.
@@ -259,9 +259,9 @@ class SpectrumImage
             // they are already in completeMemoryBytes.
             while (nextBank < NUMBER_RAM_BANKS && compressedProgram.Count <= BANK_SIZE_16K)
             {
-               List<byte> bankBytes = m_spectrumFile.GetBankBytes(nextBank).Cast<byte>().ToList();
+               List<byte> bankBytes = m_spectrumFile.GetBankBytes(nextBank).ToList();
                // A paged bank is seen at 0xC000, so its records use 49152 as the base address.
-               compressedProgram.AddRange(CompressProgram(49152, nextBank, bankBytes));
+               compressedProgram.AddRange(CompressProgram(SPEC_BANK_RAM, nextBank, bankBytes));
                do
                {
                   nextBank++;
@@ -1005,8 +1005,7 @@ class SpectrumImage
             return Status.GENERATE_ERROR;
          }
 
-         byte[] decompBytes = m_imageBytes.ToArray();
-         pageBanks.Add(decompBytes);
+         pageBanks.Add(m_imageBytes.ToArray());
          bankCounter++;
       } while (isLastCompressedBlock == false);
 
