@@ -92,16 +92,16 @@ class SpectrumImage
       int    highPageDataSizeAdjusted = 0;
       int    firstBankOverhead;
       int    ramRequired;
-      int    blankAddress;
+      int    spaceLeftInBank;
       bool   dataIsInHighPage;
       int    freeSpaceLim1            = 0;
       int    freeSpaceLim2            = 0;
       bool   freeRamAreaWithinPage;
       int    decompressRomPointer;
       int    decompressRomLength;
-      int    spectrumRomStartAddress;
+      int    ramCopyLength;
       int    dataAddress;
-      int    bytesToCopy = 0;
+      int    recordType = 0;
 
       List<byte>[] compressedImageByteArray = new List<byte>[MAX_NUMBER_OF_BANKS + 1];
       for (int i = 0; i <= MAX_NUMBER_OF_BANKS; i++)
@@ -179,11 +179,11 @@ class SpectrumImage
       {
          // Without the spare ROM area, the RAM copy of the decompressor also has to hold the
          // restore code, so more free RAM is needed.
-         spectrumRomStartAddress = 18 + decompressRomPointer + 4;
+         ramCopyLength = 18 + decompressRomPointer + 4;
       }
       else
       {
-         spectrumRomStartAddress = 18;
+         ramCopyLength = 18;
       }
 
       // A 16K machine has only the first 16K of RAM, so the data for the 0x8000 and 0xC000 regions
@@ -210,12 +210,12 @@ class SpectrumImage
          // Looks for a run of zero bytes in the snapshot where the decompressor can be copied and
          // run once the cartridge is paged out. On a 128K machine only the 0x4000 to 0xBFFF range
          // (banks 5 and 2) is searched, because bank 0 can be paged away.
-         foundFreeSpace = FindFreeSpace(completeMemoryBytes, ramSize, spectrumRomStartAddress,
+         foundFreeSpace = FindFreeSpace(completeMemoryBytes, ramSize, ramCopyLength,
                                         ref freeSpaceLim1, ref freeSpaceLim2);
       }
       else
       {
-         foundFreeSpace = FindFreeSpace(completeMemoryBytes, 32768, spectrumRomStartAddress,
+         foundFreeSpace = FindFreeSpace(completeMemoryBytes, 32768, ramCopyLength,
                                         ref freeSpaceLim1, ref freeSpaceLim2);
       }
       if (foundFreeSpace == false)
@@ -298,9 +298,9 @@ class SpectrumImage
 
          // Free bytes left in this bank once the decompressor tail, its terminator and any first
          // bank startup code are allowed for.
-         blankAddress = BANK_SIZE_16K - totalLength - 1 - highAddress - compressedImageByteArray[bankCounter].Count;
+         spaceLeftInBank = BANK_SIZE_16K - totalLength - 1 - highAddress - compressedImageByteArray[bankCounter].Count;
 
-         if (dataInSpareArea == true || compressedProgram.Count <= blankAddress)
+         if (dataInSpareArea == true || compressedProgram.Count <= spaceLeftInBank)
          {
             compressedImageByteArray[bankCounter].AddRange(compressedProgram);
             // 0x80 ends a bank's data. The decompressor stops on any lead byte of 0x80 or more,
@@ -345,11 +345,11 @@ class SpectrumImage
          {
             // The record header is a type byte, a 16-bit destination and a 16-bit length, all
             // little endian.
-            bytesToCopy = compressedProgram[0];
+            recordType = compressedProgram[0];
             totalBlockSize = compressedProgram[1] + (compressedProgram[2] << 8);
             lowAddress = compressedProgram[3] + (compressedProgram[4] << 8);
 
-            if ((bytesToCopy & 0x08) == 0x08)
+            if ((recordType & 0x08) == 0x08)
             {
                // Bit 3 marks a fill record, whose body is just the one fill value and not length
                // bytes.
@@ -357,7 +357,7 @@ class SpectrumImage
             }
 
             // The whole record fits in this bank, so it is moved across as it stands.
-            if (5 + lowAddress <= blankAddress)
+            if (5 + lowAddress <= spaceLeftInBank)
             {
                compressedImageByteArray[bankCounter].AddRange(compressedProgram.GetRange(0, 5 + lowAddress));
                compressedProgram.RemoveRange(0, 5 + lowAddress);
@@ -369,7 +369,7 @@ class SpectrumImage
                // example, with 45 free bytes and a literal record for 0x8000 of length 100, 40
                // bytes go here as 0x8000 length 40, and the rest becomes 0x8028 length 60 in the
                // next bank.
-               int indexOfLastByte = blankAddress - 5;
+               int indexOfLastByte = spaceLeftInBank - 5;
 
                if (indexOfLastByte < 0)
                {
@@ -383,7 +383,7 @@ class SpectrumImage
 
                if (indexOfLastByte > 0)
                {
-                  compressedImageByteArray[bankCounter].Add((byte)bytesToCopy);
+                  compressedImageByteArray[bankCounter].Add((byte)recordType);
                   compressedImageByteArray[bankCounter].Add((byte)(temporaryStartAddress & 0xFF));
                   compressedImageByteArray[bankCounter].Add((byte)(temporaryStartAddress >> 8));
                   compressedImageByteArray[bankCounter].Add((byte)(indexOfLastByte & 0xFF));
@@ -407,7 +407,7 @@ class SpectrumImage
                compressedProgram = new List<byte>();
                // The remainder gets a fresh header with the record's own type byte, so it keeps
                // its RAM bank and stays a fill record if it was one.
-               compressedProgram.Add((byte)bytesToCopy);
+               compressedProgram.Add((byte)recordType);
                compressedProgram.Add((byte)(highAddress & 0xFF));
                compressedProgram.Add((byte)(highAddress >> 8));
                compressedProgram.Add((byte)(temporaryDataSize & 0xFF));
@@ -490,7 +490,7 @@ class SpectrumImage
 
       if (useSpareRomArea == true)
       {
-         ramRequired = spectrumRomStartAddress;
+         ramRequired = ramCopyLength;
       }
       else
       {
@@ -694,7 +694,7 @@ class SpectrumImage
                AppendHexBytes(0x11);
                AppendInteger(freeSpaceLim1);
                AppendHexBytes(0x01);
-               AppendInteger(spectrumRomStartAddress);
+               AppendInteger(ramCopyLength);
                AppendHexBytes(0xED, 0xB0);
             }
 
@@ -1090,7 +1090,7 @@ class SpectrumImage
    private List<byte> CompressProgram(int baseAddress, byte ramBankNumber, List<byte> memoryBytes)
    {
       List<byte> compressedImageByteArray = new List<byte>();
-      byte bankBeingEvaluated;
+      byte byteBeingEvaluated;
       bool compress;
       bool foundStartOfBlock = false;
       int  noContiguousBytes = 0;
@@ -1103,21 +1103,21 @@ class SpectrumImage
       byte activeRamBankNumber = ramBankNumber;
       for (i2 = 1; i2 <= memoryBytes.Count; i2++)
       {
-         bankBeingEvaluated = memoryBytes[i2 - 1];
+         byteBeingEvaluated = memoryBytes[i2 - 1];
 
          if (foundStartOfBlock == false)
          {
-            if (bankBeingEvaluated != 0)
+            if (byteBeingEvaluated != 0)
             {
                foundStartOfBlock = true;
                startOfBlock = i2;
                noContiguousBytes = 1;
-               valueToCompress = bankBeingEvaluated;
+               valueToCompress = byteBeingEvaluated;
             }
          }
          else
          {
-            if (bankBeingEvaluated != valueToCompress)
+            if (byteBeingEvaluated != valueToCompress)
             {
                // A zero run longer than 6 is simply dropped. Another run must be longer than 6
                // bytes if it starts the block, or longer than 11 if literal bytes come before it,
@@ -1157,11 +1157,11 @@ class SpectrumImage
                      activeRamBankNumber = 0;
                   }
 
-                  if (bankBeingEvaluated != 0)
+                  if (byteBeingEvaluated != 0)
                   {
                      startOfBlock = i2;
                      noContiguousBytes = 1;
-                     valueToCompress = bankBeingEvaluated;
+                     valueToCompress = byteBeingEvaluated;
                   }
                   else
                   {
@@ -1175,7 +1175,7 @@ class SpectrumImage
                {
                   // A run too short to be worth encoding stays in the literal block, and counting
                   // starts again from the new value.
-                  valueToCompress = bankBeingEvaluated;
+                  valueToCompress = byteBeingEvaluated;
                   noContiguousBytes = 1;
                }
             }
