@@ -157,12 +157,11 @@ namespace CartridgeCreator.ZXC1
             int maximumImageFillSize;   // start of the area reserved below 49152
             int blockDataAddress;       // address of the block data in the bank
             List<byte> byteBlock;       // utility list
-            byte[] imageBlock;          // generated bank image
 
             // program blocks are parsed in the order of the program listing as they are saved; for each
             // bank a new list is generated
             List<byte>[] programBlocksPerBank = new List<byte>[5];
-            for (int j = 0; j <= 4; j++)
+            for (int j = 0; j <= MAX_NUMBER_OF_BANKS; j++)
             {
                 programBlocksPerBank[j] = new List<byte>();
             }
@@ -181,7 +180,7 @@ namespace CartridgeCreator.ZXC1
             }
 
             // Copied into a list so that GetRange can slice the kept ROM contents into each image.
-            List<byte> ROMBytes = ROM.OfType<byte>().ToList();
+            List<byte> ROMBytes = ROM.ToList();
 
             // calculate the required size of auto run code by generating it once
             m_imageBytes.Clear();
@@ -675,8 +674,7 @@ namespace CartridgeCreator.ZXC1
                 }
 
                 // save the bank image
-                imageBlock = m_imageBytes.ToArray();
-                pageBanks.Add(imageBlock);
+                pageBanks.Add(m_imageBytes.ToArray());
 
                 // The loop ends after writing the last bank, so bankCounter + 1 images are added.
                 thisPages++;
@@ -811,7 +809,7 @@ namespace CartridgeCreator.ZXC1
             // Only the first emitted block carries the given bank number; every later block gets
             // 0.
             byte bankTable = ramBankNumber;
-            List<byte> list = memoryBytesArray.OfType<byte>().ToList();
+            List<byte> list = memoryBytesArray.ToList();
 
             // parse the RAM contents building compressed memory blocks as we go
             for (; j <= list.Count; j++)
