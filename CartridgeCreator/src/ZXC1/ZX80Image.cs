@@ -154,7 +154,7 @@ namespace CartridgeCreator.ZXC1
             bool copyTempLastBytes; // the block copier ends the loading
             int bankCounter;            // index of the last bank
             int currentImageFillCount;  // size of the area reserved below 49152
-            int maximumImageFillSize;   // start of the area reserved below 49152
+            int reservedAreaAddress;    // start of the area reserved below 49152
             int blockDataAddress;       // address of the block data in the bank
             List<byte> byteBlock;       // utility list
 
@@ -218,10 +218,10 @@ namespace CartridgeCreator.ZXC1
 
             // The reserved area ends exactly at 49152 (0xC000), the start of the RAM range that
             // the first bank clears.
-            maximumImageFillSize = 49152 - currentImageFillCount;
+            reservedAreaAddress = 49152 - currentImageFillCount;
 
             // the RAM must not reach the reserved area
-            if (stackAdr >= maximumImageFillSize)
+            if (stackAdr >= reservedAreaAddress)
             {
                 return Status.GENERATE_NO_FREE_RAM;
             }
@@ -436,8 +436,8 @@ namespace CartridgeCreator.ZXC1
             }
             else
             {
-                // Continue just past the 18-byte loop that is copied to maximumImageFillSize.
-                postLoaderStart = maximumImageFillSize + 18;
+                // Continue just past the 18-byte loop that is copied to reservedAreaAddress.
+                postLoaderStart = reservedAreaAddress + 18;
             }
 
             // generate an image for each page
@@ -547,7 +547,7 @@ namespace CartridgeCreator.ZXC1
                         AppendHexBytes(0x21);                           // LD HL,
                         AppendInteger(programStartMachineCode);
                         AppendHexBytes(0x11);                           // LD DE,
-                        AppendInteger(maximumImageFillSize);
+                        AppendInteger(reservedAreaAddress);
                         AppendHexBytes(0x01);                           // LD BC,
                         AppendInteger(currentImageFillCount);
                         AppendHexBytes(0xED, 0xB0);                     // LDIR
@@ -616,10 +616,10 @@ namespace CartridgeCreator.ZXC1
                     {
                         AppendHexBytes(0x1E);                   // LD E,
                         // Passes the number of the next bank in E to the waiting loop at
-                        // maximumImageFillSize.
+                        // reservedAreaAddress.
                         AppendHexBytes(RAMBankNumber[thisPages + 1]);
                         AppendHexBytes(0xD2);                   // JP NC,
-                        AppendInteger(maximumImageFillSize);
+                        AppendInteger(reservedAreaAddress);
                     }
                     else
                     {
@@ -797,24 +797,24 @@ namespace CartridgeCreator.ZXC1
             // some declarations
             byte b;
             // Set when the current run is long enough to end the block.
-            bool z;
+            bool writeBlocks;
 
             List<Byte> destinationBytes = new List<byte>();
             bool newBlock = false;
             int reps = 0;
             byte rep = 0;
             int repstart = 0;
-            // Positions are 1-based, so list[j - 1] is the current byte and addresses subtract 1.
+            // Positions are 1-based, so memoryBytes[j - 1] is the current byte and addresses subtract 1.
             int j = 1;
             // Only the first emitted block carries the given bank number; every later block gets
             // 0.
-            byte bankTable = ramBankNumber;
-            List<byte> list = memoryBytesArray.ToList();
+            byte activeRamBankNumber = ramBankNumber;
+            List<byte> memoryBytes = memoryBytesArray.ToList();
 
             // parse the RAM contents building compressed memory blocks as we go
-            for (; j <= list.Count; j++)
+            for (; j <= memoryBytes.Count; j++)
             {
-                b = list[j - 1];
+                b = memoryBytes[j - 1];
                 // ignore empty bytes that are at the start of the block
                 if (!newBlock)
                 {
@@ -841,14 +841,14 @@ namespace CartridgeCreator.ZXC1
                             ((reps > 6 && (j - reps) - repstart == 0)
                             || (reps > 11 && ((j - reps) - repstart) > 0)))
                         {
-                            z = true;
+                            writeBlocks = true;
                         }
                         else
                         {
-                            z = false;
+                            writeBlocks = false;
                         }
 
-                        if (z)
+                        if (writeBlocks)
                         {
                             // block of plain bytes before the run
                             if ((j - reps) - repstart > 0)
@@ -856,13 +856,13 @@ namespace CartridgeCreator.ZXC1
                                 // Plain block: header, then the bytes from repstart up to the
                                 // start of the run. For example, with baseAddress 16384 and
                                 // repstart 1, the target address is 16384.
-                                destinationBytes.Add(bankTable);
+                                destinationBytes.Add(activeRamBankNumber);
                                 destinationBytes.Add((byte)(((repstart + baseAddress) - 1) & 0xff));
                                 destinationBytes.Add((byte)(((repstart + baseAddress) - 1) >> 8));
                                 destinationBytes.Add((byte)(((j - reps) - repstart) & 0x00ff));
                                 destinationBytes.Add((byte)(((j - reps) - repstart) >> 8));
-                                destinationBytes.AddRange(list.GetRange(repstart - 1, (j - reps) - repstart));
-                                bankTable = 0;
+                                destinationBytes.AddRange(memoryBytes.GetRange(repstart - 1, (j - reps) - repstart));
+                                activeRamBankNumber = 0;
                             }
 
                             // block of repeated bytes
@@ -870,13 +870,13 @@ namespace CartridgeCreator.ZXC1
                             {
                                 // Adding 8 sets the bit that the copier tests with AND 8 to select
                                 // a repeat.
-                                destinationBytes.Add((byte)(8 + bankTable));
+                                destinationBytes.Add((byte)(8 + activeRamBankNumber));
                                 destinationBytes.Add((byte)((((j - reps) + baseAddress) - 1) & 0xff));
                                 destinationBytes.Add((byte)((((j - reps) + baseAddress) - 1) >> 8));
                                 destinationBytes.Add((byte)(reps & 0x00ff));
                                 destinationBytes.Add((byte)(reps >> 8));
                                 destinationBytes.Add(rep);
-                                bankTable = 0;
+                                activeRamBankNumber = 0;
                             }
 
                             // start a new block unless the current byte is empty
@@ -909,24 +909,24 @@ namespace CartridgeCreator.ZXC1
             {
                 if ((j - reps) - repstart > 0)
                 {
-                    destinationBytes.Add(bankTable);
+                    destinationBytes.Add(activeRamBankNumber);
                     destinationBytes.Add((byte)(((repstart + baseAddress) - 1) & 0xff));
                     destinationBytes.Add((byte)(((repstart + baseAddress) - 1) >> 8));
                     destinationBytes.Add((byte)(((j - reps) - repstart) & 0x00ff));
                     destinationBytes.Add((byte)(((j - reps) - repstart) >> 8));
-                    destinationBytes.AddRange(list.GetRange(repstart - 1, (j - reps) - repstart));
-                    bankTable = 0;
+                    destinationBytes.AddRange(memoryBytes.GetRange(repstart - 1, (j - reps) - repstart));
+                    activeRamBankNumber = 0;
                 }
 
                 if (rep != 0)
                 {
-                    destinationBytes.Add((byte)(8 + bankTable));
+                    destinationBytes.Add((byte)(8 + activeRamBankNumber));
                     destinationBytes.Add((byte)((((j - reps) + baseAddress) - 1) & 0xff));
                     destinationBytes.Add((byte)((((j - reps) + baseAddress) - 1) >> 8));
                     destinationBytes.Add((byte)(reps & 0x00ff));
                     destinationBytes.Add((byte)(reps >> 8));
                     destinationBytes.Add(rep);
-                    bankTable = 0;
+                    activeRamBankNumber = 0;
                 }
             }
             return destinationBytes;
