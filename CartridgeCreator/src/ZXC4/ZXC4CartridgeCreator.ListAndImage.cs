@@ -31,7 +31,7 @@ namespace CartridgeCreator.ZXC4
                 // did not fit.
                 tbxReference.Text = m_editedText;
                 prog.Reference = tbxReference.Text;
-                item.SubItems[5].Text = tbxReference.Text;
+                item.SubItems[COLUMN_REFERENCE].Text = tbxReference.Text;
                 UpdatePromDetails();
             }
             UpdateDisplay();
@@ -342,7 +342,7 @@ namespace CartridgeCreator.ZXC4
                 FileProgram prog = (FileProgram)item.Tag;
                 // Column 6 shows the size and column 5 the reference. These indices must match the
                 // list's column layout.
-                item.SubItems[6].Text = RoundKB(prog.SizeKB);
+                item.SubItems[COLUMN_SIZE].Text = RoundKB(prog.SizeKB);
                 SetProgramVisibility(item, prog.DisplayInMenu);
             }
         }
@@ -545,7 +545,7 @@ namespace CartridgeCreator.ZXC4
             // A placeholder takes the moved program's slot before the program is inserted one
             // place higher. Removing the placeholder by reference then deletes exactly the old
             // slot. Removing prog instead would find the newly inserted copy first.
-            FileProgram dummyprog = new FileSnapshotZ80("", 9);
+            FileProgram dummyprog = new FileSnapshotZ80("", PROM.MENU_TABLE_ENTRY_LENGTH);
             m_files[movedIndex] = dummyprog;
             m_files.Insert(movedIndex - 1, prog);
             m_files.Remove(dummyprog);
@@ -588,7 +588,7 @@ namespace CartridgeCreator.ZXC4
             // The insert goes at movedIndex + 2 because the old slot is still occupied. Example:
             // moving index 1 in [A,B,C,D] gives [A,x,C,B,D], and removing the placeholder x leaves
             // [A,C,B,D].
-            FileProgram dummyprog = new FileSnapshotZ80("", 9);
+            FileProgram dummyprog = new FileSnapshotZ80("", PROM.MENU_TABLE_ENTRY_LENGTH);
             m_files[movedIndex] = dummyprog;
             lstFiles.Items.Insert(movedItem.Index + 2, nextItem);
             m_files.Insert(movedIndex + 2, prog);
@@ -651,7 +651,7 @@ namespace CartridgeCreator.ZXC4
             FileProgram prog = GetCurrentProgramItem(out item);
             if (prog == null) return;
             prog.Publisher = tbxPublisher.Text;
-            item.SubItems[3].Text = tbxPublisher.Text;
+            item.SubItems[COLUMN_PUBLISHER].Text = tbxPublisher.Text;
             ConfigurationChanged();
         }
 
@@ -683,7 +683,7 @@ namespace CartridgeCreator.ZXC4
                 MessageBox.Show("Not enough free space for new publisher text." + FreeUpSpaceMsg(), "Cartridge Creator", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 tbxPublisher.Text = m_editedText;
                 prog.Publisher = tbxPublisher.Text;
-                item.SubItems[3].Text = tbxPublisher.Text;
+                item.SubItems[COLUMN_PUBLISHER].Text = tbxPublisher.Text;
                 UpdatePromDetails();
             }
 
@@ -821,7 +821,7 @@ namespace CartridgeCreator.ZXC4
                 {
                     uint banks = m_prom.GetPromNumberOfBanks();
                     for (uint bank = 0; bank < banks; bank++)
-                        for (uint b = 0; b < 16384; b++)
+                        for (uint b = 0; b < PROM.BANK_SIZE; b++)
                             bw.Write(m_prom.GetBankData(bank, b));
                 }
             }

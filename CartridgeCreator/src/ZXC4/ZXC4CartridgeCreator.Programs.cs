@@ -299,7 +299,7 @@ namespace CartridgeCreator.ZXC4
             listProgram.Selected = true;
 
             // Resize columns to fit new information
-            lstFiles.Columns[7].Width = -2;
+            lstFiles.Columns[COLUMN_FILE].Width = VARIABLE_WIDTH;
 
             if (updateDisplay == true)
             {
@@ -414,7 +414,7 @@ namespace CartridgeCreator.ZXC4
             emulatorItem.Selected = true;
 
             // Resize columns to fit new information
-            lstFiles.Columns[7].Width = -2;
+            lstFiles.Columns[COLUMN_FILE].Width = VARIABLE_WIDTH;
 
             return Status.STATUS_OK;
         }
@@ -504,14 +504,14 @@ namespace CartridgeCreator.ZXC4
             }
 
             // All good, so update the listview to reflect the changes.
-            replaceItem.SubItems[0].Text = prog.Title;
-            replaceItem.SubItems[1].Text = prog.TypeDescription;
-            replaceItem.SubItems[2].Text = prog.RAMSize;
-            replaceItem.SubItems[3].Text = prog.Publisher;
-            replaceItem.SubItems[4].Text = prog.Year;
-            replaceItem.SubItems[5].Text = prog.Reference;
-            replaceItem.SubItems[6].Text = RoundKB(prog.SizeKB);
-            replaceItem.SubItems[7].Text = prog.FileNameText;
+            replaceItem.SubItems[COLUMN_TITLE].Text = prog.Title;
+            replaceItem.SubItems[COLUMN_TYPE].Text = prog.TypeDescription;
+            replaceItem.SubItems[COLUMN_RAM].Text = prog.RAMSize;
+            replaceItem.SubItems[COLUMN_PUBLISHER].Text = prog.Publisher;
+            replaceItem.SubItems[COLUMN_YEAR].Text = prog.Year;
+            replaceItem.SubItems[COLUMN_REFERENCE].Text = prog.Reference;
+            replaceItem.SubItems[COLUMN_SIZE].Text = RoundKB(prog.SizeKB);
+            replaceItem.SubItems[COLUMN_FILE].Text = prog.FileNameText;
             replaceItem.EnsureVisible();
             SetProgramVisibility(replaceItem, prog.DisplayInMenu);
 
@@ -521,7 +521,7 @@ namespace CartridgeCreator.ZXC4
             replaceItem.Selected = true;
 
             // Resize columns to fit new information
-            lstFiles.Columns[7].Width = -2;
+            lstFiles.Columns[COLUMN_FILE].Width = VARIABLE_WIDTH;
             lstFiles.Refresh();
             UpdateDisplay();
 
@@ -624,19 +624,19 @@ namespace CartridgeCreator.ZXC4
             {
                 case ".ROM":
                 case ".BIN":
-                    prog = new FileROMImage(filename, 9);
+                    prog = new FileROMImage(filename, PROM.MENU_TABLE_ENTRY_LENGTH);
                     break;
 
                 case ".SNA":
-                    prog = new FileSnapshotSNA(filename, 9);
+                    prog = new FileSnapshotSNA(filename, PROM.MENU_TABLE_ENTRY_LENGTH);
                     break;
 
                 case ".Z80":
-                    prog = new FileSnapshotZ80(filename, 9);
+                    prog = new FileSnapshotZ80(filename, PROM.MENU_TABLE_ENTRY_LENGTH);
                     break;
 
                 case ".SZX":
-                    prog = new FileSnapshotSZX(filename, 9);
+                    prog = new FileSnapshotSZX(filename, PROM.MENU_TABLE_ENTRY_LENGTH);
                     break;
 
                 case ".O":
@@ -650,7 +650,7 @@ namespace CartridgeCreator.ZXC4
                         prog = null;
                         return Status.STATUS_INVALID_FILE;
                     }
-                    prog = new FileZX80(filename, 9);
+                    prog = new FileZX80(filename, PROM.MENU_TABLE_ENTRY_LENGTH);
                     // The first available emulator is the default; the user can change it later
                     // through setEmulator.
                     prog.EmulatorRequired = (m_ZX80Emulators.Count > 0) ? m_ZX80Emulators[0].Description : "";
@@ -668,7 +668,7 @@ namespace CartridgeCreator.ZXC4
                         prog = null;
                         return Status.STATUS_INVALID_FILE;
                     }
-                    prog = new FileZX81(filename, 9);
+                    prog = new FileZX81(filename, PROM.MENU_TABLE_ENTRY_LENGTH);
                     prog.EmulatorRequired = (m_ZX81Emulators.Count > 0) ? m_ZX81Emulators[0].Description : "";
                     ((FileZX81)prog).ZX81Emulation = (m_computer == "Spectrum");
                     prog.VisibleInMenuEnabled = false;
@@ -677,7 +677,7 @@ namespace CartridgeCreator.ZXC4
                 default:
                     // A throwaway Z80 object is used only to build the standard unsupported-file
                     // message.
-                    progErrorMsg = new FileSnapshotZ80(filename, 9).ErrorMessage(
+                    progErrorMsg = new FileSnapshotZ80(filename, PROM.MENU_TABLE_ENTRY_LENGTH).ErrorMessage(
                         FileProgram.Status.STATUS_UNSUPPORTED_FILE, "");
                     prog = null;
                     return Status.STATUS_INVALID_FILE;
@@ -776,7 +776,7 @@ namespace CartridgeCreator.ZXC4
             m_files.Remove(prog);
             lstFiles.Items.Remove(item);
 
-            lstFiles.Columns[7].Width = -2;
+            lstFiles.Columns[COLUMN_FILE].Width = VARIABLE_WIDTH;
 
             // Moves the selection to the item that took the removed one's place, or to the new
             // last item when the last entry was removed.
@@ -940,7 +940,7 @@ namespace CartridgeCreator.ZXC4
             lstFiles.Items.Clear();
 
             // Resize columns to fit new information
-            lstFiles.Columns[7].Width = -2;
+            lstFiles.Columns[COLUMN_FILE].Width = VARIABLE_WIDTH;
 
             m_files.Clear();
             m_prom.Clear();
@@ -1005,7 +1005,7 @@ namespace CartridgeCreator.ZXC4
 
                 // Now revert the list item
                 prog.Year = cbxYear.Text;
-                listProgram.SubItems[4].Text = cbxYear.Text;
+                listProgram.SubItems[COLUMN_YEAR].Text = cbxYear.Text;
 
                 UpdatePromDetails();
             }
@@ -1044,7 +1044,7 @@ namespace CartridgeCreator.ZXC4
             }
 
             prog.Year = cbxYear.Text;
-            listProgram.SubItems[4].Text = cbxYear.Text;
+            listProgram.SubItems[COLUMN_YEAR].Text = cbxYear.Text;
 
             ConfigurationChanged();
         }
@@ -1115,7 +1115,7 @@ namespace CartridgeCreator.ZXC4
             }
 
             prog.RAMSize = cbxRAMSize.Text;
-            listProgram.SubItems[2].Text = cbxRAMSize.Text;
+            listProgram.SubItems[COLUMN_RAM].Text = cbxRAMSize.Text;
 
             // ZX80/ZX81 files are rebuilt because the chosen RAM size is part of the generated
             // image.
@@ -1139,7 +1139,7 @@ namespace CartridgeCreator.ZXC4
 
                 // Now revert the list item
                 prog.RAMSize = cbxRAMSize.Text;
-                listProgram.SubItems[2].Text = cbxRAMSize.Text;
+                listProgram.SubItems[COLUMN_RAM].Text = cbxRAMSize.Text;
 
                 UpdatePromDetails();
             }
@@ -1292,7 +1292,7 @@ namespace CartridgeCreator.ZXC4
             }
 
             prog.Reference = tbxReference.Text;
-            listProgram.SubItems[5].Text = tbxReference.Text;
+            listProgram.SubItems[COLUMN_REFERENCE].Text = tbxReference.Text;
 
             ConfigurationChanged();
         }

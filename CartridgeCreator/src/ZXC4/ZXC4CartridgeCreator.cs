@@ -452,7 +452,7 @@ namespace CartridgeCreator.ZXC4
 			// silently left out, so the lists may be shorter than the name arrays.
 			for (int i = 0; i <= ZX80Emulators.GetUpperBound(0); i++) 
 			{
-				FileROMImage emulator = new FileROMImage(path + "\\" + ZX80Emulators[i], 9);
+				FileROMImage emulator = new FileROMImage(path + "\\" + ZX80Emulators[i], PROM.MENU_TABLE_ENTRY_LENGTH);
 				FileProgram.Status status = emulator.Load(false);
 				
 				if (status == FileProgram.Status.STATUS_OK)
@@ -466,7 +466,7 @@ namespace CartridgeCreator.ZXC4
 		{
 			for (int i = 0; i <= ZX81Emulators.GetUpperBound(0); i++) 
 			{
-				FileROMImage emulator = new FileROMImage(path + "\\" + ZX81Emulators[i], 9);
+				FileROMImage emulator = new FileROMImage(path + "\\" + ZX81Emulators[i], PROM.MENU_TABLE_ENTRY_LENGTH);
 				FileProgram.Status status = emulator.Load(false);
 				
 				if (status == FileProgram.Status.STATUS_OK)
