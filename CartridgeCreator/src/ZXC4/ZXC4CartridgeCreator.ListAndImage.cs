@@ -905,8 +905,7 @@ namespace CartridgeCreator.ZXC4
         /// </summary>
         private void OutputTZXFileHeader(BinaryWriter bw)
         {
-            string id = "ZXTape!";
-            OutputString(bw, id);
+            OutputString(bw, "ZXTape!");
             bw.Write((byte)26);
             bw.Write((byte)1);
             bw.Write((byte)10);

@@ -178,7 +178,7 @@ namespace CartridgeCreator.ZXC4
 
                 // If neither emulator list matches, prog becomes null and the ROM is silently
                 // dropped with STATUS_OK.
-                prog = (FileProgram)emulator;
+                prog = emulator;
 
                 if (prog == null)
                 {
@@ -1071,8 +1071,7 @@ namespace CartridgeCreator.ZXC4
                 return null;
             }
 
-            FileProgram prog = (FileProgram)item.Tag;
-            return prog;
+            return (FileProgram)item.Tag;
         }
 
         private FileProgram GetCurrentProgramItem(out ListViewItem item)
@@ -1224,8 +1223,7 @@ namespace CartridgeCreator.ZXC4
         private Boolean ValidKeyCode(Char code)
         {
             // Keeps control characters and printable ASCII from space (0x20) to tilde (0x7E).
-            Boolean valid = (Char.IsControl(code) || code >= 0x20 && code <= 0x7e);
-            return valid;
+            return (Char.IsControl(code) || code >= 0x20 && code <= 0x7e);
         }
 
         /// <summary>

@@ -208,7 +208,7 @@ namespace CartridgeCreator.ZXC4
 			m_flashAvailable = m_prom.LoadFlashCode();
 			// Without menu code the cartridge can hold only a single program, so the limit drops
 			// from MAX_PROGRAMS to 1.
-			m_maxPrograms = (uint)(m_menuAvailable ? MAX_PROGRAMS : 1);
+			m_maxPrograms = m_menuAvailable ? MAX_PROGRAMS : 1;
 								
 			// Only the Spectrum runs ZX80 and ZX81 programs through emulator ROMs.
 			if (m_computer == "Spectrum")
@@ -660,7 +660,7 @@ namespace CartridgeCreator.ZXC4
 			string extensions = "";
 			for (int index = 2; index <= ADD_FILTERS.Length + 1; index++)
 			{
-				if (ComputerTakes((FileProgram.FileType)ADD_FILTER_TYPES[index - 2]))
+				if (ComputerTakes(ADD_FILTER_TYPES[index - 2]))
 				{
 					filterIndexes.Add(index);
 					string filter = ADD_FILTERS[index - 2];
