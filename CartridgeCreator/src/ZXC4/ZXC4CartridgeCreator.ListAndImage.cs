@@ -296,20 +296,20 @@ namespace CartridgeCreator.ZXC4
 
         private void DisplayProgramSpaceUsage(FileProgram prog)
         {
-            // progBusy is true when the cursor is not the wait cursor. It keeps the controls
+            // enabled is true when the cursor is not the wait cursor. It keeps the controls
             // disabled while an image is being written.
-            bool progBusy = (this.Cursor != Cursors.WaitCursor);
+            bool enabled = (this.Cursor != Cursors.WaitCursor);
 
             if (prog != null) 
             {
                 uint visibleProgs = m_prom.CountVisibleFiles(m_files);
                 // Enable these controls only for the top programs on the menu
-                tbxCartridgeTitle.Enabled = (progBusy && (visibleProgs >= 1));
+                tbxCartridgeTitle.Enabled = (enabled && (visibleProgs >= 1));
                 // The startup option is offered only when the menu is available and exactly one
                 // program is visible.
-                cbxStartup.Enabled = progBusy && (m_menuAvailable) && (visibleProgs == 1);
+                cbxStartup.Enabled = enabled && (m_menuAvailable) && (visibleProgs == 1);
                 // The memory type can be chosen only for PROM capacities of 128KB or less.
-                cbxMemoryType.Enabled = (progBusy && m_prom.GetPromCapacityKB() <= 128);
+                cbxMemoryType.Enabled = (enabled && m_prom.GetPromCapacityKB() <= 128);
 
                 tbxFileProgram.Text = RoundKB(prog.ProgramSpaceKB);
                 tbxFileMenu.Text = RoundKB(prog.MenuSpaceKB);
@@ -328,7 +328,7 @@ namespace CartridgeCreator.ZXC4
             }
 
             // Enable options as appropriate
-            cbxIncludeFlash.Enabled = (progBusy && m_flashAvailable && (m_prom.SpaceFree >= m_prom.FlashSize || cbxIncludeFlash.Text != "No"));
+            cbxIncludeFlash.Enabled = (enabled && m_flashAvailable && (m_prom.SpaceFree >= m_prom.FlashSize || cbxIncludeFlash.Text != "No"));
         }
 
         /// <summary>

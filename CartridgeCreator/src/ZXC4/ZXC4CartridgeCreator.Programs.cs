@@ -114,11 +114,11 @@ namespace CartridgeCreator.ZXC4
                         return Status.STATUS_IGNORE;
                     }
 
-                    DialogResult ret2 = MessageBox.Show("The compilation already contains file " +
+                    DialogResult continueResult = MessageBox.Show("The compilation already contains file " +
                         filename + "\n\nContinue with remaining files?", "Cartridge Creator",
                         MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
 
-                    if (ret2 == DialogResult.No)
+                    if (continueResult == DialogResult.No)
                     {
                         return Status.STATUS_ABORT;
                     }
@@ -235,10 +235,10 @@ namespace CartridgeCreator.ZXC4
 
             // Update the PROM contents, introducing an emulator if we need to
             bool emulatorJustAdded = false;
-            FileROMImage emulator2 = null;
+            FileROMImage linkedEmulator = null;
             // Must run before UpdatePromDetails so the space taken by any newly added emulator is
             // included in the capacity check.
-            CheckInsertEmulator(prog, ref emulator2, out emulatorJustAdded);
+            CheckInsertEmulator(prog, ref linkedEmulator, out emulatorJustAdded);
 
             // Update the PROM contents
             PROM.Status promStatus = UpdatePromDetails();
@@ -246,7 +246,7 @@ namespace CartridgeCreator.ZXC4
             {
                 // On overflow the program, and the emulator if it was just added, are taken back
                 // out before anything reaches the list view.
-                return RevertFile(promStatus, morePrograms, prog, emulatorJustAdded, emulator2);
+                return RevertFile(promStatus, morePrograms, prog, emulatorJustAdded, linkedEmulator);
             }
 
             // Add details of new program to list
@@ -280,16 +280,16 @@ namespace CartridgeCreator.ZXC4
             {
                 // Add details of emulator to list
                 lstFiles.SelectedItems.Clear();
-                ListViewItem listEmulator = new ListViewItem(emulator2.Title);
-                listEmulator.SubItems.Add(emulator2.TypeDescription);
-                listEmulator.SubItems.Add(emulator2.RAMSize);
-                listEmulator.SubItems.Add(emulator2.Publisher);
-                listEmulator.SubItems.Add(emulator2.Year);
-                listEmulator.SubItems.Add(emulator2.Reference);
-                listEmulator.SubItems.Add(RoundKB(emulator2.SizeKB));
-                listEmulator.SubItems.Add(emulator2.FileNameText);
-                listEmulator.Tag = emulator2;
-                SetProgramVisibility(listEmulator, emulator2.DisplayInMenu);
+                ListViewItem listEmulator = new ListViewItem(linkedEmulator.Title);
+                listEmulator.SubItems.Add(linkedEmulator.TypeDescription);
+                listEmulator.SubItems.Add(linkedEmulator.RAMSize);
+                listEmulator.SubItems.Add(linkedEmulator.Publisher);
+                listEmulator.SubItems.Add(linkedEmulator.Year);
+                listEmulator.SubItems.Add(linkedEmulator.Reference);
+                listEmulator.SubItems.Add(RoundKB(linkedEmulator.SizeKB));
+                listEmulator.SubItems.Add(linkedEmulator.FileNameText);
+                listEmulator.Tag = linkedEmulator;
+                SetProgramVisibility(listEmulator, linkedEmulator.DisplayInMenu);
 
                 lstFiles.Items.Add(listEmulator);
             }
