@@ -31,7 +31,7 @@ namespace CartridgeCreator.ZXC4
                 // did not fit.
                 tbxReference.Text = m_editedText;
                 prog.Reference = tbxReference.Text;
-                item.SubItems[5].Text = tbxReference.Text;
+                item.SubItems[COLUMN_REFERENCE].Text = tbxReference.Text;
                 UpdatePromDetails();
             }
             UpdateDisplay();
@@ -296,20 +296,20 @@ namespace CartridgeCreator.ZXC4
 
         private void DisplayProgramSpaceUsage(FileProgram prog)
         {
-            // progBusy is true when the cursor is not the wait cursor. It keeps the controls
+            // enabled is true when the cursor is not the wait cursor. It keeps the controls
             // disabled while an image is being written.
-            bool progBusy = (this.Cursor != Cursors.WaitCursor);
+            bool enabled = (this.Cursor != Cursors.WaitCursor);
 
             if (prog != null) 
             {
                 uint visibleProgs = m_prom.CountVisibleFiles(m_files);
                 // Enable these controls only for the top programs on the menu
-                tbxCartridgeTitle.Enabled = (progBusy && (visibleProgs >= 1));
+                tbxCartridgeTitle.Enabled = (enabled && (visibleProgs >= 1));
                 // The startup option is offered only when the menu is available and exactly one
                 // program is visible.
-                cbxStartup.Enabled = progBusy && (m_menuAvailable) && (visibleProgs == 1);
+                cbxStartup.Enabled = enabled && (m_menuAvailable) && (visibleProgs == 1);
                 // The memory type can be chosen only for PROM capacities of 128KB or less.
-                cbxMemoryType.Enabled = (progBusy && m_prom.GetPromCapacityKB() <= 128);
+                cbxMemoryType.Enabled = (enabled && m_prom.GetPromCapacityKB() <= 128);
 
                 tbxFileProgram.Text = RoundKB(prog.ProgramSpaceKB);
                 tbxFileMenu.Text = RoundKB(prog.MenuSpaceKB);
@@ -328,7 +328,7 @@ namespace CartridgeCreator.ZXC4
             }
 
             // Enable options as appropriate
-            cbxIncludeFlash.Enabled = (progBusy && m_flashAvailable && (m_prom.SpaceFree >= m_prom.FlashSize || cbxIncludeFlash.Text != "No"));
+            cbxIncludeFlash.Enabled = (enabled && m_flashAvailable && (m_prom.SpaceFree >= m_prom.FlashSize || cbxIncludeFlash.Text != "No"));
         }
 
         /// <summary>
@@ -342,7 +342,7 @@ namespace CartridgeCreator.ZXC4
                 FileProgram prog = (FileProgram)item.Tag;
                 // Column 6 shows the size and column 5 the reference. These indices must match the
                 // list's column layout.
-                item.SubItems[6].Text = RoundKB(prog.SizeKB);
+                item.SubItems[COLUMN_SIZE].Text = RoundKB(prog.SizeKB);
                 SetProgramVisibility(item, prog.DisplayInMenu);
             }
         }
@@ -545,7 +545,7 @@ namespace CartridgeCreator.ZXC4
             // A placeholder takes the moved program's slot before the program is inserted one
             // place higher. Removing the placeholder by reference then deletes exactly the old
             // slot. Removing prog instead would find the newly inserted copy first.
-            FileProgram dummyprog = new FileSnapshotZ80("", 9);
+            FileProgram dummyprog = new FileSnapshotZ80("", PROM.MENU_TABLE_ENTRY_LENGTH);
             m_files[movedIndex] = dummyprog;
             m_files.Insert(movedIndex - 1, prog);
             m_files.Remove(dummyprog);
@@ -588,7 +588,7 @@ namespace CartridgeCreator.ZXC4
             // The insert goes at movedIndex + 2 because the old slot is still occupied. Example:
             // moving index 1 in [A,B,C,D] gives [A,x,C,B,D], and removing the placeholder x leaves
             // [A,C,B,D].
-            FileProgram dummyprog = new FileSnapshotZ80("", 9);
+            FileProgram dummyprog = new FileSnapshotZ80("", PROM.MENU_TABLE_ENTRY_LENGTH);
             m_files[movedIndex] = dummyprog;
             lstFiles.Items.Insert(movedItem.Index + 2, nextItem);
             m_files.Insert(movedIndex + 2, prog);
@@ -651,7 +651,7 @@ namespace CartridgeCreator.ZXC4
             FileProgram prog = GetCurrentProgramItem(out item);
             if (prog == null) return;
             prog.Publisher = tbxPublisher.Text;
-            item.SubItems[3].Text = tbxPublisher.Text;
+            item.SubItems[COLUMN_PUBLISHER].Text = tbxPublisher.Text;
             ConfigurationChanged();
         }
 
@@ -683,7 +683,7 @@ namespace CartridgeCreator.ZXC4
                 MessageBox.Show("Not enough free space for new publisher text." + FreeUpSpaceMsg(), "Cartridge Creator", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 tbxPublisher.Text = m_editedText;
                 prog.Publisher = tbxPublisher.Text;
-                item.SubItems[3].Text = tbxPublisher.Text;
+                item.SubItems[COLUMN_PUBLISHER].Text = tbxPublisher.Text;
                 UpdatePromDetails();
             }
 
@@ -821,7 +821,7 @@ namespace CartridgeCreator.ZXC4
                 {
                     uint banks = m_prom.GetPromNumberOfBanks();
                     for (uint bank = 0; bank < banks; bank++)
-                        for (uint b = 0; b < 16384; b++)
+                        for (uint b = 0; b < PROM.BANK_SIZE; b++)
                             bw.Write(m_prom.GetBankData(bank, b));
                 }
             }
@@ -905,8 +905,7 @@ namespace CartridgeCreator.ZXC4
         /// </summary>
         private void OutputTZXFileHeader(BinaryWriter bw)
         {
-            string id = "ZXTape!";
-            OutputString(bw, id);
+            OutputString(bw, "ZXTape!");
             bw.Write((byte)26);
             bw.Write((byte)1);
             bw.Write((byte)10);

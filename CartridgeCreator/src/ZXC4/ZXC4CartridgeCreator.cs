@@ -208,7 +208,7 @@ namespace CartridgeCreator.ZXC4
 			m_flashAvailable = m_prom.LoadFlashCode();
 			// Without menu code the cartridge can hold only a single program, so the limit drops
 			// from MAX_PROGRAMS to 1.
-			m_maxPrograms = (uint)(m_menuAvailable ? MAX_PROGRAMS : 1);
+			m_maxPrograms = m_menuAvailable ? MAX_PROGRAMS : 1;
 								
 			// Only the Spectrum runs ZX80 and ZX81 programs through emulator ROMs.
 			if (m_computer == "Spectrum")
@@ -452,7 +452,7 @@ namespace CartridgeCreator.ZXC4
 			// silently left out, so the lists may be shorter than the name arrays.
 			for (int i = 0; i <= ZX80Emulators.GetUpperBound(0); i++) 
 			{
-				FileROMImage emulator = new FileROMImage(path + "\\" + ZX80Emulators[i], 9);
+				FileROMImage emulator = new FileROMImage(path + "\\" + ZX80Emulators[i], PROM.MENU_TABLE_ENTRY_LENGTH);
 				FileProgram.Status status = emulator.Load(false);
 				
 				if (status == FileProgram.Status.STATUS_OK)
@@ -466,7 +466,7 @@ namespace CartridgeCreator.ZXC4
 		{
 			for (int i = 0; i <= ZX81Emulators.GetUpperBound(0); i++) 
 			{
-				FileROMImage emulator = new FileROMImage(path + "\\" + ZX81Emulators[i], 9);
+				FileROMImage emulator = new FileROMImage(path + "\\" + ZX81Emulators[i], PROM.MENU_TABLE_ENTRY_LENGTH);
 				FileProgram.Status status = emulator.Load(false);
 				
 				if (status == FileProgram.Status.STATUS_OK)
@@ -660,7 +660,7 @@ namespace CartridgeCreator.ZXC4
 			string extensions = "";
 			for (int index = 2; index <= ADD_FILTERS.Length + 1; index++)
 			{
-				if (ComputerTakes((FileProgram.FileType)ADD_FILTER_TYPES[index - 2]))
+				if (ComputerTakes(ADD_FILTER_TYPES[index - 2]))
 				{
 					filterIndexes.Add(index);
 					string filter = ADD_FILTERS[index - 2];
