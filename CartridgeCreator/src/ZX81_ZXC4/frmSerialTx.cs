@@ -381,7 +381,7 @@ namespace CartridgeCreator.ZX81_ZXC4
             // The byte total is the block length plus 12, and UpdateUI uses the same figure.
             // Setting pgbBlock.Value above this Maximum throws, so the programming bytes must not
             // exceed this count.
-            int n = m_block.length + 12;
+            int n = m_block.length + ZXC4CartridgeCreator.HEADER_LENGTH;
             lblByte.Text = "0" + " of " + n.ToString();
             pgbBlock.Minimum = 0;
             pgbBlock.Maximum = n;
@@ -404,7 +404,7 @@ namespace CartridgeCreator.ZX81_ZXC4
                 Close();
                 return;
             }
-            int n = m_block.length + 12;
+            int n = m_block.length + ZXC4CartridgeCreator.HEADER_LENGTH;
             lblByte.Text = m_bytePos.ToString() + " of " + n.ToString();
             pgbBlock.Value = (int)m_bytePos;
             pgbBlock.Refresh();

@@ -917,97 +917,97 @@ namespace CartridgeCreator.ZXC4 {
         }
 
         public void ascTitleToolStripMenuItem_Click(){
-            SortEntries(SortOrder.Ascending, 0);
+            SortEntries(SortOrder.Ascending, COLUMN_TITLE);
         }
 
         public void ascProgramTypeToolStripMenuItem_Click(){
-            SortEntries(SortOrder.Ascending, 1);
+            SortEntries(SortOrder.Ascending, COLUMN_TYPE);
         }
 
         public void ascRAMToolStripMenuItem_Click(){
-            SortEntries(SortOrder.Ascending, 2);
+            SortEntries(SortOrder.Ascending, COLUMN_RAM);
         }
 
         public void ascPublisherToolStripMenuItem_Click(){
-            SortEntries(SortOrder.Ascending, 3);
+            SortEntries(SortOrder.Ascending, COLUMN_PUBLISHER);
         }
 
         public void ascYearToolStripMenuItem_Click(){
-            SortEntries(SortOrder.Ascending, 4);
+            SortEntries(SortOrder.Ascending, COLUMN_YEAR);
         }
 
         public void ascReferenceToolStripMenuItem_Click(){
-            SortEntries(SortOrder.Ascending, 5);
+            SortEntries(SortOrder.Ascending, COLUMN_REFERENCE);
         }
 
         public void dscTitleToolStripMenuItem_Click(){
-            SortEntries(SortOrder.Descending, 0);
+            SortEntries(SortOrder.Descending, COLUMN_TITLE);
         }
 
         public void dscProgramTypeToolStripMenuItem_Click(){
-            SortEntries(SortOrder.Descending, 1);
+            SortEntries(SortOrder.Descending, COLUMN_TYPE);
         }
 
         public void dscRAMToolStripMenuItem_Click(){
-            SortEntries(SortOrder.Descending, 2);
+            SortEntries(SortOrder.Descending, COLUMN_RAM);
         }
 
         public void dscPublisherToolStripMenuItem_Click(){
-            SortEntries(SortOrder.Descending, 3);
+            SortEntries(SortOrder.Descending, COLUMN_PUBLISHER);
         }
 
         public void dscYearToolStripMenuItem_Click(){
-            SortEntries(SortOrder.Descending, 4);
+            SortEntries(SortOrder.Descending, COLUMN_YEAR);
         }
 
         public void dscReferenceToolStripMenuItem_Click(){
-            SortEntries(SortOrder.Descending, 5);
+            SortEntries(SortOrder.Descending, COLUMN_REFERENCE);
         }
 
         // moving focus to the ListView prevents the sorting not working when selected via the context menu
         public void titleToolStripMenuItem_Click(){
             lstFiles.Focus();
-            SortEntries(SortOrder.Ascending, 0);
+            SortEntries(SortOrder.Ascending, COLUMN_TITLE);
         }
 
         public void programTypeToolStripMenuItem_Click(){
             lstFiles.Focus();
-            SortEntries(SortOrder.Ascending, 1);
+            SortEntries(SortOrder.Ascending, COLUMN_TYPE);
         }
 
         public void RAMToolStripMenuItem_Click(){
             lstFiles.Focus();
-            SortEntries(SortOrder.Ascending, 2);
+            SortEntries(SortOrder.Ascending, COLUMN_RAM);
         }
 
         public void publisherToolStripMenuItem_Click(){
             lstFiles.Focus();
-            SortEntries(SortOrder.Ascending, 3);
+            SortEntries(SortOrder.Ascending, COLUMN_PUBLISHER);
         }
 
         public void referenceToolStripMenuItem_Click(){
             lstFiles.Focus();
-            SortEntries(SortOrder.Ascending, 5);
+            SortEntries(SortOrder.Ascending, COLUMN_REFERENCE);
         }
 
         public void yearToolStripMenuItem_Click(){
             lstFiles.Focus();
-            SortEntries(SortOrder.Ascending, 4);
+            SortEntries(SortOrder.Ascending, COLUMN_YEAR);
         }
 
         public void titleToolStripMenuItem1_Click(){
             lstFiles.Focus();
-            SortEntries(SortOrder.Descending, 0);
+            SortEntries(SortOrder.Descending, COLUMN_TITLE);
         }
 
         public void programTypeToolStripMenuItem1_Click(){
             lstFiles.Focus();
-            SortEntries(SortOrder.Descending, 1);
+            SortEntries(SortOrder.Descending, COLUMN_TYPE);
         }
 
         public void RAMToolStripMenuItem1_Click(){
             lstFiles.Focus();
-            SortEntries(SortOrder.Descending, 2);
+            SortEntries(SortOrder.Descending, COLUMN_RAM);
         }
 
         #endregion

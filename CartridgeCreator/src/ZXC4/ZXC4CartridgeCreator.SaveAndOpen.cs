@@ -88,7 +88,7 @@ namespace CartridgeCreator.ZXC4
             out byte[] bytes)
         {
             bytes = new byte[ZXC4CartridgeCreator.HEADER_LENGTH + block.length];
-            bytes[0] = 0xB5;
+            bytes[0] = SOF;
 
             // The length word is 9 plus the data length. For 0x100 data bytes it is 0x109, stored
             // as 0x09 then 0x01.
@@ -137,7 +137,7 @@ namespace CartridgeCreator.ZXC4
             // header, not only the data.
             byte checkSum = CalculateChecksum(block.length + 10, bytes);
             bytes[block.length + 10] = checkSum;
-            bytes[block.length + 11] = 0x46;
+            bytes[block.length + 11] = EOF;
  
         }
 

@@ -14,19 +14,19 @@ namespace CartridgeCreator.ZXC4
             lstFiles.Focus();
             // Column 3 holds the publisher, 4 the year and 5 the reference, matching
             // UpdateProgramEntry.
-            SortEntries(SortOrder.Descending, 3);
+            SortEntries(SortOrder.Descending, COLUMN_PUBLISHER);
         }
 
         public void referenceToolStripMenuItem1_Click()
         {
             lstFiles.Focus();
-            SortEntries(SortOrder.Descending, 5);
+            SortEntries(SortOrder.Descending, COLUMN_REFERENCE);
         }
 
         public void yearToolStripMenuItem1_Click()
         {
             lstFiles.Focus();
-            SortEntries(SortOrder.Descending, 4);
+            SortEntries(SortOrder.Descending, COLUMN_YEAR);
         }
 
         private void EnsureSelectedItemVisible()
@@ -63,11 +63,11 @@ namespace CartridgeCreator.ZXC4
             FileProgram program = (FileProgram)item.Tag;
 
             // Set text on list view item from program details.
-            item.SubItems[0].Text = program.Title;
-            item.SubItems[2].Text = program.RAMSize;
-            item.SubItems[3].Text = program.Publisher;
-            item.SubItems[4].Text = program.Year;
-            item.SubItems[5].Text = program.Reference;
+            item.SubItems[COLUMN_TITLE].Text = program.Title;
+            item.SubItems[COLUMN_RAM].Text = program.RAMSize;
+            item.SubItems[COLUMN_PUBLISHER].Text = program.Publisher;
+            item.SubItems[COLUMN_YEAR].Text = program.Year;
+            item.SubItems[COLUMN_REFERENCE].Text = program.Reference;
         }
 
         /// <summary>

@@ -442,7 +442,7 @@ namespace CartridgeCreator.ZXC4
             pgbBlocks.Refresh();
 
             // The byte count shown is the block length plus 12.
-            int count = m_block.length + 12;
+            int count = m_block.length + ZXC4CartridgeCreator.HEADER_LENGTH;
 
             lblByte.Text = "0 of " + count.ToString();
 
@@ -469,7 +469,7 @@ namespace CartridgeCreator.ZXC4
                 return;
             }
 
-            int count = m_block.length + 12;
+            int count = m_block.length + ZXC4CartridgeCreator.HEADER_LENGTH;
 
             lblByte.Text = m_bytePos.ToString() + " of " + count.ToString();
             pgbBlock.Value = (int) m_bytePos;
