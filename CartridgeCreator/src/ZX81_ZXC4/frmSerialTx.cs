@@ -375,7 +375,7 @@ namespace CartridgeCreator.ZX81_ZXC4
             lblBlock.Text = (m_block.number + 1).ToString() + " of " + m_blocks.Count.ToString();
             pgbBlocks.Minimum = 0;
             pgbBlocks.Maximum = m_blocks.Count;
-            pgbBlocks.Value = (int)m_block.number + 1;
+            pgbBlocks.Value = m_block.number + 1;
             pgbBlocks.Refresh();
 
             // The byte total is the block length plus 12, and UpdateUI uses the same figure.

@@ -232,7 +232,7 @@ namespace CartridgeCreator.ZXC4
                 block1.startAddress = 0;
                 block1.length = 0;
                 block1.bank = 0;
-                block1.number = (int)blocks.Count;
+                block1.number = blocks.Count;
                 block1.erase = true;
    
                 blocks.Add(block1);
@@ -244,7 +244,7 @@ namespace CartridgeCreator.ZXC4
                 block2.startAddress = 0;
                 block2.length = 0;
                 block2.bank = 8;
-                block2.number = (int)blocks.Count;
+                block2.number = blocks.Count;
                 block2.erase = true;
 
                 blocks.Add(block2);
@@ -519,7 +519,7 @@ namespace CartridgeCreator.ZXC4
             }
             catch (Exception e)
             {
-                MessageBox.Show(e.Message.ToString(), "Cartridge Creator", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(e.Message, "Cartridge Creator", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return Status.STATUS_COULD_NOT_SAVE;
             }
 
