@@ -57,15 +57,15 @@ namespace CartridgeCreator.ZXC4 {
 
             if (text != m_computer){
                 // unsupported computer
-                String changePCB = text;
+                String target = text;
 
                 // Targets whose names end in "K" get " ROM" added to the name shown in the
                 // prompt.
-                if(changePCB.EndsWith("K")){
-                    changePCB += " ROM";
+                if(target.EndsWith("K")){
+                    target += " ROM";
                 }
 
-                DialogResult result = MessageBox.Show("The compilation file is for the " + changePCB + ".\n\nDo you wish to switch to that computer type?", "Cartridge Creator", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                DialogResult result = MessageBox.Show("The compilation file is for the " + target + ".\n\nDo you wish to switch to that computer type?", "Cartridge Creator", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 
                 if(result == DialogResult.Yes){
                     m_mainForm.Target = text;

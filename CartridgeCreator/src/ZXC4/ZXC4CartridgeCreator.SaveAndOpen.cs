@@ -674,12 +674,12 @@ namespace CartridgeCreator.ZXC4
             // because the emulator choice changes how the file is built.
             RemoveFile(false);
 
-            FileProgram zxFile2;
-            Status status = InsertFileIntoMenu(zxFile.FilePath, false, out zxFile2, zxFile, newValue, true);
+            FileProgram newFile;
+            Status status = InsertFileIntoMenu(zxFile.FilePath, false, out newFile, zxFile, newValue, true);
 
             if (status != Status.STATUS_OK)
             {
-                InsertFileIntoMenu(zxFile.FilePath, false, out zxFile2, zxFile, zxFile.EmulatorRequired, true);
+                InsertFileIntoMenu(zxFile.FilePath, false, out newFile, zxFile, zxFile.EmulatorRequired, true);
             }
         }
 

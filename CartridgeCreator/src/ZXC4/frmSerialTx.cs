@@ -507,7 +507,7 @@ namespace CartridgeCreator.ZXC4
 
             int bytePos = 0;
             int frameLength = 0;
-            int manyThreshold = 137;
+            int largeFrameLength = 137;
             // Frames are 1 byte, then 9, then 137 at a time. A 300-byte block goes out as 1, 9,
             // 137, 137 and a final 16.
             while (bytePos < (long) count)
@@ -524,7 +524,7 @@ namespace CartridgeCreator.ZXC4
 
                 // Frames from offset 10 start at 10, 147, 284 and so on, each 10 modulo 137, so
                 // the display refreshes once per large frame.
-                if ((bytePos % manyThreshold) == 10)
+                if ((bytePos % largeFrameLength) == 10)
                     BeginInvoke(new UpdateDelegate(UpdateUI));
 
                 int length = ((int) count - bytePos) >= frameLength
