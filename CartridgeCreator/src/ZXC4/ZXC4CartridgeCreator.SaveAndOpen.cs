@@ -224,7 +224,7 @@ namespace CartridgeCreator.ZXC4
 
                 ++bank;
             }
-            while (bank < 0x100);
+            while (bank < PROM.MAX_BANKS);
 
             // Add dummy blocks if the lower and/or upper banks are empty
             if (!lowerProgrammerBlockExists)
