@@ -88,7 +88,7 @@ namespace CartridgeCreator.ZXC4
             out byte[] bytes)
         {
             bytes = new byte[ZXC4CartridgeCreator.HEADER_LENGTH + block.length];
-            bytes[0] = 0xB5;
+            bytes[0] = SOF;
 
             // The length word is 9 plus the data length. For 0x100 data bytes it is 0x109, stored
             // as 0x09 then 0x01.
@@ -137,7 +137,7 @@ namespace CartridgeCreator.ZXC4
             // header, not only the data.
             byte checkSum = CalculateChecksum(block.length + 10, bytes);
             bytes[block.length + 10] = checkSum;
-            bytes[block.length + 11] = 0x46;
+            bytes[block.length + 11] = EOF;
  
         }
 
@@ -224,7 +224,7 @@ namespace CartridgeCreator.ZXC4
 
                 ++bank;
             }
-            while (bank < 0x100);
+            while (bank < PROM.MAX_BANKS);
 
             // Add dummy blocks if the lower and/or upper banks are empty
             if (!lowerProgrammerBlockExists)
@@ -232,7 +232,7 @@ namespace CartridgeCreator.ZXC4
                 block1.startAddress = 0;
                 block1.length = 0;
                 block1.bank = 0;
-                block1.number = (int)blocks.Count;
+                block1.number = blocks.Count;
                 block1.erase = true;
    
                 blocks.Add(block1);
@@ -244,7 +244,7 @@ namespace CartridgeCreator.ZXC4
                 block2.startAddress = 0;
                 block2.length = 0;
                 block2.bank = 8;
-                block2.number = (int)blocks.Count;
+                block2.number = blocks.Count;
                 block2.erase = true;
 
                 blocks.Add(block2);
@@ -519,7 +519,7 @@ namespace CartridgeCreator.ZXC4
             }
             catch (Exception e)
             {
-                MessageBox.Show(e.Message.ToString(), "Cartridge Creator", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(e.Message, "Cartridge Creator", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return Status.STATUS_COULD_NOT_SAVE;
             }
 
@@ -674,12 +674,12 @@ namespace CartridgeCreator.ZXC4
             // because the emulator choice changes how the file is built.
             RemoveFile(false);
 
-            FileProgram zxFile2;
-            Status status = InsertFileIntoMenu(zxFile.FilePath, false, out zxFile2, zxFile, newValue, true);
+            FileProgram newFile;
+            Status status = InsertFileIntoMenu(zxFile.FilePath, false, out newFile, zxFile, newValue, true);
 
             if (status != Status.STATUS_OK)
             {
-                InsertFileIntoMenu(zxFile.FilePath, false, out zxFile2, zxFile, zxFile.EmulatorRequired, true);
+                InsertFileIntoMenu(zxFile.FilePath, false, out newFile, zxFile, zxFile.EmulatorRequired, true);
             }
         }
 
