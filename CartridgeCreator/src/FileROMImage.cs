@@ -612,7 +612,7 @@ namespace CartridgeCreator
             // Images shorter than 16K are never scanned and keep the flag false.
             if (m_fileBytes.GetLength(0) >= FileProgram.SIZE_16K)
             {
-                const uint titleIndex2 = FileProgram.SIZE_16K - 64; // 16K - 64 bytes
+                const uint infoBlockIndex = FileProgram.SIZE_16K - 64; // 16K - 64 bytes
 
                 // Every whole 16K bank of the image is checked; a partial last one has no last 64
                 // bytes to check.
@@ -624,7 +624,7 @@ namespace CartridgeCreator
                     StringBuilder sb = new StringBuilder();
                     // Only the last 64 bytes of each bank are collected, the same place
                     // CheckForInfoBlock reads.
-                    for (uint charIndex = titleIndex2; charIndex < FileProgram.SIZE_16K; charIndex++)
+                    for (uint charIndex = infoBlockIndex; charIndex < FileProgram.SIZE_16K; charIndex++)
                     {
                         sb.Append(Convert.ToChar(m_fileBytes[bankBase + charIndex]));
                     }
@@ -654,21 +654,21 @@ namespace CartridgeCreator
             // The info block sits in the last 64 bytes of the first 16K bank. Layout from here: 3
             // marker bytes, a 2-byte year, 1 flag byte, then the title, publisher and reference as
             // NUL-terminated strings.
-            const uint titleIndex = FileProgram.SIZE_16K - 64; // 16K - 64 bytes
+            const uint infoBlockIndex = FileProgram.SIZE_16K - 64; // 16K - 64 bytes
 
-            if ((m_fileBytes[titleIndex] != 0x5A)
-                || (m_fileBytes[titleIndex + 1] != 0x58) // Letters ZXC for a patched ROM
-                || (m_fileBytes[titleIndex + 2] != 0x43))
+            if ((m_fileBytes[infoBlockIndex] != 0x5A)
+                || (m_fileBytes[infoBlockIndex + 1] != 0x58) // Letters ZXC for a patched ROM
+                || (m_fileBytes[infoBlockIndex + 2] != 0x43))
             {
                 return false;
             }
 
             // The year is stored little-endian: bytes 0xBF, 0x07 give 0x07BF = 1983.
-            uint year = (uint)(m_fileBytes[titleIndex + 3] + ((uint)m_fileBytes[titleIndex + 4] << 8));
+            uint year = (uint)(m_fileBytes[infoBlockIndex + 3] + ((uint)m_fileBytes[infoBlockIndex + 4] << 8));
             Year = year.ToString();
 
             // Pull in the info mini-header
-            uint ramSize = (uint)(m_fileBytes[titleIndex + 5]);
+            uint ramSize = (uint)(m_fileBytes[infoBlockIndex + 5]);
             
             // bit 7 Cartridge Paging locked
             CartridgePagingLocked = ((ramSize & 0x80) == 0x80);
@@ -687,42 +687,42 @@ namespace CartridgeCreator
                 case 3: RAMSize = "128K"; m_specMode = FileProgram.SpecMode.SPEC_128K; break;
             }
 
-            StringBuilder sb = new StringBuilder();
+            StringBuilder title = new StringBuilder();
 
-            uint index = titleIndex + 6;
+            uint index = infoBlockIndex + 6;
 
             // The title is read up to a NUL, 32 characters or the end of the 16K bank, whichever
             // comes first, so a missing terminator cannot read past the block.
-            while ((index < FileProgram.SIZE_16K) && (sb.Length < 32) && (m_fileBytes[index] != 0))
+            while ((index < FileProgram.SIZE_16K) && (title.Length < 32) && (m_fileBytes[index] != 0))
             {
-                sb.Append(Convert.ToChar(m_fileBytes[index]));
+                title.Append(Convert.ToChar(m_fileBytes[index]));
                 index++;
             }
 
-            Title = sb.ToString().ToUpper();
+            Title = title.ToString().ToUpper();
             // Skips the NUL terminator so the next field starts on its first character.
             index++;
 
-            StringBuilder sb2 = new StringBuilder();
+            StringBuilder publisher = new StringBuilder();
 
-            while ((index < FileProgram.SIZE_16K) && (sb2.Length < MaxPublisherLength) && (m_fileBytes[index] != 0))
+            while ((index < FileProgram.SIZE_16K) && (publisher.Length < MaxPublisherLength) && (m_fileBytes[index] != 0))
             {
-                sb2.Append(Convert.ToChar(m_fileBytes[index]));
+                publisher.Append(Convert.ToChar(m_fileBytes[index]));
                 index++;
             }
 
-            Publisher = sb2.ToString().ToUpper();
+            Publisher = publisher.ToString().ToUpper();
             index++;
 
-            StringBuilder sb3 = new StringBuilder();
+            StringBuilder reference = new StringBuilder();
 
-            while ((index < FileProgram.SIZE_16K) && (sb3.Length < MaxReferenceLength) && (m_fileBytes[index] != 0))
+            while ((index < FileProgram.SIZE_16K) && (reference.Length < MaxReferenceLength) && (m_fileBytes[index] != 0))
             {
-                sb3.Append(Convert.ToChar(m_fileBytes[index]));
+                reference.Append(Convert.ToChar(m_fileBytes[index]));
                 index++;
             }
 
-            Reference = sb3.ToString().ToUpper();
+            Reference = reference.ToString().ToUpper();
 
             // An image carrying a valid info block may use the whole paging area. The flag is only
             // set after every field has been read.
@@ -1067,11 +1067,11 @@ namespace CartridgeCreator
         //==========================================================================================
         void ExtractInfo(out string year, out string reference)
         {
-            uint pointerToDate = 0;
             uint pointerToVersion = 0;
+            uint pointerToDate = 0;
 
-            StringBuilder sb = new StringBuilder();
-            StringBuilder sb2 = new StringBuilder();
+            StringBuilder yearText = new StringBuilder();
+            StringBuilder versionText = new StringBuilder();
 
             uint limit = (uint)m_fileBytes.Length;
             limit -= 7;
@@ -1085,42 +1085,42 @@ namespace CartridgeCreator
                 {
                     // The version characters start two bytes past the match, at +9. The four year
                     // characters start ten bytes before the match.
-                    pointerToDate = index + 9;
-                    pointerToVersion = index - 10;
+                    pointerToVersion = index + 9;
+                    pointerToDate = index - 10;
                     break;
                 }
             }
 
             // If nothing matched, the pointers stay 0 and both outputs are empty strings. A match
             // at offset 0 is treated the same as no match.
-            if (pointerToDate != 0)
-            {
-                sb2.Append("V");
-                // The version is formatted as "V" + char, ".", then two chars. The last of these
-                // has bit 7 cleared.
-                sb2.Append(Convert.ToChar(m_fileBytes[pointerToDate]));
-                sb2.Append(".");
-                sb2.Append(Convert.ToChar(m_fileBytes[pointerToDate + 2]));
-                sb2.Append(Convert.ToChar(m_fileBytes[pointerToDate + 3] & 127));
-            }
-
-            reference = sb2.ToString();
-
             if (pointerToVersion != 0)
             {
-                sb.Append(Convert.ToChar(m_fileBytes[pointerToVersion]));
-                sb.Append(Convert.ToChar(m_fileBytes[pointerToVersion + 1]));
-                sb.Append(Convert.ToChar(m_fileBytes[pointerToVersion + 2]));
-                sb.Append(Convert.ToChar(m_fileBytes[pointerToVersion + 3]));
+                versionText.Append("V");
+                // The version is formatted as "V" + char, ".", then two chars. The last of these
+                // has bit 7 cleared.
+                versionText.Append(Convert.ToChar(m_fileBytes[pointerToVersion]));
+                versionText.Append(".");
+                versionText.Append(Convert.ToChar(m_fileBytes[pointerToVersion + 2]));
+                versionText.Append(Convert.ToChar(m_fileBytes[pointerToVersion + 3] & 127));
             }
 
-            year = sb.ToString();
+            reference = versionText.ToString();
+
+            if (pointerToDate != 0)
+            {
+                yearText.Append(Convert.ToChar(m_fileBytes[pointerToDate]));
+                yearText.Append(Convert.ToChar(m_fileBytes[pointerToDate + 1]));
+                yearText.Append(Convert.ToChar(m_fileBytes[pointerToDate + 2]));
+                yearText.Append(Convert.ToChar(m_fileBytes[pointerToDate + 3]));
+            }
+
+            year = yearText.ToString();
         }
 
         //==========================================================================================
         string ExtractZX80_81Version()
         {
-            uint pointerToDate = 0;
+            uint pointerToVersion = 0;
 
             StringBuilder sb = new StringBuilder();
 
@@ -1135,21 +1135,21 @@ namespace CartridgeCreator
                    && (m_fileBytes[index + 3] == '7') && (m_fileBytes[index + 4] == '4') && (m_fileBytes[index + 5] == '<')
                    && (m_fileBytes[index + 6] == 0x1A) && (m_fileBytes[index + 7] == 0x00))
                 {
-                    pointerToDate = index + 9;
+                    pointerToVersion = index + 9;
                     break;
                 }
             }
 
-            if (pointerToDate != 0)
+            if (pointerToVersion != 0)
             {
                 sb.Append("V");
                 // Character codes are converted by subtracting 28 and adding 48, so a code of 29
                 // becomes '1'. The last character also has 128 taken off for its top bit, so a
                 // code of 157 becomes '1'.
-                sb.Append(Convert.ToChar(48 + m_fileBytes[pointerToDate] - 28));
+                sb.Append(Convert.ToChar(48 + m_fileBytes[pointerToVersion] - 28));
                 sb.Append(".");
-                sb.Append(Convert.ToChar(48 + m_fileBytes[pointerToDate + 2] - 28));
-                sb.Append(Convert.ToChar(48 + m_fileBytes[pointerToDate + 3] - 28 - 128));
+                sb.Append(Convert.ToChar(48 + m_fileBytes[pointerToVersion + 2] - 28));
+                sb.Append(Convert.ToChar(48 + m_fileBytes[pointerToVersion + 3] - 28 - 128));
             }
 
             return sb.ToString();
