@@ -664,7 +664,7 @@ namespace CartridgeCreator
             }
 
             // The year is stored little-endian: bytes 0xBF, 0x07 give 0x07BF = 1983.
-            uint year = (uint)(m_fileBytes[infoBlockIndex + 3] + ((uint)m_fileBytes[infoBlockIndex + 4] << 8));
+            uint year = m_fileBytes[infoBlockIndex + 3] + ((uint)m_fileBytes[infoBlockIndex + 4] << 8);
             Year = year.ToString();
 
             // Pull in the info mini-header
@@ -693,7 +693,7 @@ namespace CartridgeCreator
 
             // The title is read up to a NUL, 32 characters or the end of the 16K bank, whichever
             // comes first, so a missing terminator cannot read past the block.
-            while ((index < FileProgram.SIZE_16K) && (title.Length < 32) && (m_fileBytes[index] != 0))
+            while ((index < FileProgram.SIZE_16K) && (title.Length < MAX_TITLE_LENGTH) && (m_fileBytes[index] != 0))
             {
                 title.Append(Convert.ToChar(m_fileBytes[index]));
                 index++;
@@ -923,8 +923,7 @@ namespace CartridgeCreator
 
             // Reads six bytes near the end of the second 16K bank, so the image must be at least
             // 32K long.
-            string reference = ExtractVersion(0x7FFA, 6);
-            Reference = reference;
+            Reference = ExtractVersion(0x7FFA, 6);
 
             Year = "1986";
 
@@ -954,8 +953,7 @@ namespace CartridgeCreator
             Publisher = "Sinclair Research Ltd";
             RAMSize = "48K";
 
-            string reference = ExtractVersion(0x7FFA, 6);
-            Reference = reference;
+            Reference = ExtractVersion(0x7FFA, 6);
 
             Year = "1985";
 
@@ -980,8 +978,7 @@ namespace CartridgeCreator
 			if (extractVersion)
 			{
 				// Reads five bytes at the end of the first 16K bank.
-				string reference = ExtractVersion(0x3FFB, 5);
-				Reference = reference;
+				Reference = ExtractVersion(0x3FFB, 5);
 			}
 			else
 			{
@@ -1004,8 +1001,7 @@ namespace CartridgeCreator
             Publisher = "Sinclair Research Ltd/PF";
             RAMSize = "128K";
 
-            string reference = ExtractZX80_81Version();
-            Reference = reference;
+            Reference = ExtractZX80_81Version();
 
             Year = "1981";
 
@@ -1037,8 +1033,7 @@ namespace CartridgeCreator
             Publisher = "Sinclair Research Ltd/PF";
             RAMSize = "128K";
             
-            string reference = ExtractZX80_81Version();
-            Reference = reference;
+            Reference = ExtractZX80_81Version();
             
             Year = "1980";
             
@@ -1235,7 +1230,7 @@ namespace CartridgeCreator
         {
             // The image is four consecutive 16K ROMs in consecutive banks: ROM 0, the 48K ROM,
             // Interface 1 and then uSource.
-            byte zeroBank = (byte)(bankLow);
+            byte zeroBank = bankLow;
             byte spec48Bank = (byte)(bankLow + 1);
             byte if1Bank = (byte)(bankLow + 2);
             byte uSourceBank = (byte)(bankLow + 3);
@@ -1279,7 +1274,7 @@ namespace CartridgeCreator
         {
             // This uses the same layout and pairing as PatchSpectrum128. Only the ROM 0 patch
             // differs.
-            byte zeroBank = (byte)(bankLow);
+            byte zeroBank = bankLow;
             byte spec48Bank = (byte)(bankLow + 1);
             byte if1Bank = (byte)(bankLow + 2);
             byte uSourceBank = (byte)(bankLow + 3);
@@ -1314,7 +1309,7 @@ namespace CartridgeCreator
         {
             // The 48K ROM sits in the first slot here because there is no 128K ROM 0. The later
             // ROMs each move up one slot.
-            byte mainBank = (byte)(bankLow);
+            byte mainBank = bankLow;
             byte if1Bank = (byte)(bankLow + 1);
             byte uSourceBank = (byte)(bankLow + 2);
 
