@@ -136,7 +136,7 @@ namespace CartridgeCreator
             // The title comes from the file name without its extension, lowercased and then
             // title-cased in the current culture, e.g. "MANIC_MINER.z80" gives "Manic_Miner".
             m_title = ToTitleCase(Path.GetFileNameWithoutExtension(m_filePath));
-            m_title = m_title.Substring(0, Math.Min(m_title.Length, 32));
+            m_title = m_title.Substring(0, Math.Min(m_title.Length, (int)MAX_TITLE_LENGTH));
             m_fileType = FileType.TYPE_NONE;
             m_publisher = "";
             m_reference = "";

@@ -134,16 +134,16 @@ namespace CartridgeCreator
 
          // Set base state
 
-         m_bankBytes = new byte[8,SIZE_16K] ;
+         m_bankBytes = new byte[S128_NUMBER_OF_BANKS,SIZE_16K] ;
          // Eight 16K banks cover the 128K model; a bank no RAMP block fills stays false here.
-         m_bankUsed = new bool[8] ;
+         m_bankUsed = new bool[S128_NUMBER_OF_BANKS] ;
 
          m_port1FFD = 0 ;
          m_port7FFD = 0 ;
 
          // 255 is the starting value for port FFFD, used when no AY block sets it.
          m_portFFFD = 255 ;
-         m_soundReg = new int[16] ;
+         m_soundReg = new int[NUMBER_OF_SOUND_REGISTERS] ;
 
          // Blocks start after the 8-byte file header. Each has a 4-byte name read big-endian, so
          // it matches the character constants below, then a 4-byte little-endian length.

@@ -174,12 +174,12 @@ namespace CartridgeCreator
 
         private FileProgram.Status ProcessFile(ref string reason)
         {
-            m_bankBytes = new byte[8, SIZE_16K];
-            m_bankUsed = new bool[8];
+            m_bankBytes = new byte[S128_NUMBER_OF_BANKS, SIZE_16K];
+            m_bankUsed = new bool[S128_NUMBER_OF_BANKS];
 
             m_port7FFD = 0;
             m_portFFFD = 0xFF;
-            m_soundReg = new int[16];
+            m_soundReg = new int[NUMBER_OF_SOUND_REGISTERS];
 
             if (m_fileSize < SNAPSHOT_HEADER_SIZE)
             {
@@ -256,7 +256,7 @@ namespace CartridgeCreator
                 }
                 else
                 {
-                    if (m_fileSize != 48 * 1024 + SNAPSHOT_HEADER_SIZE)
+                    if (m_fileSize != SIZE_48K + SNAPSHOT_HEADER_SIZE)
                     {
                         reason = "Incorrect length";
                         return FileProgram.Status.STATUS_INVALID_FILE;
@@ -266,7 +266,7 @@ namespace CartridgeCreator
                     // to bank 2 and 0xC000 to bank 0.
                     for (uint i = 0; i < SIZE_16K; i++)
                     {
-                        m_bankBytes[5, i] = m_fileBytes[30 + i];
+                        m_bankBytes[5, i] = m_fileBytes[SNAPSHOT_HEADER_SIZE + i];
                     }
                     m_bankUsed[5] = true;
 
@@ -526,7 +526,7 @@ namespace CartridgeCreator
             }
 
             m_portFFFD = m_fileBytes[SNAPSHOT_HEADER_SIZE + 8];
-            for (uint i = 0; i < 16; i ++)
+            for (uint i = 0; i < NUMBER_OF_SOUND_REGISTERS; i ++)
             {
                 m_soundReg[i] = m_fileBytes[SNAPSHOT_HEADER_SIZE + 9 + i];
             }

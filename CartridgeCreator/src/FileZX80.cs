@@ -188,8 +188,8 @@ namespace CartridgeCreator
             byte pageNumber;
 
             // copy the file contents into the banks
-            m_bankBytes = new byte[8, SIZE_16K];
-            m_bankUsed = new bool[8];
+            m_bankBytes = new byte[S128_NUMBER_OF_BANKS, SIZE_16K];
+            m_bankUsed = new bool[S128_NUMBER_OF_BANKS];
 
             // initial block
             uint fileBytesRead = (uint)Math.Min(m_fileSize, SIZE_16K);
@@ -320,7 +320,7 @@ namespace CartridgeCreator
             int lineNumber = 0;
             // Line numbers are stored big-endian, and a high byte below 40 is taken as the start
             // of a line.
-            while ((byteIdx < programLength) && (m_fileBytes[byteIdx] < 40))
+            while ((byteIdx < programLength) && (m_fileBytes[byteIdx] < TERMINATOR))
             {
                 // get line number, if its a real number
                 lineNumber = (m_fileBytes[byteIdx] << 8) + m_fileBytes[byteIdx + 1];
@@ -351,7 +351,7 @@ namespace CartridgeCreator
                 }
             }
 
-            if (byteIdx == programLength && (byteIdx >= m_fileBytes.Length || m_fileBytes[byteIdx] < 40))
+            if (byteIdx == programLength && (byteIdx >= m_fileBytes.Length || m_fileBytes[byteIdx] < TERMINATOR))
             {
                 return FileProgram.Status.STATUS_INVALID_FILE;
             }

@@ -245,8 +245,8 @@ namespace CartridgeCreator
     {
       // Bank 5 holds the first 16K from 0x4000; bytes beyond it go to bank 2, which is marked used
       // only when any spill over.
-      m_bankBytes = new byte[8, SIZE_16K];
-      m_bankUsed = new bool[8];
+      m_bankBytes = new byte[S128_NUMBER_OF_BANKS, SIZE_16K];
+      m_bankUsed = new bool[S128_NUMBER_OF_BANKS];
 
       // ERR_NR
       m_bankBytes[5, SYSVAR_ERR_NR-SYSVARS_ADDR] = 0xFF;
