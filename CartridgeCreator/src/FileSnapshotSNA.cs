@@ -237,9 +237,7 @@ namespace CartridgeCreator
 			}
 
 			// bank in RAM and insert return code
-			Status ret = InsertSnapshot_ReturnCode();
-
-			return ret;
+			return InsertSnapshot_ReturnCode();
 		}
 
 	}

@@ -230,7 +230,7 @@ namespace CartridgeCreator
 
       // RAM starts at 16K, so the top is 16K plus the chosen size; example: 1K gives 0x4400, and
       // ERR_SP is 4 bytes below it.
-      m_ramTop = SIZE_16K + (uint)GetRAMSize( );
+      m_ramTop = SIZE_16K + GetRAMSize( );
       uint stackTop;
       stackTop = m_ramTop - STACK_SIZE;
       m_bankBytes[5, SYSVAR_ERR_SP - SYSVARS_ADDR + 0] = (byte)( stackTop & 0xFF );
