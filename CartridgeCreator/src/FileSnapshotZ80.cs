@@ -572,10 +572,10 @@ namespace CartridgeCreator
                 // Each memory block starts with a three-byte header: a little-endian compressed
                 // length, then a page number. The page number is reduced by 3, so page 3 becomes 0
                 // and page 8 becomes 5, which lines up with the bank indices used here.
-                int compressionFlag = m_fileBytes[srcIdx++] + ((int)m_fileBytes[srcIdx++] << 8);
-                int blockFlag = m_fileBytes[srcIdx++] - 3;
+                int compressedLength = m_fileBytes[srcIdx++] + ((int)m_fileBytes[srcIdx++] << 8);
+                int pageIndex = m_fileBytes[srcIdx++] - 3;
 
-                switch (blockFlag)
+                switch (pageIndex)
                 {
                     // Banks 0, 3, 4, 6 and 7 exist only on 128K hardware. On 128K they jump to the
                     // shared decode path; on any other model they are rejected.
@@ -629,7 +629,7 @@ namespace CartridgeCreator
                         // A length of 0xFFFF means the block is stored raw as exactly 16K bytes.
                         // Any other length is the compressed byte count, decoded with the same ED
                         // ED run scheme as version 1.
-                        if (compressionFlag == 0xffff)
+                        if (compressedLength == 0xffff)
                         {
                             if (srcIdx + SIZE_16K > m_fileSize)
                             {
@@ -647,13 +647,13 @@ namespace CartridgeCreator
                             int blockIdx = 0;
                             int i = 0;
 
-                            if (srcIdx + compressionFlag > m_fileSize)
+                            if (srcIdx + compressedLength > m_fileSize)
                             {
                                 reason = "Incorrect length";
                                 return FileProgram.Status.STATUS_INVALID_FILE;
                             }
 
-                            for (; i < compressionFlag; i++)
+                            for (; i < compressedLength; i++)
                             {
                                 if (blockIdx == SIZE_16K)
                                 {
@@ -703,7 +703,7 @@ namespace CartridgeCreator
                                 }
                             }
 
-                            // srcIdx moves past exactly compressionFlag input bytes, so it lands
+                            // srcIdx moves past exactly compressedLength input bytes, so it lands
                             // on the next block header.
                             srcIdx += i;
                         }
@@ -713,7 +713,7 @@ namespace CartridgeCreator
                         // which is where the version 1 loader puts memory at 0x8000 and 0xC000.
                         // Bank 5 holds 0x4000 in both layouts. On 128K, the index is the bank
                         // number itself.
-                        switch (blockFlag)
+                        switch (pageIndex)
                         {
                             case 1:
                                 destBank = m_specMode == FileProgram.SpecMode.SPEC_128K ? 1 : 2;
@@ -724,7 +724,7 @@ namespace CartridgeCreator
                                 break;
 
                             default:
-                                destBank = blockFlag;
+                                destBank = pageIndex;
                                 break;
                         }
 
@@ -748,7 +748,7 @@ namespace CartridgeCreator
 
                     // Any other page, such as a ROM page, is not needed, so its data is stepped over.
                     default:
-                        srcIdx += (compressionFlag == 0xffff) ? (int)SIZE_16K : compressionFlag;
+                        srcIdx += (compressedLength == 0xffff) ? (int)SIZE_16K : compressedLength;
                         break;
                 }
             }

@@ -282,9 +282,9 @@ namespace CartridgeCreator
       m_bankUsed[5] = true;
 
       uint bytesProcessed = (uint)( m_fileBytes.GetUpperBound( 0 )+1 ) - bankParts;
-      for ( uint bank = 0; bank < bytesProcessed; bank++ )
+      for ( uint i = 0; i < bytesProcessed; i++ )
       {
-        m_bankBytes[2, bank] = m_fileBytes[bank + bankParts];
+        m_bankBytes[2, i] = m_fileBytes[i + bankParts];
       }
       m_bankUsed[2] = bytesProcessed != 0;
     }
