@@ -230,7 +230,7 @@ namespace CartridgeCreator
 
       // RAM starts at 16K, so the top is 16K plus the chosen size; example: 1K gives 0x4400, and
       // ERR_SP is 4 bytes below it.
-      m_ramTop = SIZE_16K + (uint)GetRAMSize( );
+      m_ramTop = SIZE_16K + GetRAMSize( );
       uint stackTop;
       stackTop = m_ramTop - STACK_SIZE;
       m_bankBytes[5, SYSVAR_ERR_SP - SYSVARS_ADDR + 0] = (byte)( stackTop & 0xFF );
@@ -245,8 +245,8 @@ namespace CartridgeCreator
     {
       // Bank 5 holds the first 16K from 0x4000; bytes beyond it go to bank 2, which is marked used
       // only when any spill over.
-      m_bankBytes = new byte[8, SIZE_16K];
-      m_bankUsed = new bool[8];
+      m_bankBytes = new byte[S128_NUMBER_OF_BANKS, SIZE_16K];
+      m_bankUsed = new bool[S128_NUMBER_OF_BANKS];
 
       // ERR_NR
       m_bankBytes[5, SYSVAR_ERR_NR-SYSVARS_ADDR] = 0xFF;
@@ -282,9 +282,9 @@ namespace CartridgeCreator
       m_bankUsed[5] = true;
 
       uint bytesProcessed = (uint)( m_fileBytes.GetUpperBound( 0 )+1 ) - bankParts;
-      for ( uint bank = 0; bank < bytesProcessed; bank++ )
+      for ( uint i = 0; i < bytesProcessed; i++ )
       {
-        m_bankBytes[2, bank] = m_fileBytes[bank + bankParts];
+        m_bankBytes[2, i] = m_fileBytes[i + bankParts];
       }
       m_bankUsed[2] = bytesProcessed != 0;
     }
