@@ -223,8 +223,8 @@ namespace CharacterDefinition
 
 				// parse the entry tag attributes
 				byte characterCode;
-				string description1;
-				Status status = ParseEntry(entry, out characterCode, out description1);
+				string entryDescription;
+				Status status = ParseEntry(entry, out characterCode, out entryDescription);
 				if (status != Status.STATUS_SUCCESS) return status;
 
 				// parse the 8 bit pattern lines
