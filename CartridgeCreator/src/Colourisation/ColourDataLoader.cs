@@ -583,11 +583,11 @@ namespace Colourisation
 
         // Identify all the other entries that have different attribute values to those of the
         // default.
-        private void ExtractColourData(List<ColourEntry> compressedColourEntries, byte[] mostFrequentAttributeBytes, ColourEntry[] colourEntries)
+        private void ExtractColourData(List<ColourEntry> compressedColourEntries, byte[] defaultAttributeBytes, ColourEntry[] colourEntries)
         {
             for (int i = 0; i < NUMBER_OF_CHARACTERS; i++)
             {
-                if (!DoColoursMatch(colourEntries[i].AttributeBytes, mostFrequentAttributeBytes))
+                if (!DoColoursMatch(colourEntries[i].AttributeBytes, defaultAttributeBytes))
                 {
                     int quantity = GetColourRun(i, colourEntries);
 
@@ -620,8 +620,7 @@ namespace Colourisation
 
             for (int j = code + 1; j < NUMBER_OF_CHARACTERS; j++)
             {
-                bool result = DoColoursMatch(colourEntries[j].AttributeBytes, lineColours);
-                if (!result)
+                if (!DoColoursMatch(colourEntries[j].AttributeBytes, lineColours))
                 {
                     break;
                 }
