@@ -1575,7 +1575,7 @@ namespace CartridgeCreator.ZXC1
         /// type. STATUS_ABORT means the user cancelled or has already been told why, so the caller
         /// shows no error box.
         /// </summary>
-        private Status LoadConfiguration(string filePath, string compilationFilePath, out string errorDetails)
+        private Status LoadConfiguration(string filePath, string compilationDirectory, out string errorDetails)
         {
             errorDetails = "Compilation file is corrupt.";
             // Check any changes need saving
@@ -1696,7 +1696,7 @@ namespace CartridgeCreator.ZXC1
                 return Status.STATUS_NOT_LOADED;
             }
             filePath = tags[0].InnerText.Trim();
-            Status sts =VerifyFilePath(ref filePath, compilationFilePath, ref errorDetails);
+            Status sts =VerifyFilePath(ref filePath, compilationDirectory, ref errorDetails);
             if (sts != Status.STATUS_OK)
             {
                 return sts;
@@ -1818,7 +1818,7 @@ namespace CartridgeCreator.ZXC1
         /// Resolves the program path stored in a compilation, taking relative paths against the
         /// compilation's folder. An empty path returns STATUS_FILE_NOT_FOUND at once.
         /// </summary>
-        private Status VerifyFilePath(ref string filePath, string compilationFilePath, ref string errorDetails)
+        private Status VerifyFilePath(ref string filePath, string compilationDirectory, ref string errorDetails)
         {
             Status sts = Status.STATUS_OK;
             if (filePath.Equals(""))
@@ -1828,7 +1828,7 @@ namespace CartridgeCreator.ZXC1
             }
             string savePath = filePath;
             // It might be relative..
-            filePath = FilePathHelper.GetFullFilePath(filePath, compilationFilePath);
+            filePath = FilePathHelper.GetFullFilePath(filePath, compilationDirectory);
             // A missing file marks the compilation as changed
             if (!File.Exists(filePath))
             {
@@ -2196,7 +2196,7 @@ namespace CartridgeCreator.ZXC1
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message.ToString(), "Cartridge Creator", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(ex.Message, "Cartridge Creator", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return Status.STATUS_COULD_NOT_SAVE;
             }
             xWriter.Formatting = Formatting.Indented;

@@ -165,7 +165,7 @@ namespace CartridgeCreator.ZXC4 {
             m_remapper.Clear();
 
             m_searchSelectedFolderForOtherMissingFiles = false;
-            m_skipAllMissingfiles = false;
+            m_skipAllMissingFiles = false;
 
             XmlNodeList nodeList;
             nodeList = xmlDocument.GetElementsByTagName("program");
@@ -240,7 +240,7 @@ namespace CartridgeCreator.ZXC4 {
             return Status.STATUS_OK;
         }
 
-        private Status ProcessProgramTags(XmlNodeList programNodes, String compilationFilePath, ref String errorDetails){
+        private Status ProcessProgramTags(XmlNodeList programNodes, String compilationDirectory, ref String errorDetails){
             // The first two child elements must be filePath and then type, in that order. The
             // remaining elements may come in any order.
             if(programNodes.Count < 2){
@@ -257,7 +257,7 @@ namespace CartridgeCreator.ZXC4 {
             }
             string filePath = programNodes[0].InnerText.Trim();
 
-            Status status = VerifyFilePath(ref filePath, compilationFilePath);
+            Status status = VerifyFilePath(ref filePath, compilationDirectory);
             if(status != Status.STATUS_OK){
                 return status;
             }
@@ -369,7 +369,7 @@ namespace CartridgeCreator.ZXC4 {
                     case "colourFile":
                     case "charactersFile":
                         string loadError;
-                        if(value != "" && !LoadDataFile(file, tag == "colourFile", FilePathHelper.GetFullFilePath(value, compilationFilePath), out loadError)){
+                        if(value != "" && !LoadDataFile(file, tag == "colourFile", FilePathHelper.GetFullFilePath(value, compilationDirectory), out loadError)){
                             errorDetails += " - " + loadError;
                             return Status.STATUS_INVALID_FILE;
                         }
@@ -423,7 +423,7 @@ namespace CartridgeCreator.ZXC4 {
             return Status.STATUS_OK;
         }
 
-        private Status VerifyFilePath(ref string filePath, string compilationFilePath){
+        private Status VerifyFilePath(ref string filePath, string compilationDirectory){
             Status status = Status.STATUS_OK;
 
             // An empty path can never be found. The configuration is marked changed and the entry
@@ -436,11 +436,11 @@ namespace CartridgeCreator.ZXC4 {
             }else{
                 string originalFilePath = filePath;
 
-                filePath = FilePathHelper.GetFullFilePath(filePath, compilationFilePath);
+                filePath = FilePathHelper.GetFullFilePath(filePath, compilationDirectory);
 
                 // Once the user chose "skip all", every further missing file is ignored without a
                 // dialog.
-                if(!File.Exists(filePath) && m_skipAllMissingfiles){
+                if(!File.Exists(filePath) && m_skipAllMissingFiles){
                     m_ignoreDirtyFlag = false;
                     ConfigurationChanged();
                     status = Status.STATUS_IGNORE;
@@ -510,7 +510,7 @@ namespace CartridgeCreator.ZXC4 {
 
                 // "No" means skip this file and all further missing files.
                 case DialogResult.No:
-                    m_skipAllMissingfiles = true;
+                    m_skipAllMissingFiles = true;
                     return Status.STATUS_IGNORE;
 
                 case DialogResult.Retry:
@@ -755,7 +755,7 @@ namespace CartridgeCreator.ZXC4 {
         }
 
         private void cbxIncludeFlash_Enter(object sender, EventArgs e){
-            m_editedText2 = cbxIncludeFlash.Text;
+            m_editedIncludeFlashText = cbxIncludeFlash.Text;
             cbxIncludeFlash.BackColor = SystemColors.Info;
         }
 
@@ -772,7 +772,7 @@ namespace CartridgeCreator.ZXC4 {
                 DialogResult result = MessageBox.Show("It is recommended to include the Programmer utility so that it can quickly and easily accessed in the future in order to reprogram the cartridge. You should only exclude it if you really need the space it would free up.\n\nAre you sure you wish to exclude the Programmer utility?", "Cartridge Creator", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 
                 if(result == DialogResult.No){
-                    cbxIncludeFlash.Text = m_editedText2;
+                    cbxIncludeFlash.Text = m_editedIncludeFlashText;
                     return;
                 }
             }
@@ -786,7 +786,7 @@ namespace CartridgeCreator.ZXC4 {
                 MessageBox.Show("Not enough free space to include the Programmer utility.", "Cartridge Creator", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 // Restore the previous option. The PROM flags are then recalculated from that
                 // restored text, because they had been set from the rejected choice.
-                cbxIncludeFlash.Text = m_editedText2;
+                cbxIncludeFlash.Text = m_editedIncludeFlashText;
 
                 m_prom.IncludeFlashUtility = (cbxIncludeFlash.Text != "No");
                 m_prom.ShowFlashUtilityInMenu = (cbxIncludeFlash.Text == "In Menu");
@@ -800,7 +800,7 @@ namespace CartridgeCreator.ZXC4 {
             UpdateOptions();
 
             // Remember the accepted option for the next revert.
-            m_editedText2 = cbxIncludeFlash.Text;
+            m_editedIncludeFlashText = cbxIncludeFlash.Text;
         }
 
         private void cbxStartup_SelectedIndexChanged(object sender, EventArgs e){

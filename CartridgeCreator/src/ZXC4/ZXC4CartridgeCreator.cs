@@ -89,7 +89,7 @@ namespace CartridgeCreator.ZXC4
 		private CartridgeCreator.Common.PathRemapper m_remapper = new CartridgeCreator.Common.PathRemapper();
 
 		private string m_editedText;
-		private string m_editedText2;
+		private string m_editedIncludeFlashText;
 		private bool m_blankConfig;
 		private bool m_ignoreDirtyFlag;
 
@@ -97,7 +97,7 @@ namespace CartridgeCreator.ZXC4
 
 		private frmCartridgeCreator m_mainForm;
 		private bool m_searchSelectedFolderForOtherMissingFiles;
-		private bool m_skipAllMissingfiles;
+		private bool m_skipAllMissingFiles;
 
 		private System.ComponentModel.IContainer components;
 		private GroupBox grpCartridgeDetails;
@@ -224,7 +224,7 @@ namespace CartridgeCreator.ZXC4
 			// The current combo texts are captured after InitControls has set them and before
 			// ClearConfiguration runs.
 			m_editedText = cbxStartup.Text;
-			m_editedText2 = cbxIncludeFlash.Text;
+			m_editedIncludeFlashText = cbxIncludeFlash.Text;
 
 			// ClearConfiguration calls m_mainForm, so it must follow the m_mainForm assignment
 			// above.
